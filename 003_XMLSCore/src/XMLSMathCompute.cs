@@ -1,0 +1,32 @@
+/*
+ * Evaluates the arithmetic expression held in Value: Compute hands it to GrammerAnalyzer, passes
+ * the resulting TokenList to SyntaxAnalyzer, and gives that SyntaxTree to Calculator for the
+ * double result.
+ */
+namespace XMLSCore
+{
+    public class XMLSMathCompute
+    {
+        public string Value;
+
+        public XMLSMathCompute(string v)
+        {
+            Value = v;
+        }
+
+        public XMLSMathCompute()
+        {
+        }
+
+        public double Compute()
+        {
+            GrammerAnalyzer analyzer = new GrammerAnalyzer(Value);
+            analyzer.Analyze();
+            Token[] tokenList = analyzer.TokenList;
+            SyntaxAnalyzer analyzer2 = new SyntaxAnalyzer(tokenList);
+            analyzer2.Analyze();
+            Calculator calculator = new Calculator(analyzer2.SyntaxTree);
+            return calculator.Calc();
+        }
+    }
+}

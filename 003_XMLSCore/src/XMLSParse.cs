@@ -1,0 +1,381 @@
+using System;
+using System.Collections.Generic;
+using WELVINIA;
+
+namespace XMLSCore
+{
+    public partial class XMLSParse
+    {
+        private string Content;
+
+        public string ErrorDescription;
+
+        public int ErrorPos = -1;
+
+        private int Index;
+
+        private int End;
+
+        private XMLSScript Script;
+
+        private XMLSEnviron Environ;
+
+        /// <summary>
+        /// 解析构造器方法
+        /// </summary>
+        /// <param name="script">脚本程序</param>
+        /// <param name="environ">环境变量</param>
+        /// <param name="content">源代码</param>
+        public XMLSParse(XMLSScript script, XMLSEnviron environ, string content)
+        {
+            this.Script = script;
+            this.Environ = environ;
+            this.Content = content;
+            this.End = this.Content.Length;
+        }
+
+        public unsafe bool ParseParameter(XMLSNode parent)
+        {
+            bool flag;
+            fixed (char* chrPtr = this.Content)
+            {
+                char* chrPtrEnd = chrPtr + this.End;
+                char* chrPtr1 = chrPtr + this.Index;
+                while (chrPtr1 < chrPtrEnd)
+                {
+                    if (*chrPtr1 != '$')
+                    {
+                        if (*chrPtr1 != '@')
+                        {
+                            if (parent.Attribute == null)
+                            {
+                                parent.Attribute = new List<XMLSNode>();
+                            }
+                            XMLSNode _attribute = new XMLSNode(parent)
+                            {
+                                Position = Convert.ToInt32(chrPtr1 - chrPtr)
+                            };
+                            parent.Attribute.Add(_attribute);
+                            if (*chrPtr1 == '!')
+                            {
+                                _attribute.NodeType = XMLSNodeType.XMLSStringVar;
+                                _attribute.ReturnTagCode = 270;
+                            }
+                            else if (*chrPtr1 == '#')
+                            {
+                                _attribute.NodeType = XMLSNodeType.XMLSGuidVar;
+                                _attribute.ReturnTagCode = 360;
+                            }
+                            else if (*chrPtr1 == '%')
+                            {
+                                _attribute.NodeType = XMLSNodeType.XMLSNumberVar;
+                                _attribute.ReturnTagCode = 280;
+                            }
+                            else if (*chrPtr1 == '^')
+                            {
+                                _attribute.NodeType = XMLSNodeType.XMLSBoolVar;
+                                _attribute.ReturnTagCode = 270;
+                            }
+                            else if (*chrPtr1 != '~')
+                            {
+                                _attribute.ReturnTagCode = 270;
+                                _attribute.NodeType = XMLSNodeType.XMLSString;
+                            }
+                            else
+                            {
+                                _attribute.NodeType = XMLSNodeType.XMLSObjVar;
+                                _attribute.ReturnTagCode = 410;
+                            }
+                            char* chrPtr2 = chrPtr1;
+                            bool flag1 = false;
+                            for (; chrPtr2 < chrPtrEnd; chrPtr2++)
+                            {
+                                if (*chrPtr2 == '\\')
+                                {
+                                    flag1 = true;
+                                    chrPtr2++;
+                                }
+                                else
+                                {
+                                    if (*chrPtr2 != ')' && *chrPtr2 != ']')
+                                    {
+                                        if (*chrPtr2 == ',')
+                                        {
+                                            if (XMLSNodeType.XMLSString == _attribute.NodeType)
+                                            {
+                                                _attribute.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                            }
+                                            else
+                                            {
+                                                _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                            }
+                                            if (flag1)
+                                            {
+                                                _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
+                                            }
+                                            chrPtr1 = chrPtr2;
+                                            break;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (XMLSNodeType.XMLSString == _attribute.NodeType)
+                                        {
+                                            _attribute.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                        }
+                                        else
+                                        {
+                                            _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                        }
+                                        if (flag1)
+                                        {
+                                            _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
+                                        }
+                                        this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
+                                        flag = true;
+                                        return flag;
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            if (parent.Attribute == null)
+                            {
+                                parent.Attribute = new List<XMLSNode>();
+                            }
+                            XMLSNode xMLSNode = new XMLSNode(parent);
+                            parent.Attribute.Add(xMLSNode);
+                            this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
+                            xMLSNode.Position = this.Index;
+                            if (this.ParseRef(xMLSNode, false))
+                            {
+                                if (chrPtr[this.Index] != ',')
+                                {
+                                    flag = true;
+                                    break;
+                                }
+                                else
+                                {
+                                    chrPtr1 = chrPtr + this.Index + 1;
+                                    continue;
+                                }
+                            }
+                            else
+                            {
+                                flag = false;
+                                return flag;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if (parent.Attribute == null)
+                        {
+                            parent.Attribute = new List<XMLSNode>();
+                        }
+                        XMLSNode xMLSNode1 = new XMLSNode(parent);
+                        parent.Attribute.Add(xMLSNode1);
+                        this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
+                        xMLSNode1.Position = this.Index;
+                        if (this.ParseMethod(xMLSNode1, false))
+                        {
+                            if (chrPtr[this.Index] != ',')
+                            {
+                                flag = true;
+                                break;
+                            }
+                            else
+                            {
+                                chrPtr1 = chrPtr + this.Index + 1;
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            flag = false;
+                            return flag;
+                        }
+                    }
+                    chrPtr1++;
+                }
+                flag = true;
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// 剖析赋值方法段
+        /// </summary>
+        /// <param name="parent">父节点</param>
+        /// <returns>注意会增加属性节点到父节点</returns>
+        public unsafe bool ParseAssignment(XMLSNode parent)
+        {
+            bool flag;
+            fixed (char* chrPtr = this.Content)
+            {
+                char* chrPtrEnd = chrPtr + this.End;
+                for (char* chrPtr1 = chrPtr + this.Index; chrPtr1 < chrPtrEnd; chrPtr1++)
+                {
+                    if (*chrPtr1 == '$')
+                    {
+                        this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
+                        if (parent.NodeType == XMLSNodeType.XMLSMethod)
+                        {
+                            if (!this.ParseMethod(parent, false))
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            if (parent.Attribute == null)
+                            {
+                                parent.Attribute = new List<XMLSNode>();
+                            }
+                            XMLSNode _attribute = new XMLSNode(parent)
+                            {
+                                Position = this.Index
+                            };
+                            parent.Attribute.Add(_attribute);
+                            if (!this.ParseMethod(_attribute, false))
+                            {
+                                return false;
+                            }
+                        }
+                        return true;
+                    }
+                    else if (*chrPtr1 != '@')
+                    {
+                        XMLSNode xMLSNode = parent;
+                        if (parent.NodeType != XMLSNodeType.XMLSMethod)
+                        {
+                            if (parent.Attribute == null)
+                            {
+                                parent.Attribute = new List<XMLSNode>();
+                            }
+                            xMLSNode = new XMLSNode(parent)
+                            {
+                                Position = this.Index,
+                                TagCode = 260,
+                                MethodCode = 0
+                            };
+                            parent.Attribute.Add(xMLSNode);
+                        }
+                        else
+                        {
+                            xMLSNode.TagCode = 260;
+                            xMLSNode.MethodCode = 0;
+                        }
+                        if (*chrPtr1 == '!')
+                        {
+                            xMLSNode.NodeType = XMLSNodeType.XMLSStringVar;
+                            xMLSNode.ReturnTagCode = 270;
+                        }
+                        else if (*chrPtr1 == '#')
+                        {
+                            xMLSNode.NodeType = XMLSNodeType.XMLSGuidVar;
+                            xMLSNode.ReturnTagCode = 360;
+                        }
+                        else if (*chrPtr1 == '%')
+                        {
+                            xMLSNode.NodeType = XMLSNodeType.XMLSNumberVar;
+                            xMLSNode.ReturnTagCode = 280;
+                        }
+                        else if (*chrPtr1 == '^')
+                        {
+                            xMLSNode.NodeType = XMLSNodeType.XMLSBoolVar;
+                            xMLSNode.ReturnTagCode = 270;
+                        }
+                        else if (*chrPtr1 != '~')
+                        {
+                            xMLSNode.ReturnTagCode = 270;
+                            xMLSNode.NodeType = XMLSNodeType.XMLSString;
+                        }
+                        else
+                        {
+                            xMLSNode.NodeType = XMLSNodeType.XMLSObjVar;
+                            xMLSNode.ReturnTagCode = 410;
+                        }
+                        char* chrPtr2 = chrPtr1;
+                        while (chrPtr2 < chrPtrEnd)
+                        {
+                            if (*chrPtr2 != ';')
+                            {
+                                chrPtr2++;
+                            }
+                            else
+                            {
+                                if (chrPtr2 + 1 >= chrPtrEnd)
+                                {
+                                    if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                    {
+                                        xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                    }
+                                    else
+                                    {
+                                        xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                    }
+                                    this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
+                                    flag = true;
+                                    return flag;
+                                }
+                                else
+                                {
+                                    if (*(chrPtr2 + 1) != '\r' && *(chrPtr2 + 1) != '\n')
+                                    {
+                                        chrPtr2++;
+                                    }
+                                    else
+                                    {
+                                        if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                        {
+                                            xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                        }
+                                        else
+                                        {
+                                            xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                        }
+                                        this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
+                                        flag = true;
+                                        return flag;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
+                        if (parent.NodeType == XMLSNodeType.XMLSMethod)
+                        {
+                            if (!this.ParseRef(parent, false))
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            if (parent.Attribute == null)
+                            {
+                                parent.Attribute = new List<XMLSNode>();
+                            }
+                            XMLSNode xMLSNode1 = new XMLSNode(parent)
+                            {
+                                Position = this.Index
+                            };
+                            parent.Attribute.Add(xMLSNode1);
+                            if (!this.ParseRef(xMLSNode1, false))
+                            {
+                                return false;
+                            }
+                        }
+                        return true;
+                    }
+                }
+                flag = true;
+            }
+            return flag;
+        }
+    }
+}

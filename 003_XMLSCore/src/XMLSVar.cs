@@ -1,0 +1,10 @@
+using System;
+using WELVINIA;
+
+namespace XMLSCore {
+    public struct XMLSVar {
+        public int Type;
+        public object Value;
+
+    }
+}

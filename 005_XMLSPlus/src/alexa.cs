@@ -1,0 +1,115 @@
+using WELVINIA;
+using XMLSCore;
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using XMLSTag;
+using Convert = System.Convert;
+
+namespace XMLSPlus
+{
+    public class alexa : XMLSTag.XMLSIPlus
+    {
+
+        public String[] Parameters
+        {
+            get { return new string[] { "value" }; }
+        }
+
+        public string MethodName { get; set; }
+        public string Root { get; set; }
+        public int ReturnCode
+        {
+            get { return 280; }
+        }
+
+        public XMLSReturn Execute(XMLSShell shell, XMLSNode node)
+        {
+            string url;
+            if (!(node.TryGetAttribute(shell, 0, out url)))
+                return XMLSReturn.EmptyArgument;
+
+            if (url.StartsWith("http://"))
+                url = url.Substring(7);
+            else if (url.StartsWith("https://"))
+                url = url.Substring(8);
+
+            node.SetReturnValue(shell, getAlexa(url));
+            return XMLSReturn.Ok;
+        }
+
+        public static int getAlexa(string strUrl)
+        {    
+            try
+            {
+                strUrl = "http://data.alexa.com/data?cli=10&dat=snba&url=" + strUrl;
+
+                StreamReader sr;
+                Stream resStream;
+                string res = "";
+
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strUrl);
+                HttpWebResponse res1 = (HttpWebResponse)req.GetResponse();
+                if (res1.StatusDescription.ToString().ToUpper() == "OK")
+                {
+                    resStream = res1.GetResponseStream();
+                    sr = new StreamReader(resStream, Encoding.UTF8);
+                    res = sr.ReadToEnd();
+                }
+
+                string startTag = "<REACH RANK=\"";
+                int index1 = res.IndexOf(startTag);
+                string strrong2 = "";
+                if (index1 > -1)
+                {
+                    int index2 = res.IndexOf("/>", index1);
+                    if (index2 > 0)
+                    {
+                        strrong2 = res.Substring(index1 + startTag.Length, (index2 - index1) - startTag.Length - 1).Replace(",", "");
+                        try
+                        {
+                            return Convert.ToInt32(strrong2);
+                        }
+                        catch
+                        {
+                            return 0;
+                        }
+                    }
+                }
+            }
+            catch 
+            { 
+                
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// 获取两个特征字符串之间子字符串
+        /// </summary>
+        /// <param name="sstr">被截取的字符串</param>
+        /// <param name="s">开始判断字符串</param>
+        /// <param name="e">结束判断字符串</param>
+        /// <returns>返回获取的子字符串</returns>
+        public static string strForm2S(string sstr, string s, string e)
+        {
+            string str;
+            int num;
+            int num2;
+            str = "";
+            num = sstr.IndexOf(s, 0);
+            if (num >= 0)
+            {
+                num2 = sstr.IndexOf(e, num);
+                if (num2 >= 0)
+                {
+                    str = sstr.Substring(num + s.Length, num2 - num - s.Length);
+                }
+            }
+            return str;
+        }  
+       
+    }
+}

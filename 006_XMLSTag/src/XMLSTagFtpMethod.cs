@@ -1,0 +1,325 @@
+using System;
+using XMLSCore;
+using WELVINIA;
+using System.Collections;
+
+namespace XMLSTag
+{
+    class XMLSTagFtpMethod
+    {
+        public static XMLSReturn New(XMLSShell shell, XMLSNode node)
+        {
+            string server;                              // ftp server 地址
+            string user;                                // ftp server 帐户
+            string password;                            // ftp server 密碼
+            string root;                                // local 预设主目录
+            if (!node.TryGetAttribute(shell, 0, out server)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 1, out user)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 2, out password)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 3, out root)) { return XMLSReturn.Break; }
+
+            node.SetReturnValue(shell, new XMLSFtp(server, user, password, root));
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn Upload(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if(!(value is XMLSFtp)){ return shell.ThrowRef(node, XMLSError.RefError); }
+
+            XMLSFtp ftp = value as XMLSFtp;
+            string local;
+            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Break; }
+            local = shell.Environ.GetAbsoluteFilePath(local);       // 取得实际路径
+            try
+            {
+                ftp.Upload(local);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn Download(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string local;
+            string remote;
+            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Break; }
+            local = shell.Environ.GetAbsoluteFilePath(local);       // 取得实际路径
+            if (!node.TryGetAttribute(shell, 1, out remote)) { return XMLSReturn.Break; }
+            try
+            {
+                ftp.Download(local, remote);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 对应 ftp delete 指令
+        public static XMLSReturn Delete(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string remote;
+            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Break; }
+
+            try
+            {
+                ftp.Delete(remote);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 对应 ftp rmdir 指令
+        public static XMLSReturn RemoveDirectory(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string remote;
+            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Break; }
+
+            try
+            {
+                ftp.RemoveDirectory(remote);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 具有群组资料的档案资料列表
+        public static XMLSReturn GetFileDetails(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            try
+            {
+                node.SetReturnValue(shell, new ArrayList(ftp.GetFileDetails()));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+        
+        // 对应 ftp dir 指令
+        public static XMLSReturn GetFileList(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string directoryPath;
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                node.SetReturnValue(shell, new ArrayList(ftp.GetFileList(directoryPath)));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 对应 ftp dir 指令
+        public static XMLSReturn GetDirectoryList(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string directoryPath;
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                node.SetReturnValue(shell, new ArrayList(ftp.GetDirectoryList()));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 对应 ftp file 指令
+        public static XMLSReturn FileExist(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string filePath;
+            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                node.SetReturnValue(shell, Convert.ToInt32(ftp.FileExist(filePath)));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        // 对应 ftp size 指令
+        public static XMLSReturn GetFileSize(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string filePath;
+            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                node.SetReturnValue(shell, Convert.ToInt32(ftp.GetFileSize(filePath)));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn DirectoryExist(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string directoryPath;
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                node.SetReturnValue(shell, Convert.ToInt32(ftp.DirectoryExist(directoryPath)));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn CreateDirectory(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string directoryPath;
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+
+            try
+            {
+                ftp.CreateDirectory(directoryPath);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn Rename(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string oldFileName;
+            if (!node.TryGetAttribute(shell, 0, out oldFileName)) { return XMLSReturn.Break; }
+            string newFileName;
+            if (!node.TryGetAttribute(shell, 1, out newFileName)) { return XMLSReturn.Break; }
+
+            try
+            {
+                ftp.Rename(oldFileName, newFileName);
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+
+        public static XMLSReturn GotoDirectory(XMLSShell shell, XMLSNode node)
+        {
+            object value;
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
+            XMLSFtp ftp = value as XMLSFtp;
+
+            string dirName;
+            if (!node.TryGetAttribute(shell, 0, out dirName)) { return XMLSReturn.Break; }
+            int create = 0;
+            if (node.ContainsAttribute(1))
+            {
+                if (!node.TryGetAttribute(shell, 1, out create)) { return XMLSReturn.Break; }
+            }
+
+            try
+            {
+                ftp.GotoDirectory(dirName, Convert.ToBoolean(create));
+            }
+            catch (Exception ex)
+            {
+                return shell.ThrowError(node, XMLSError.URLError, ex.Message);
+            }
+
+            return XMLSReturn.Normal;
+        }
+    }
+}

@@ -1,0 +1,89 @@
+namespace XMLSTag
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Reflection;
+    using WELVINIA;
+    using XMLS.Element;
+    using XMLSCore;
+
+    public class XMLSTagPlus
+    {
+        private static List<XMLSIPlus> PlusMethod = new List<XMLSIPlus>(10);
+
+        public static void Load()
+        {
+            PlusMethod.Add(null);
+            try
+            {
+                DirectoryInfo directoryInfo = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "plus");
+                foreach (FileInfo plusFileInfo in directoryInfo.GetFiles("*.dll"))
+                {
+                    string name = Path.GetFileNameWithoutExtension(plusFileInfo.Name);
+                    Assembly asm = Assembly.LoadFrom(plusFileInfo.FullName);
+                    Type t = asm.GetType("XMLSPlus." + name, false, true);
+                    XMLSIPlus plus = (XMLSIPlus)Activator.CreateInstance(t);
+                    plus.MethodName = name;
+                    PlusMethod.Add(plus);
+                }
+            }
+            catch { }
+        }
+
+        public static XMLSReturn Parse(XMLSShell shell, XMLSNode node)
+        {
+            if (node.MethodCode != 0)
+            {
+                for (int i = node.MethodCode; i < PlusMethod.Count; i++)
+                {
+                    XMLSIPlus plus = PlusMethod[i];
+                    if (plus.Root == shell.Environ.ROOT)
+                    {
+                        return plus.Execute(shell, node);
+                    }
+                }
+                return PlusMethod[node.MethodCode].Execute(shell, node);
+            }
+
+            string pluginPath = new Uri(XMLSGlobal.Directory).LocalPath + shell.Environ.ROOT + "\\plus\\" + node.Name + ".dll";
+            if (node.Name != null && node.Name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(pluginPath))
+            {
+                Assembly asm = Assembly.LoadFrom(pluginPath);
+                Type t = asm.GetType("XMLSPlus." + node.Name, false, true);
+                XMLSIPlus plus = (XMLSIPlus)Activator.CreateInstance(t);
+                plus.MethodName = node.Name;
+                plus.Root = shell.Environ.ROOT;
+                PlusMethod.Add(plus);
+                return plus.Execute(shell, node);
+            }
+            else
+            {
+                shell.ThrowError(node, XMLSError.MethodNotFound, node.Name);
+                return XMLSReturn.Failure;
+            }
+        }
+
+        public static int[] GetMethodCode(string name)
+        {
+            for (int i = 1; i < PlusMethod.Count; i++)
+            {
+                if (PlusMethod[i].MethodName == name)
+                {
+                    int[] ret = new int[2];
+                    ret[0] = i;
+                    ret[1] = PlusMethod[i].ReturnCode;
+                    return ret;
+                }
+            }
+            return new int[2];
+        }
+
+        public static string[] GetParameters(int methodCode)
+        {
+            if (methodCode < PlusMethod.Count)
+                return PlusMethod[methodCode].Parameters;
+            return null;
+        }
+    }
+}
