@@ -8,9 +8,9 @@ namespace WELVINIA
 {
     /// <summary>
     /// Html提取
-    /// <pkey>WELVINIA.Data.WELVINIAHtmlExtract(Html提取)</pkey>
+    /// <pkey>WELVINIA.Data.XMLSHtmlExtract(Html提取)</pkey>
     /// </summary>
-    public partial class WELVINIAHtmlExtract
+    public partial class XMLSHtmlExtract
     {
         #region OuterHtml
         /// <summary>
@@ -21,7 +21,7 @@ namespace WELVINIA
         /// <returns></returns>
         public static string OuterHtml(string html, string path)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             int pos = 0;
             string outHtml = html;
@@ -44,7 +44,7 @@ namespace WELVINIA
         /// 
         public static string GetTag(string html, string path)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             string outHtml;
 
@@ -68,7 +68,7 @@ namespace WELVINIA
         public static ArrayList GetTagList(string html, string path)
         {
             ArrayList list = new ArrayList();
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             string outHtml;
 
@@ -89,7 +89,7 @@ namespace WELVINIA
         /// <returns></returns>
         public static string OuterHtmlEx(string html, string path, string find)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             int pos = 0;
             int findPos;
@@ -125,7 +125,7 @@ namespace WELVINIA
         /// <returns></returns>
         public static ArrayList OuterHtmlList(string html, string path)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             ArrayList list = new ArrayList();
 
@@ -155,7 +155,7 @@ namespace WELVINIA
         #region InnerHtml
         public static string InnerHtml(string html, string path)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             int pos = 0;
             string outHtml = html;
@@ -176,7 +176,7 @@ namespace WELVINIA
 
         public static string InnerHtmlEx(string html, string path, string find)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             int pos = 0;
             int findPos;
@@ -206,7 +206,7 @@ namespace WELVINIA
 
         public static ArrayList InnerHtmlList(string html, string path)
         {
-            WELVINIAHtmlTagPath[] tagPathArray = GetTagPath(path);
+            XMLSHtmlTagPath[] tagPathArray = GetTagPath(path);
 
             ArrayList list = new ArrayList();
 
@@ -240,27 +240,27 @@ namespace WELVINIA
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static WELVINIAHtmlTagPath[] GetTagPath(string value)
+        public static XMLSHtmlTagPath[] GetTagPath(string value)
         {
             string valueSetter = value;
 
             string[] tags = valueSetter.Split('/');
 
-            WELVINIAHtmlTagPath[] path = new WELVINIAHtmlTagPath[tags.Length];
+            XMLSHtmlTagPath[] path = new XMLSHtmlTagPath[tags.Length];
 
             for (int i = 0; i < tags.Length; i++)
             {
                 string tag = tags[i];
                 string[] left = tag.Split('.');
 
-                WELVINIAHtmlTagPath nextPath = new WELVINIAHtmlTagPath();
+                XMLSHtmlTagPath nextPath = new XMLSHtmlTagPath();
                 nextPath.TagName = left[0];
 
                 if (left.Length > 1)
                 {
                     string[] value2 = left[1].Split('=');
 
-                    WELVINIAHtmlTagAttribute attrib = new WELVINIAHtmlTagAttribute();
+                    XMLSHtmlTagAttribute attrib = new XMLSHtmlTagAttribute();
 
                     attrib.Name = value2[0];
                     attrib.Value = value2[1];
@@ -294,7 +294,7 @@ namespace WELVINIA
                 return html;
             }
 
-            WELVINIAHtmlTagPath path = GetTagPath(tagPath)[0];
+            XMLSHtmlTagPath path = GetTagPath(tagPath)[0];
 
             int attrPos = 0;
 

@@ -6,25 +6,25 @@ namespace WELVINIA
 {
     /// <summary>
     /// 输入验证类
-    /// <pkey>WELVINIA.Data.WELVINIAVerify(输入验证类)</pkey>
+    /// <pkey>WELVINIA.Data.XMLSVerify(输入验证类)</pkey>
     /// </summary>
-    public class WELVINIAVerify
+    public class XMLSVerify
     {
         #region 变量
         /// <summary>
         /// 数据库类型
         /// </summary>
-        public WELVINIADbType DbType;
+        public XMLSDbType DbType;
 
         /// <summary>
         /// 验证表
         /// </summary>
-        private Dictionary<string, WELVINIAVerifyField> _VerifyMap = new Dictionary<string, WELVINIAVerifyField>();
+        private Dictionary<string, XMLSVerifyField> _VerifyMap = new Dictionary<string, XMLSVerifyField>();
 
         /// <summary>
         /// 错误类型
         /// </summary>
-        public WELVINIAError Error = WELVINIAError.None;
+        public XMLSError Error = XMLSError.None;
 
         /// <summary>
         /// 错误说明
@@ -36,7 +36,7 @@ namespace WELVINIA
         /// <summary>
         /// 构造函数
         /// </summary>
-        public WELVINIAVerify()
+        public XMLSVerify()
         {
         }
 
@@ -44,7 +44,7 @@ namespace WELVINIA
         /// 构造函数
         /// </summary>
         /// <param name="dbType"></param>
-        public WELVINIAVerify(WELVINIADbType dbType)
+        public XMLSVerify(XMLSDbType dbType)
         {
             DbType = dbType;
         }
@@ -60,9 +60,9 @@ namespace WELVINIA
         /// <param name="empty"></param>
         /// <param name="match"></param>
         /// <param name="text"></param>
-        public void AddField(string name, WELVINIADataType dataType, int length, string empty, string match, string text)
+        public void AddField(string name, XMLSDataType dataType, int length, string empty, string match, string text)
         {
-            WELVINIAVerifyField field = new WELVINIAVerifyField();
+            XMLSVerifyField field = new XMLSVerifyField();
 
             field.Type = dataType;
             field.Length = length;
@@ -81,9 +81,9 @@ namespace WELVINIA
         /// <param name="length"></param>
         /// <param name="empty"></param>
         /// <param name="match"></param>
-        public void AddField(string name, WELVINIADataType dataType, int length, string empty, string match)
+        public void AddField(string name, XMLSDataType dataType, int length, string empty, string match)
         {
-            WELVINIAVerifyField field = new WELVINIAVerifyField();
+            XMLSVerifyField field = new XMLSVerifyField();
 
             field.Type = dataType;
             field.Length = length;
@@ -99,9 +99,9 @@ namespace WELVINIA
         /// </summary>
         /// <param name="name"></param>
         /// <param name="dataType"></param>
-        public void AddField(string name, WELVINIADataType dataType)
+        public void AddField(string name, XMLSDataType dataType)
         {
-            WELVINIAVerifyField field = new WELVINIAVerifyField();
+            XMLSVerifyField field = new XMLSVerifyField();
 
             field.Type = dataType;
             field.Text = name;
@@ -115,9 +115,9 @@ namespace WELVINIA
         /// <param name="name"></param>
         /// <param name="dataType"></param>
         /// <param name="length"></param>
-        public void AddField(string name, WELVINIADataType dataType, int length)
+        public void AddField(string name, XMLSDataType dataType, int length)
         {
-            WELVINIAVerifyField field = new WELVINIAVerifyField();
+            XMLSVerifyField field = new XMLSVerifyField();
 
             field.Type = dataType;
             field.Length = length;
@@ -133,9 +133,9 @@ namespace WELVINIA
         /// <param name="dataType"></param>
         /// <param name="length"></param>
         /// <param name="empty"></param>
-        public void AddField(string name, WELVINIADataType dataType, int length, string empty)
+        public void AddField(string name, XMLSDataType dataType, int length, string empty)
         {
-            WELVINIAVerifyField field = new WELVINIAVerifyField();
+            XMLSVerifyField field = new XMLSVerifyField();
 
             field.Type = dataType;
             field.Length = length;
@@ -158,18 +158,18 @@ namespace WELVINIA
 
             string key;
 
-            WELVINIAVerifyField field;
+            XMLSVerifyField field;
             string[] testType;
             string[] testValue;
 
             for (int i=0;i<rules.Length;i++)
             {
-                field = new WELVINIAVerifyField();
+                field = new XMLSVerifyField();
 
                 testType = rules[i].Split('&');
                 if (testType.Length < 1)
                 {
-                    this.Error = WELVINIAError.Match;
+                    this.Error = XMLSError.Match;
                     this.Message = rules[i];
 
                     return false;
@@ -196,7 +196,7 @@ namespace WELVINIA
 
                     if (testValue.Length < 1)
                     {
-                        this.Error = WELVINIAError.Match;
+                        this.Error = XMLSError.Match;
                         this.Message = testType[j];
 
                         return false;
@@ -219,7 +219,7 @@ namespace WELVINIA
                             }
                             catch
                             {
-                                this.Error = WELVINIAError.Type;
+                                this.Error = XMLSError.Type;
                                 this.Message = testType[j];
 
                                 return false;
@@ -250,20 +250,20 @@ namespace WELVINIA
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public WELVINIADataType GetDataType(string value)
+        public XMLSDataType GetDataType(string value)
         {
             switch (value)
             {
                 case "$number":
-                    return WELVINIADataType.Number;
+                    return XMLSDataType.Number;
                 case "$string":
-                    return WELVINIADataType.String;
+                    return XMLSDataType.String;
                 case "$datetime":
-                    return WELVINIADataType.Datetime;
+                    return XMLSDataType.Datetime;
                 case "$var":
-                    return WELVINIADataType.Object;
+                    return XMLSDataType.Object;
                 default:
-                    return WELVINIADataType.String;
+                    return XMLSDataType.String;
             }
         }
         #endregion
@@ -274,9 +274,9 @@ namespace WELVINIA
         /// </summary>
         /// <param name="key"></param>
         /// <returns></returns>
-        public WELVINIAVerifyField GetVerifyField(string key)
+        public XMLSVerifyField GetVerifyField(string key)
         {
-            WELVINIAVerifyField value;
+            XMLSVerifyField value;
             if (_VerifyMap.TryGetValue(key, out value))
             {
                 return value;
@@ -289,7 +289,7 @@ namespace WELVINIA
         /// </summary>
         /// <param name="key"></param>
         /// <param name="fld"></param>
-        public void SetVerifyField(string key, WELVINIAVerifyField fld)
+        public void SetVerifyField(string key, XMLSVerifyField fld)
         {
             _VerifyMap[key] = fld;
         }
@@ -310,7 +310,7 @@ namespace WELVINIA
         /// <returns></returns>
         public bool Test(string key, ref string value)
         {
-            WELVINIAVerifyField field;
+            XMLSVerifyField field;
             if (_VerifyMap.TryGetValue(key, out field))
             {
                 if (string.IsNullOrEmpty(value))
@@ -319,7 +319,7 @@ namespace WELVINIA
                     {
                         case "$false":
 
-                            this.Error = WELVINIAError.Empty;
+                            this.Error = XMLSError.Empty;
                             this.Message = field.Text + "(" + value + ")";
                             return false;
 
@@ -342,33 +342,33 @@ namespace WELVINIA
 
                 switch (field.Type)
                 {
-                    case WELVINIADataType.Number:
+                    case XMLSDataType.Number:
 
                         if (IsNumeric(value) == false)
                         {
-                            this.Error = WELVINIAError.Number;
+                            this.Error = XMLSError.Number;
                             this.Message = field.Text + "(" + value + ")";
                             return false;
                         }
                         break;
 
-                    case WELVINIADataType.Datetime:
+                    case XMLSDataType.Datetime:
 
                         if (IsDateTime(value) == false)
                         {
-                            this.Error = WELVINIAError.Datetime;
+                            this.Error = XMLSError.Datetime;
                             this.Message = field.Text + "(" + value + ")";
                             return false;
                         }
                         break;
 
-                    case WELVINIADataType.String:
+                    case XMLSDataType.String:
 
                         if (field.Length > 0)
                         {
                             if (value.Length > field.Length)
                             {
-                                this.Error = WELVINIAError.Length;
+                                this.Error = XMLSError.Length;
                                 this.Message = field.Text + "(" + value + ")";
                                 return false;
                             }
@@ -380,6 +380,8 @@ namespace WELVINIA
                 {
                     if (Regex.IsMatch(value, field.Match) == false)
                     {
+                        this.Error = XMLSError.Match;
+                        this.Message = field.Text + "(" + value + ")";
                         return false;
                     }
                 }
@@ -387,7 +389,7 @@ namespace WELVINIA
                 return true;
             }
 
-            this.Error = WELVINIAError.Exist;
+            this.Error = XMLSError.Exist;
             this.Message = key + "(" + value + ")";
 
             return false;
@@ -408,34 +410,34 @@ namespace WELVINIA
         /// <returns></returns>
         public string GetDbValue(string key, string value)
         {
-            WELVINIAVerifyField field;
+            XMLSVerifyField field;
             if (_VerifyMap.TryGetValue(key, out field))
             {
                 switch (field.Type)
                 {
-                    case WELVINIADataType.String:
+                    case XMLSDataType.String:
                         if (value == null)
                         {
                             return "''";
                         }
                         return "'" + value.Replace("'", "''") + "'";
 
-                    case WELVINIADataType.Number:
+                    case XMLSDataType.Number:
                         if (value != null && IsNumeric(value) == false)
                         {
                             return "NULL";
                         }
                         return value;
 
-                    case WELVINIADataType.Datetime:
+                    case XMLSDataType.Datetime:
                         string dateValue = value == null ? null : value.Replace("'", "''").Replace("#", "");
-                        if (DbType == WELVINIADbType.OleDb)
+                        if (DbType == XMLSDbType.OleDb)
                         {
                             return "#" + dateValue + "#";
                         }
                         return "'" + dateValue + "'";
 
-                    case WELVINIADataType.Object:
+                    case XMLSDataType.Object:
                         return value;
                 }
             }
@@ -456,7 +458,7 @@ namespace WELVINIA
         /// <returns></returns>
         public string GetErrorMessage()
         {
-            return WELVINIAXmlMap.GetKeyValue(WELVINIAHelper.GetAbsoluteFilePath("data/resource.map.config"), Error.ToString().ToLower()) + Message;
+            return XMLSXmlMap.GetKeyValue(XMLSHelper.GetAbsoluteFilePath("resource.xml"), Error.ToString().ToLower()) + Message;
         }
         #endregion
 
@@ -502,7 +504,7 @@ namespace WELVINIA
         /// <returns></returns>
         public bool IsError()
         {
-            if (WELVINIAError.None != Error)
+            if (XMLSError.None != Error)
             {
                 return true;
             }

@@ -15,7 +15,7 @@ namespace WELVINIA
         public static int MaxBrowser = 0;
         public static bool Debug = true;
         public static bool Error = true;
-        public delegate Object XMLSAppCommand(int code, Object[] avgs);
+        public delegate object XMLSAppCommand(int code, params object[] avgs);
         public static XMLSAppCommand AppCommand = null;
         public static void Load(string path)
         {
