@@ -31,3 +31,6 @@ using System.Runtime.InteropServices;
 //
 [assembly: AssemblyVersion("1.2.4268.25501")]
 [assembly: AssemblyFileVersion("1.2.4268.25501")]
+
+// The tests reach Program and DataManage.
+[assembly: InternalsVisibleTo("Welneza.Tests")]

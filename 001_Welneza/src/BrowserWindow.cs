@@ -13,7 +13,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using System.Xml.Serialization;
-using XMLS.Common;
 using XMLSControls;
 using XMLSTag;
 using System.Drawing.Drawing2D;

@@ -160,7 +160,7 @@ namespace Welneza
         // 添加收藏
         public void addFavi()
         {
-            OrganizeFavorites org = new OrganizeFavorites(this.Text,Address);
+            OrganizeFavorites org = new OrganizeFavorites(Address,this.Text);
             org.ShowDialog();
             Program.MainForm.ReloadFavi();
         }
@@ -458,7 +458,7 @@ namespace Welneza
             DialogResult result = OpenFD.ShowDialog();
             if (result == DialogResult.OK)
             {
-                return Microsoft.JScript.GlobalObject.Array.ConstructArray(OpenFD.FileNames);
+                return OpenFD.FileNames;
                 
             }
             else
@@ -527,10 +527,10 @@ namespace Welneza
                             code[i] = XMLSHtmlExtract.GetAttribute(code[i].ToString(), tags[1]);
                         }
                     }
-                    return Microsoft.JScript.GlobalObject.Array.ConstructArray((string[])code.ToArray(typeof(string)));
+                    return (string[])code.ToArray(typeof(string));
                 }
                 else {
-                    return Microsoft.JScript.GlobalObject.Array.ConstructArray(new string[] { html });
+                    return new string[] { html };
                 }
             }
             return null;

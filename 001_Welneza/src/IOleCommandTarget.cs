@@ -1,6 +1,6 @@
 /*
  * Declares the COM IOleCommandTarget interface by its interface ID, together with the OLECMD
- * record it uses. Through these, code can ask a browser's document whether commands are available
+ * and OLECMDTEXT records it uses. Through these, code can ask a browser's document whether commands are available
  * and then execute them.
  */
 using System;
@@ -13,6 +13,16 @@ namespace Welneza
     {
         public uint cmdID;
         public uint cmdf;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct OLECMDTEXT
+    {
+        public uint cmdtextf;
+        public uint cwActual;
+        public uint cwBuf;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 100)]
+        public string rgwz;
     }
 
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("B722BCCB-4E68-101B-A2BC-00AA00404770")]

@@ -134,7 +134,7 @@ namespace XMLSCore
                                     {
                                         Value = new XMLSFormatValue();
                                         Value.Value = XMLSFormat.DecodeTagChar(text.Substring(Convert.ToInt32(p - pText), Convert.ToInt32(pEndMax - p)));
-                                        Value.Type = XMLSFormatType.Xml;
+                                        Value.Type = XMLSFormatType.Variable;
                                         _ParseValues.Add(Value);
 
                                         lastTextCaret = Convert.ToInt32(pEndMax - pText) + 1;
@@ -396,7 +396,7 @@ namespace XMLSCore
 
                         continue;
 
-                    case XMLSFormatType.Xml:
+                    case XMLSFormatType.Variable:
 
                         // Reference
                         if (Value.Instance == null)
@@ -480,8 +480,8 @@ namespace XMLSCore
                                 return shell.ThrowError(node, XMLSError.Xml, ex.Message);
                             }
 
-                            funcNode.TagCode = (int)XMLSTag.SHELL;
-                            funcNode.MethodCode = (int)XMLSShell.XMLSMethod.PARAM;
+                            funcNode.TagCode = XMLSKeyword.KEY_XML;
+                            funcNode.MethodCode = 0;
 
                             Value.Instance = funcNode;
                         }
@@ -567,7 +567,7 @@ namespace XMLSCore
 
                         continue;
 
-                    case XMLSFormatType.Xml:
+                    case XMLSFormatType.Variable:
 
                         // Reference
                         if (Value.Instance == null)
@@ -651,8 +651,8 @@ namespace XMLSCore
                                 return shell.ThrowError(node, XMLSError.Xml, ex.Message);
                             }
 
-                            funcNode.TagCode = (int)XMLSTag.SHELL;
-                            funcNode.MethodCode = (int)XMLSShell.XMLSMethod.PARAM;
+                            funcNode.TagCode = XMLSKeyword.KEY_XML;
+                            funcNode.MethodCode = 0;
 
                             Value.Instance = funcNode;
                         }
@@ -774,7 +774,7 @@ namespace XMLSCore
 
                         continue;
 
-                    case XMLSFormatType.Xml:
+                    case XMLSFormatType.Variable:
 
                         // Reference
                         if (Value.Instance == null)
@@ -856,8 +856,8 @@ namespace XMLSCore
                                 return shell.ThrowError(node, XMLSError.Xml, ex.Message);
                             }
 
-                            funcNode.TagCode = (int)XMLSTag.SHELL;
-                            funcNode.MethodCode = (int)XMLSShell.XMLSMethod.PARAM;
+                            funcNode.TagCode = XMLSKeyword.KEY_XML;
+                            funcNode.MethodCode = 0;
 
                             Value.Instance = funcNode;
                         }
@@ -988,7 +988,7 @@ namespace XMLSCore
 
                                 break;
 
-                            case XMLSFormatType.Xml:
+                            case XMLSFormatType.Variable:
 
                                 // Reference
                                 {
@@ -1114,7 +1114,7 @@ namespace XMLSCore
                         buffer.Append("{%" + XMLSFormat.EncodeTagChar(Value.Value) + "}");
                         continue;
 
-                    case XMLSFormatType.Xml:
+                    case XMLSFormatType.Variable:
                         buffer.Append("{@" + XMLSFormat.EncodeTagChar(Value.Value) + "}");
                         continue;
 

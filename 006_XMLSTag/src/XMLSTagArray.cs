@@ -125,7 +125,7 @@ namespace XMLSTag
                     return new int[] { 16, -1 };
 
                 case "indexOf":
-                    return new int[] { 17, -1 };
+                    return new int[] { 17, 280 };
 
                 default:
                     return null;
@@ -196,11 +196,11 @@ namespace XMLSTag
 
                 case 14:
 
-                    return null;
+                    return new string[] { "id" };
 
                 case 15:
 
-                    return null;
+                    return new string[] { "id" };
 
                 case 16:
 

@@ -40,7 +40,7 @@ namespace XMLSTag
 		{
 			string path;
 			if (!node.TryGetAttribute(shell, 0, out path))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 
 			path = shell.Environ.GetCurrentWebPath(path);
 
@@ -50,7 +50,7 @@ namespace XMLSTag
 			if (node.ContainsAttribute(1))
 			{
 				if (!node.TryGetAttribute(shell, 1, out modeText))
-					return WELVINIA.XMLSReturn.Break;
+					return WELVINIA.XMLSReturn.Error;
 
 				switch (modeText)
 				{
@@ -80,7 +80,7 @@ namespace XMLSTag
 		{
 			int time;
 			if (!node.TryGetAttribute(shell, 0, out time))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 			System.Threading.Thread.CurrentThread.Join(time);
 			return WELVINIA.XMLSReturn.Normal;
 		}
@@ -88,7 +88,7 @@ namespace XMLSTag
 		{
 			int time;
 			if (!node.TryGetAttribute(shell, 0, out time))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 			System.Threading.Thread.Sleep(time);
 			return WELVINIA.XMLSReturn.Normal;
 		}
@@ -96,11 +96,11 @@ namespace XMLSTag
 		{
 			string path;
 			if (!node.TryGetAttribute(shell, 0, out path))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 
 			string method = "main";
 			if (node.ContainsAttribute(1) && !node.TryGetAttribute(shell, 1, out method))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 
 			path = shell.Environ.GetCurrentWebPath(path);
 
@@ -125,9 +125,9 @@ namespace XMLSTag
 				if (target.Parameters != null)
 				{
 					for (int i = 0; i < target.Parameters.Length; i++)
-						if (node.TryGetAttribute(shell, i + 2, ref param))
+						if (node.TryGetAttribute(shell, i + 2, out param))
 							child.SetVar(target.Parameters[i], param);
-						else return WELVINIA.XMLSReturn.Break;
+						else return WELVINIA.XMLSReturn.Error;
 				}
 
 				WELVINIA.XMLSReturn result = child.Parse(target.Node);
@@ -146,12 +146,12 @@ namespace XMLSTag
 			XMLSVar var = new XMLSVar();
 			string id;
 			if (!node.TryGetAttribute(shell, 0, out id))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 			string value;
 			if (!node.TryGetAttribute(shell, 1, out value))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 
-			if (shell.TryGetVar(node.Ref, ref var))
+			if (shell.TryGetVar(node.Ref, out var))
 			{
 				XMLSShell sub = var.Value as XMLSShell;
 				if (sub == null)
@@ -164,7 +164,7 @@ namespace XMLSTag
 		public static WELVINIA.XMLSReturn Clear(XMLSCore.XMLSShell shell, XMLSCore.XMLSNode node)
 		{
 			XMLSVar var = new XMLSVar();
-			if (shell.TryGetVar(node.Ref, ref var))
+			if (shell.TryGetVar(node.Ref, out var))
 			{
 				XMLSShell sub = var.Value as XMLSShell;
 				if (sub == null)
@@ -178,7 +178,7 @@ namespace XMLSTag
 		public static WELVINIA.XMLSReturn Transfer(XMLSCore.XMLSShell shell, XMLSCore.XMLSNode node)
 		{
 			XMLSVar var = new XMLSVar();
-			if (shell.TryGetVar(node.Ref, ref var))
+			if (shell.TryGetVar(node.Ref, out var))
 			{
 				XMLSShell sub = var.Value as XMLSShell;
 				if (sub == null)
@@ -190,7 +190,7 @@ namespace XMLSTag
 				if (func.Parameters != null)
 				{
 					for (int i = 0; i < func.Parameters.Length; i++)
-						if (node.TryGetAttribute(shell, i, ref param))
+						if (node.TryGetAttribute(shell, i, out param))
 							sub.SetVar(func.Parameters[i], param);
 				}
 				WELVINIA.XMLSReturn result = sub.Parse(func.Node);
@@ -209,7 +209,7 @@ namespace XMLSTag
 		{
 			string method;
 			if (!node.TryGetAttribute(shell, 0, out method))
-				return WELVINIA.XMLSReturn.Break;
+				return WELVINIA.XMLSReturn.Error;
 			XMLSShell target;
 			XMLSFunction func;
 			if (!shell.Environ.Method.TryGetValue(method, out func))
@@ -221,9 +221,9 @@ namespace XMLSTag
 			if (func.Parameters != null)
 			{
 				for (int i = 0; i < func.Parameters.Length; i++)
-					if (node.TryGetAttribute(shell, i + 1, ref param))
+					if (node.TryGetAttribute(shell, i + 1, out param))
 						target.SetVar(func.Parameters[i], param);
-					else return WELVINIA.XMLSReturn.Break;
+					else return WELVINIA.XMLSReturn.Error;
 			}
 			WELVINIA.XMLSReturn result = target.Parse(func.Node);
 			if (result == WELVINIA.XMLSReturn.Return)
@@ -254,7 +254,7 @@ namespace XMLSTag
 			switch (methodCode)
 			{
 				case CodeNew: return new string[] { "path", "mode" };
-				case CodeExecute: return new string[] { "path", "?" };
+				case CodeExecute: return new string[] { "path", "method", "?" };
 				case CodeSetQuery: return new string[] { "id", "value" };
 				case CodeWait: return new string[] { "time" };
 				case CodeClear: return null;

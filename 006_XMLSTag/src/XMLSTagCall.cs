@@ -30,7 +30,7 @@ namespace XMLSTag
             {
                 for (int i = 0; i < fun.Parameters.Length; ++i)
                 {
-                    if (node.TryGetAttribute(shell, i, ref var))
+                    if (node.TryGetAttribute(shell, i, out var))
                     {
                         call.SetVar(fun.Parameters[i], var);
                     }

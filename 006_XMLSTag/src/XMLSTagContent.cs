@@ -72,7 +72,7 @@ namespace XMLSTag {
 				case 3:
 					return new string[1] { "value" };
 				case 4:
-					return new string[2] { "path", "value" };
+					return new string[3] { "path", "value", "mode" };
 				case 5:
 					return new string[1] { "path" };
 				case 6:

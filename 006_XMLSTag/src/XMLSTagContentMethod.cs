@@ -26,7 +26,7 @@ namespace XMLSTag
 			if (!node.TryGetAttribute(shell, 0, out varName))
 				return XMLSReturn.Error;
 			XMLSVar var = new XMLSVar();
-			if (!shell.Environ.TryGetContentVar(varName, ref var))
+			if (!shell.Environ.TryGetContentVar(varName, out var))
 				return shell.ThrowError(node, XMLSError.UndefinedVar, 0);
 			node.SetReturnValue(shell, var);
 			return XMLSReturn.Success;
@@ -47,7 +47,7 @@ namespace XMLSTag
 			if (!node.TryGetAttribute(shell, 0, out varName))
 				return XMLSReturn.Error;
 			XMLSVar var = new XMLSVar();
-			if (!node.TryGetAttribute(shell, 1, ref var))
+			if (!node.TryGetAttribute(shell, 1, out var))
 				return XMLSReturn.Error;
 			shell.Environ.SetContentVar(varName, var);
 			return XMLSReturn.Success;

@@ -96,13 +96,13 @@ namespace XMLSTag
 				case "sendMail":
 					return new int[] {9, 280};
 				case "reduceImage":
-					return new int[] {10, -1};
+					return new int[] {10, 280};
 				case "thumbnail":
 					return new int[] {11, -1};
 				case "dataList":
 					return new int[] {12, 270};
 				case "convertImage":
-					return new int[] {13, 270};
+					return new int[] {13, 280};
 				case "stripHtml":
 					return new int[] {14, 270};
 				case "waterImage":

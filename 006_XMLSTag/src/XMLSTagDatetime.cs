@@ -101,19 +101,20 @@ namespace XMLSTag
 				case "span":
 					return new int[] {13, 290};
 				case "addYears":
-					return new int[] {14, -1};
+					return new int[] {14, 290};
 				case "addMonth":
-					return new int[] {15, -1};
+				case "addMonths":
+					return new int[] {15, 290};
 				case "addDays":
-					return new int[] {16, -1};
+					return new int[] {16, 290};
 				case "addHours":
-					return new int[] {17, -1};
+					return new int[] {17, 290};
 				case "addMinutes":
-					return new int[] {18, -1};
+					return new int[] {18, 290};
 				case "addSeconds":
-					return new int[] {19, -1};
+					return new int[] {19, 290};
 				case "addMilliseconds":
-					return new int[] {20, -1};
+					return new int[] {20, 290};
 				case "toString":
 					return new int[] {21, 270};
 				case "convertToString":

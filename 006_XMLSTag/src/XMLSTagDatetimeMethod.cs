@@ -293,11 +293,11 @@ namespace XMLSTag {
 			object z;
 			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
 			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).DayOfWeek);
+				node.SetReturnValue(shell, (int)((DateTime)z).DayOfWeek);
 			else {
 				try {
 					var dt = Convert.ToDateTime(z);
-					node.SetReturnValue(shell, dt.DayOfWeek);
+					node.SetReturnValue(shell, (int)dt.DayOfWeek);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
 				}

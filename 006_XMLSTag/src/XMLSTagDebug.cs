@@ -148,7 +148,7 @@ namespace XMLSTag
                 case 4: return null;
                 case 5: return null;
                 case 6: return null;
-                case 7: return null;
+                case 7: return new string[] { "level", "message" };
             }
             return null;
         }

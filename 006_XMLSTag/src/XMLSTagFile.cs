@@ -93,7 +93,7 @@ namespace XMLSTag
 				case "moveFile":
 					return new int[] {2, -1};
 				case "existsFile":
-					return new int[] {3, -1};
+					return new int[] {3, 280};
 				case "copyFile":
 					return new int[] {4, -1};
 				case "deleteDirectory":
@@ -101,19 +101,19 @@ namespace XMLSTag
 				case "createDirectory":
 					return new int[] {6, -1};
 				case "existsDirectory":
-					return new int[] {7, -1};
+					return new int[] {7, 280};
 				case "copyDirectory":
 					return new int[] {8, -1};
 				case "getExtension":
-					return new int[] {9, -1};
+					return new int[] {9, 270};
 				case "getFileName":
-					return new int[] {10, -1};
+					return new int[] {10, 270};
 				case "getFileTitle":
-					return new int[] {11, -1};
+					return new int[] {11, 270};
 				case "getFileLength":
 					return new int[] {12, 280};
 				case "getDirectoryName":
-					return new int[] {13, -1};
+					return new int[] {13, 270};
 				case "getLastWriteTime":
 					return new int[] {14, 290};
 				case "getFiles":
@@ -234,7 +234,8 @@ namespace XMLSTag
 					// getFiles
 					return new string[]
 					{
-						"path"
+						"path",
+						"search"
 					};
 				case 16:
 					// getDirectories

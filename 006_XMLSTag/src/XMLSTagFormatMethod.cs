@@ -39,7 +39,7 @@ namespace XMLSTag {
 			if( !(var is XMLSTextFormat) ) return shell.ThrowRef(node, XMLSError.FoundTypeRef);
 			int value;
 			if( !node.TryGetAttribute(shell, 0, out value) ) return XMLSReturn.Error;
-			if( !((XMLSTextFormat)var).SetIndex(value) ) return shell.ThrowError(node, XMLSError.OutOfIndex, value);
+			if( !((XMLSTextFormat)var).SetIndex(value) ) return shell.ThrowError(node, XMLSError.OutOfIndex, Convert.ToString(value));
 			return XMLSReturn.Ready;
 		}
 		public static XMLSReturn ToString(XMLSShell shell, XMLSNode node) {

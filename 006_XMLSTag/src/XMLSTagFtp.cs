@@ -86,7 +86,7 @@ namespace XMLSTag
 			{
 				
 				case 0:
-					return new string[]{"serverIP","remotePath","userID","password"};
+					return new string[]{"serverIP","userID","password","remotePath"};
 				case 1:
 					return new string[]{"filePath","fileName"};
 				case 2:

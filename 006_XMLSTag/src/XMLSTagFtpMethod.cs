@@ -13,10 +13,10 @@ namespace XMLSTag
             string user;                                // ftp server 帐户
             string password;                            // ftp server 密碼
             string root;                                // local 预设主目录
-            if (!node.TryGetAttribute(shell, 0, out server)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out user)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 2, out password)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 3, out root)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out server)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out user)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 2, out password)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 3, out root)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, new XMLSFtp(server, user, password, root));
 
@@ -26,12 +26,12 @@ namespace XMLSTag
         public static XMLSReturn Upload(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if(!(value is XMLSFtp)){ return shell.ThrowRef(node, XMLSError.RefError); }
 
             XMLSFtp ftp = value as XMLSFtp;
             string local;
-            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Error; }
             local = shell.Environ.GetAbsoluteFilePath(local);       // 取得实际路径
             try
             {
@@ -48,15 +48,15 @@ namespace XMLSTag
         public static XMLSReturn Download(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string local;
             string remote;
-            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out local)) { return XMLSReturn.Error; }
             local = shell.Environ.GetAbsoluteFilePath(local);       // 取得实际路径
-            if (!node.TryGetAttribute(shell, 1, out remote)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 1, out remote)) { return XMLSReturn.Error; }
             try
             {
                 ftp.Download(local, remote);
@@ -73,12 +73,12 @@ namespace XMLSTag
         public static XMLSReturn Delete(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string remote;
-            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Error; }
 
             try
             {
@@ -96,12 +96,12 @@ namespace XMLSTag
         public static XMLSReturn RemoveDirectory(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string remote;
-            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out remote)) { return XMLSReturn.Error; }
 
             try
             {
@@ -119,7 +119,7 @@ namespace XMLSTag
         public static XMLSReturn GetFileDetails(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
@@ -139,12 +139,12 @@ namespace XMLSTag
         public static XMLSReturn GetFileList(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string directoryPath;
-            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Error; }
 
             try
             {
@@ -162,12 +162,9 @@ namespace XMLSTag
         public static XMLSReturn GetDirectoryList(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
-
-            string directoryPath;
-            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
 
             try
             {
@@ -185,12 +182,12 @@ namespace XMLSTag
         public static XMLSReturn FileExist(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string filePath;
-            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Error; }
 
             try
             {
@@ -208,12 +205,12 @@ namespace XMLSTag
         public static XMLSReturn GetFileSize(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string filePath;
-            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out filePath)) { return XMLSReturn.Error; }
 
             try
             {
@@ -230,12 +227,12 @@ namespace XMLSTag
         public static XMLSReturn DirectoryExist(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string directoryPath;
-            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Error; }
 
             try
             {
@@ -252,12 +249,12 @@ namespace XMLSTag
         public static XMLSReturn CreateDirectory(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string directoryPath;
-            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Error; }
 
             try
             {
@@ -274,14 +271,14 @@ namespace XMLSTag
         public static XMLSReturn Rename(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string oldFileName;
-            if (!node.TryGetAttribute(shell, 0, out oldFileName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out oldFileName)) { return XMLSReturn.Error; }
             string newFileName;
-            if (!node.TryGetAttribute(shell, 1, out newFileName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 1, out newFileName)) { return XMLSReturn.Error; }
 
             try
             {
@@ -298,16 +295,16 @@ namespace XMLSTag
         public static XMLSReturn GotoDirectory(XMLSShell shell, XMLSNode node)
         {
             object value;
-            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Break; }
+            if (!node.TryGetRef(shell, out value)) { return XMLSReturn.Error; }
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
             string dirName;
-            if (!node.TryGetAttribute(shell, 0, out dirName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out dirName)) { return XMLSReturn.Error; }
             int create = 0;
             if (node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out create)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 1, out create)) { return XMLSReturn.Error; }
             }
 
             try

@@ -81,7 +81,7 @@ namespace XMLSTag
                 case 7: return new string[] { "html", "skip" };
                 case 8: return new string[] { "html", "path" };
                 case 9: return new string[] { "html", "path" };
-                case 10: return new string[] { "html", "strip" };
+                case 10: return new string[] { "html", "strip", "recursive" };
                 case 11: return new string[] { "html", "path", "find" };
                 case 12: return new string[] { "html", "path", "find" };
                 case 13: return new string[] { "html", "path", "attribute" };

@@ -11,8 +11,8 @@ namespace XMLSTag
         public static XMLSReturn OutHtml(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.OuterHtml(html, tag));
 
@@ -21,12 +21,12 @@ namespace XMLSTag
         public static XMLSReturn OutHtmlEx(XMLSShell shell, XMLSNode node)
         {
             string html, tag, id;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             id = null;
             if (node.ContainsAttribute(2))
             {
-                if (!node.TryGetAttribute(shell, 2, out id)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 2, out id)) { return XMLSReturn.Error; }
             }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.OuterHtmlEx(html, tag, id));
@@ -36,9 +36,9 @@ namespace XMLSTag
         public static XMLSReturn GetTagAttribute(XMLSShell shell, XMLSNode node)
         {
             string html, tag, attName;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Error; }
 
             ArrayList list = XMLSHtmlExtract.GetTagAttribute(html, tag, attName);
             node.SetReturnValue(shell, list);
@@ -49,10 +49,10 @@ namespace XMLSTag
         {
             string html, tag, attName;
             object attObject;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 3, out attObject)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 3, out attObject)) { return XMLSReturn.Error; }
 
             ArrayList list;
             if (attObject is ArrayList)
@@ -72,8 +72,8 @@ namespace XMLSTag
         public static XMLSReturn InnerHtml(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.InnerHtml(html, tag));
 
@@ -82,12 +82,12 @@ namespace XMLSTag
         public static XMLSReturn InnerHtmlEx(XMLSShell shell, XMLSNode node)
         {
             string html, tag, id;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             id = null;
             if (node.ContainsAttribute(2)) 
             { 
-                if (!node.TryGetAttribute(shell, 2, out id)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 2, out id)) { return XMLSReturn.Error; }
             }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.InnerHtmlEx(html, tag, id));
@@ -97,8 +97,8 @@ namespace XMLSTag
         public static XMLSReturn OutHtmlList(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.OuterHtmlList(html, tag));
 
@@ -107,8 +107,8 @@ namespace XMLSTag
         public static XMLSReturn InnerHtmlList(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.InnerHtmlList(html, tag));
 
@@ -117,8 +117,8 @@ namespace XMLSTag
         public static XMLSReturn GetAttribute(XMLSShell shell, XMLSNode node)
         {
             string html, attName;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetAttribute(html, attName));
 
@@ -127,7 +127,7 @@ namespace XMLSTag
         public static XMLSReturn GetTagName(XMLSShell shell, XMLSNode node)
         {
             string html;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetTagName(html));
 
@@ -137,8 +137,8 @@ namespace XMLSTag
         {
             string html;
             string tag;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetBlock(html, tag));
 
@@ -148,9 +148,9 @@ namespace XMLSTag
         {
             string html;
             string tag, keep;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 2, out keep)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 2, out keep)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetBlockHtml(html, tag, keep));
 
@@ -159,7 +159,7 @@ namespace XMLSTag
         public static XMLSReturn GetText(XMLSShell shell, XMLSNode node)
         {
             string html;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetText(html));
 
@@ -168,8 +168,8 @@ namespace XMLSTag
         public static XMLSReturn ClearAttribute(XMLSShell shell, XMLSNode node)
         {
             string html, attNameList;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out attNameList)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out attNameList)) { return XMLSReturn.Error; }
             if (!attNameList.EndsWith("|")) { attNameList += "|"; }
             node.SetReturnValue(shell, XMLSHtmlExtract.ClearAttribute(html, attNameList));
 
@@ -178,8 +178,8 @@ namespace XMLSTag
         public static XMLSReturn GetClear(XMLSShell shell, XMLSNode node)
         {
             string html, clear;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out clear)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out clear)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetClear(html, clear));
 
@@ -188,7 +188,7 @@ namespace XMLSTag
         public static XMLSReturn ClearRemark(XMLSShell shell, XMLSNode node)
         {
             string html;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.ClearRemark(html));
 
@@ -199,11 +199,11 @@ namespace XMLSTag
         {
             string html, tag, keep;
             object formatObject;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             if (!tag.EndsWith("|")) { tag += "|"; }
-            if (!node.TryGetAttribute(shell, 2, out keep)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 3, out formatObject)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 2, out keep)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 3, out formatObject)) { return XMLSReturn.Error; }
 
             XMLSTextFormat format;
             if (formatObject is XMLSTextFormat)
@@ -248,7 +248,7 @@ namespace XMLSTag
                     {
                         attValue = XMLSHtmlExtract.GetAttribute(childHtml, "id");
                         varList["id"] = attValue;
-                        if (XMLSHtmlExtract.TrimTag(childHtml, ref childHtml))
+                        if (XMLSHtmlExtract.TrimTag(childHtml, out childHtml))
                         {
                             if (!string.IsNullOrEmpty(attValue))       // 指定记录位置坐标
                             {
@@ -290,10 +290,10 @@ namespace XMLSTag
         {
             string html, tag;
             tag = null;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
             if(node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             }
 
 
@@ -306,11 +306,11 @@ namespace XMLSTag
             string html, attName;
             attName = null;
             int asString = 1;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
             if (node.ContainsAttribute(2))
             {
-                if (!node.TryGetAttribute(shell, 2, out asString)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 2, out asString)) { return XMLSReturn.Error; }
             }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetStrip(html, attName, Convert.ToBoolean(asString))); 
@@ -321,10 +321,10 @@ namespace XMLSTag
         {
             string html, tag;
             tag = null;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
             if (node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Break; }
+                if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             }
 
 
@@ -335,8 +335,8 @@ namespace XMLSTag
         public static XMLSReturn GetTag(XMLSShell shell, XMLSNode node)
         {
             string html, attName;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetTag(html, attName));
 
@@ -345,8 +345,8 @@ namespace XMLSTag
         public static XMLSReturn GetTagList(XMLSShell shell, XMLSNode node)
         {
             string html, attName;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, attName));
 
@@ -355,8 +355,8 @@ namespace XMLSTag
         public static XMLSReturn SetTagList(XMLSShell shell, XMLSNode node)
         {
             string html, tagText;
-            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Break; }
-            if (!node.TryGetAttribute(shell, 1, out tagText)) { return XMLSReturn.Break; }
+            if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out tagText)) { return XMLSReturn.Error; }
 
             node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, tagText));
 

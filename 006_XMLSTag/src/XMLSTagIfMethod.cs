@@ -41,7 +41,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -86,7 +86,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -132,7 +132,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -174,7 +174,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -217,7 +217,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -260,7 +260,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }
@@ -303,7 +303,7 @@ namespace XMLSTag
                 XMLSReturn code = shell.Script.Parse(shell, node);
                 if (code == XMLSReturn.OK)
                 {
-                    return XMLSReturn.End;
+                    return XMLSReturn.Jump;
                 }
                 return code;
             }

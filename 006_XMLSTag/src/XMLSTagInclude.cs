@@ -65,7 +65,7 @@ namespace XMLSTag
 						XMLSVar value=default(XMLSVar);
 						for(int i=0;i<func.Parameters.Length;i++)
 						{
-							if(node.TryGetAttribute(shell,i+2,ref value))
+							if(node.TryGetAttribute(shell,i+2,out value))
 								tempXMLS.SetVar(func.Parameters[i],value);
 							else
 								return XMLSReturn.ERROR;
@@ -126,7 +126,7 @@ namespace XMLSTag
 			{
 				
 				case 0:
-					return new string[]{"path"};
+					return new string[]{"path","method","?"};
 			}
 			return null;
 		}

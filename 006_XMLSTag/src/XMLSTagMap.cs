@@ -140,7 +140,7 @@ namespace XMLSTag
                     return new int[] { 16, 310 };
 
                 case "toString":
-                    return new int[] { 17, -1 };
+                    return new int[] { 17, 270 };
 
                 case "getGlobal":
                     return new int[] { 18, 270 };
@@ -179,7 +179,7 @@ namespace XMLSTag
 
                 case 3:
 
-                    return new string[] { "value" };
+                    return new string[] { "id", "value" };
 
                 case 4:
 
@@ -203,7 +203,7 @@ namespace XMLSTag
 
                 case 9:
 
-                    return null;
+                    return new string[] { "id" };
 
                 case 10:
 

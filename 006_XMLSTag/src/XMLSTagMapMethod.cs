@@ -57,7 +57,18 @@ namespace XMLSTag
             }
 
             Hashtable instance = (Hashtable)varObject;
-            node.SetReturnValue(shell, instance[param]);
+            object value = instance[param];
+            try
+            {
+                //getNumber, getDatetime
+                if (value != null && node.MethodCode == 12) value = Convert.ToDouble(value);
+                if (value != null && node.MethodCode == 13) value = Convert.ToDateTime(value);
+            }
+            catch
+            {
+                return shell.ThrowError(node, XMLSError.TypeNotMatch, 0);
+            }
+            node.SetReturnValue(shell, value);
             return XMLSReturn.Normal;
         }
 
@@ -163,13 +174,13 @@ namespace XMLSTag
                         result = format.Parse(shell, node, builder);
                         if (result != XMLSReturn.Normal)
                         {
-                            return XMLSReturn.Normal;
+                            return result;
                         }
                         continue;
                     }
                     else
                     {
-                        return XMLSReturn.Normal;
+                        return result;
                     }
                 }
             }
@@ -178,8 +189,14 @@ namespace XMLSTag
                 //遍历列表
                 foreach (string i in list.Split('|'))
                 {
-                    shell.SetVarObject(key, 270, i);
-                    shell.SetVarObject(value, 270, instance[i]);
+                    if (key != null)
+                    {
+                        shell.SetVarObject(key, 270, i);
+                    }
+                    if (value != null)
+                    {
+                        shell.SetVarObject(value, 270, instance[i]);
+                    }
                     XMLSReturn result = shell.Script.Parse(shell, node);
                     if (result == XMLSReturn.Break)
                     {
@@ -187,11 +204,15 @@ namespace XMLSTag
                     }
                     else if (result == XMLSReturn.Normal)
                     {
-                        format.Parse(shell, node, builder);
+                        result = format.Parse(shell, node, builder);
+                        if (result != XMLSReturn.Normal)
+                        {
+                            return result;
+                        }
                     }
                     else
                     {
-                        return XMLSReturn.Normal;
+                        return result;
                     }
                 }
             }

@@ -55,9 +55,6 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!(o is Match))
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
-			string groupName;
-			if (!node.TryGetAttribute(shell, 0, out groupName))
-				return XMLSReturn.Error;
 			Match match = (Match)o;
 			node.SetReturnValue(shell, match.Length);
 			return XMLSReturn.Success;
@@ -70,9 +67,6 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!(o is Match))
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
-			string groupName;
-			if (!node.TryGetAttribute(shell, 0, out groupName))
-				return XMLSReturn.Error;
 			Match match = (Match)o;
 			node.SetReturnValue(shell, match.Value);
 			return XMLSReturn.Success;
@@ -85,11 +79,8 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!(o is Match))
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
-			string returnValue;
-			if (!node.TryGetAttribute(shell, 0, out returnValue))
-				return XMLSReturn.Error;
 			Match match = (Match)o;
-			node.SetReturnValue(shell, Convert.ToString(match.Success));
+			node.SetReturnValue(shell, Convert.ToInt32(match.Success));
 			return XMLSReturn.Success;
 		}
 
@@ -100,9 +91,6 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!(o is Match))
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
-			string returnValue;
-			if (!node.TryGetAttribute(shell, 0, out returnValue))
-				return XMLSReturn.Error;
 			Match match = (Match)o;
 			node.SetReturnValue(shell, match.NextMatch());
 			return XMLSReturn.Success;
@@ -127,8 +115,9 @@ namespace XMLSTag
 				switch (ret)
 				{
 					case XMLSReturn.Success:
-					case XMLSReturn.Exit:
 						break;
+					case XMLSReturn.Break:
+						return XMLSReturn.Success;
 					default:
 						return ret;
 				}
@@ -165,9 +154,6 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!(o is MatchCollection))
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
-			int index;
-			if (!node.TryGetAttribute(shell, 0, out index))
-				return XMLSReturn.Error;
 			MatchCollection list = (MatchCollection)o;
 			node.SetReturnValue(shell, list.Count);
 			return XMLSReturn.Success;

@@ -49,11 +49,11 @@ namespace XMLSTag
 				case 1:
 					return new string[]{"input","pattern","options"};
 				case 2:
-					return new string[]{"input","patten","options"};
+					return new string[]{"input","pattern","options"};
 				case 3:
-					return new string[]{"input","patten","options"};
+					return new string[]{"input","pattern","options"};
 				case 4:
-					return new string[]{"input","patten","replacement","options"};
+					return new string[]{"input","pattern","replacement","options"};
 			}
 			return null;
 		}

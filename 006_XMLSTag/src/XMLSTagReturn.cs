@@ -5,8 +5,14 @@ using XMLSCore;
 
 namespace XMLSTag
 {
-    class XMLSTagReturn
+    public class XMLSTagReturn
     {
+        // Return-code constants (the tag code of a method's result) read by 007's tags.
+        public const int None = -1;
+        public const int Unknown = 260;
+        public const int String = 270;
+        public const int Int = 280;
+
         public static XMLSReturn Parse(
             XMLSShell shell,
             XMLSNode node

@@ -192,10 +192,10 @@ namespace XMLSTag
 				string[] columns = column.Split('|');
 				for (int colIndex = 0; colIndex < columns.Length; colIndex++)
 				{
-					shell.SetVarObject(counter, 270, columns[colIndex]);
+					if(counter != null) shell.SetVarObject(counter, 270, columns[colIndex]);
 					try
 					{
-					   shell.SetVarObject(make, 270, refRow[columns[colIndex]]);
+					   if(make != null) shell.SetVarObject(make, 270, refRow[columns[colIndex]]);
 					}
 					catch
 					{

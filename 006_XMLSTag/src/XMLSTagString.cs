@@ -79,7 +79,7 @@ namespace XMLSTag
 				case "substring":
 					return new int[]{10,(int)XMLSVarType.STRING};
 				case "compareTo":
-					return new int[]{11,(int)XMLSVarType.STRING};
+					return new int[]{11,(int)XMLSVarType.BOOL};
 				case "split":
 					return new int[]{12,(int)XMLSVarType.ARRAY};
 				case "eval":
@@ -87,11 +87,11 @@ namespace XMLSTag
 				case "append":
 					return new int[]{14,(int)XMLSVarType.NONE};
 				case "startsWith":
-					return new int[]{15,(int)XMLSVarType.NONE};
+					return new int[]{15,(int)XMLSVarType.BOOL};
 				case "endsWith":
-					return new int[]{16,(int)XMLSVarType.NONE};
+					return new int[]{16,(int)XMLSVarType.BOOL};
 				case "like":
-					return new int[]{17,(int)XMLSVarType.BOOL};
+					return new int[]{17,(int)XMLSVarType.STRING};
 			}
 			return null;
 		}

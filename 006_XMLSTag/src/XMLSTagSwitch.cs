@@ -15,6 +15,9 @@ namespace XMLSTag
         )
         {
 
+            if (node.MethodCode == 1)
+                return XMLSTagTestMethod.Select(shell, node);
+
             string value;
             if (!node.TryGetAttribute(shell, 0, out value))
                 return XMLSReturn.Error;

@@ -94,7 +94,7 @@ namespace XMLSTag
 				case 3:
 					return new string[]{ "format" , "varRow" , "varId" };
 				case 4:
-					return new string[]{ "format" , "varRow" , "varId" };
+					return new string[]{ "varRow" , "varId" };
 				
 				case 5:
 					return new string[]{ "id" , "key" };

@@ -37,7 +37,7 @@ namespace XMLSTag
         {
             switch (name)
             {
-                case "": return new int[] { 0, (int)XMLSValueType.Integer };
+                case "": return new int[] { 0, 410 };
                 case "isNumber": return new int[] { 1, (int)XMLSValueType.Boolean };
                 case "isDatetime": return new int[] { 2, (int)XMLSValueType.Boolean };
                 case "isMatch": return new int[] { 3, (int)XMLSValueType.Boolean };

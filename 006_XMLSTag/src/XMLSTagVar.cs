@@ -20,7 +20,7 @@ namespace XMLSTag
             if (node.NodeType == XMLSNodeType.Text)
                 node.SetReturnValue(shell, node.Value);
             else if (node.NodeType == XMLSNodeType.Variable)
-                if (shell.TryGetVar(node.Value, ref vobj))
+                if (shell.TryGetVar(node.Value, out vobj))
                     node.SetReturnValue(shell, vobj);
                 else
                     return shell.ThrowError(node, XMLSError.VariableNotEnough, node.Value);
@@ -110,6 +110,12 @@ namespace XMLSTag
                     return test.ThrowError();
 
                 node.SetReturnValue(shell, test);
+            }
+            else if (node.ContainsAttribute(0))//$var(value), <var value=""/>
+            {
+                XMLSVar value;
+                if (!node.TryGetAttribute(shell, 0, out value)) return XMLSReturn.Error;
+                node.SetReturnValue(shell, value);
             }
             else
                 node.SetReturnValue(shell, node.Value);
@@ -228,7 +234,18 @@ namespace XMLSTag
             ArrayList list = (ArrayList)obj;
             if (index >= 0 && index < list.Count)
             {
-                node.SetReturnValue(shell, list[index]);
+                object value = list[index];
+                try
+                {
+                    //getNumber, getDatetime
+                    if (value != null && node.MethodCode == 14) value = Convert.ToDouble(value);
+                    if (value != null && node.MethodCode == 15) value = Convert.ToDateTime(value);
+                }
+                catch
+                {
+                    return shell.ThrowError(node, XMLSError.Type, 0);
+                }
+                node.SetReturnValue(shell, value);
             }
             else return shell.ThrowError(node, XMLSError.Index, 0);
             return XMLSReturn.Normal;
@@ -474,7 +491,6 @@ namespace XMLSTag
             string xml;
             if (!node.TryGetAttribute(shell, 0, out xml)) return XMLSReturn.ParameterNotEnough;
 
-            xml = shell.Environ.GetAbsoluteFilePath(xml);
             StringReader sr = new StringReader(xml);
             ArrayList list = new ArrayList();
             try

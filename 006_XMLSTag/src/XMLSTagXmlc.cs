@@ -75,7 +75,7 @@ namespace XMLSTag
             switch (name)
             {
                 case "":
-                    return new int[] { 1, -1 };
+                    return new int[] { 1, 270 };
             }
             return null;
         }

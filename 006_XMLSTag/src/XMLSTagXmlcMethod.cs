@@ -70,7 +70,7 @@ namespace XMLSTag
             buffer.Append("<img ");
             XmlAttributeCollection atts = xmlNode.Attributes;
             string src = ((XmlElement)xmlNode).GetAttribute("src");
-            if (!node.TryParseValue(shell, src, ref src)) { return XMLSReturn.Error; }
+            if (!node.TryParseValue(shell, src, out src)) { return XMLSReturn.Error; }
             src = shell.Environ.GetAbsoluteWebPath(node.GetNodePath(), src);
             buffer.Append("src=\"" + HttpUtility.HtmlEncode(src) + "\" ");
 
@@ -82,7 +82,7 @@ namespace XMLSTag
                         continue;
                 }
 
-                if (!node.TryParseValue(shell, att.Value, ref value)) { return XMLSReturn.Error; }
+                if (!node.TryParseValue(shell, att.Value, out value)) { return XMLSReturn.Error; }
                 buffer.Append(att.Name + "=\"" + HttpUtility.HtmlEncode(value) + "\" ");
             }
 
@@ -100,7 +100,7 @@ namespace XMLSTag
             XmlAttributeCollection atts = xmlNode.Attributes;
 
             string src = ((XmlElement)xmlNode).GetAttribute("src");
-            if (!node.TryParseValue(shell, src, ref src)) { return XMLSReturn.Error; }
+            if (!node.TryParseValue(shell, src, out src)) { return XMLSReturn.Error; }
             src = shell.Environ.GetAbsoluteWebPath(node.GetNodePath(), src);
             buffer.Append("href=\"" + HttpUtility.HtmlEncode(src) + "\" ");
 
@@ -112,7 +112,7 @@ namespace XMLSTag
                         continue;
                 }
 
-                if (!node.TryParseValue(shell, att.Value, ref value)) { return XMLSReturn.Error; }
+                if (!node.TryParseValue(shell, att.Value, out value)) { return XMLSReturn.Error; }
                 buffer.Append(att.Name + "=\"" + HttpUtility.HtmlEncode(value) + "\" ");
             }
 
@@ -191,7 +191,7 @@ namespace XMLSTag
 
             value = ((XmlElement)xmlNode).GetAttribute("value");
 
-            if (!node.TryParseValue(shell, value, ref value)) { return XMLSReturn.Error; }
+            if (!node.TryParseValue(shell, value, out value)) { return XMLSReturn.Error; }
 
             XmlAttributeCollection atts = xmlNode.Attributes;
 
@@ -207,7 +207,7 @@ namespace XMLSTag
                         continue;
                 }
 
-                if (!node.TryParseValue(shell, att.Value, ref tvalue)) { return XMLSReturn.Error; }
+                if (!node.TryParseValue(shell, att.Value, out tvalue)) { return XMLSReturn.Error; }
                 buffer.Append(" " + att.Name + "=\"" + HttpUtility.HtmlEncode(tvalue) + "\" ");
             }
 
@@ -221,7 +221,7 @@ namespace XMLSTag
 
                     string chvalue = ((XmlElement)xmlNode).GetAttribute("checked");
 
-                    if (!node.TryParseValue(shell, chvalue, ref chvalue)) { return XMLSReturn.Error; }
+                    if (!node.TryParseValue(shell, chvalue, out chvalue)) { return XMLSReturn.Error; }
 
                     if (chvalue == value)
                     {
@@ -255,7 +255,7 @@ namespace XMLSTag
             XmlAttributeCollection atts = xmlNode.Attributes;
 
             value = ((XmlElement)xmlNode).GetAttribute("value");
-            if (!node.TryParseValue(shell, value, ref value)) { return XMLSReturn.Error; }
+            if (!node.TryParseValue(shell, value, out value)) { return XMLSReturn.Error; }
 
             foreach (XmlAttribute att in atts)
             {
@@ -268,7 +268,7 @@ namespace XMLSTag
                         continue;
                 }
 
-                if (!node.TryParseValue(shell, att.Value, ref tvalue)) { return XMLSReturn.Error; }
+                if (!node.TryParseValue(shell, att.Value, out tvalue)) { return XMLSReturn.Error; }
                 sb.Append(" " + att.Name + "=\"" + HttpUtility.HtmlEncode(tvalue) + "\" ");
             }
 
@@ -280,10 +280,10 @@ namespace XMLSTag
                 {
                     case "option":
                         optionValue = ((XmlElement)childNode).GetAttribute("value");
-                        if (!node.TryParseValue(shell, optionValue, ref optionValue)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, optionValue, out optionValue)) { return XMLSReturn.Error; }
 
                         optionText = ((XmlElement)childNode).GetAttribute("text");
-                        if (!node.TryParseValue(shell, optionText, ref optionText)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, optionText, out optionText)) { return XMLSReturn.Error; }
 
                         if (value == optionValue)
                         {
@@ -298,13 +298,13 @@ namespace XMLSTag
                     case "optionTable":
 
                         optionValue = ((XmlElement)childNode).GetAttribute("value");
-                        if (!node.TryParseValue(shell, optionValue, ref optionValue)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, optionValue, out optionValue)) { return XMLSReturn.Error; }
 
                         optionText = ((XmlElement)childNode).GetAttribute("text");
-                        if (!node.TryParseValue(shell, optionText, ref optionText)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, optionText, out optionText)) { return XMLSReturn.Error; }
 
                         tvalue = ((XmlElement)childNode).GetAttribute("data");
-                        if (!node.TryParseValue(shell, tvalue, ref var)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, tvalue, out var)) { return XMLSReturn.Error; }
 
                         if (!(var is DataTable)) { return shell.ThrowError(node, XMLSError.OutOfMatch, tvalue); }
 
@@ -330,7 +330,7 @@ namespace XMLSTag
 
                     case "optionMap":
                         tvalue = ((XmlElement)childNode).GetAttribute("data");
-                        if (!node.TryParseValue(shell, tvalue, ref var)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, tvalue, out var)) { return XMLSReturn.Error; }
 
                         if (!(var is Hashtable)) { return shell.ThrowError(node, XMLSError.OutOfMatch, tvalue); }
 
@@ -354,7 +354,7 @@ namespace XMLSTag
 
                     case "optionArray":
                         tvalue = ((XmlElement)childNode).GetAttribute("data");
-                        if (!node.TryParseValue(shell, tvalue, ref var)) { return XMLSReturn.Error; }
+                        if (!node.TryParseValue(shell, tvalue, out var)) { return XMLSReturn.Error; }
 
                         if (!(var is ArrayList)) { return shell.ThrowError(node, XMLSError.OutOfMatch, tvalue); }
 
@@ -393,7 +393,7 @@ namespace XMLSTag
 
             string tvalue = ((XmlElement)xmlNode).GetAttribute("value");
 
-            if (!node.TryParseValue(shell, tvalue, ref tvalue)) { return XMLSReturn.Error; }
+            if (!node.TryParseValue(shell, tvalue, out tvalue)) { return XMLSReturn.Error; }
 
             XmlNode caseNode = null;
             XmlNode caseDefault = null;

@@ -27,6 +27,8 @@ namespace XMLSTag
 
         private static object LockBrowser = new object();
         private static int CurrentBrowser = 0;
+        //占用一个浏览器名额,打开完成或关闭时归还一次
+        private bool Slot;
 
         public XMLSHtmlElement()
         {}
@@ -52,6 +54,7 @@ namespace XMLSTag
                         if (CurrentBrowser < XMLSGlobal.MaxBrowser)
                         {
                             CurrentBrowser++;
+                            Slot = true;
                             break;
                         }
                     }
@@ -77,6 +80,7 @@ namespace XMLSTag
                         if (CurrentBrowser < XMLSGlobal.MaxBrowser)
                         {
                             CurrentBrowser++;
+                            Slot = true;
                             break;
                         }
                     }
@@ -486,8 +490,17 @@ namespace XMLSTag
                             break;
                     }
                 }
-                lock (LockBrowser)
+                Release();
+            }
+        }
+
+        private void Release()
+        {
+            lock (LockBrowser)
+            {
+                if (Slot)
                 {
+                    Slot = false;
                     CurrentBrowser--;
                 }
             }
@@ -531,6 +544,7 @@ namespace XMLSTag
         {
             if (XMLSGlobal.AppCommand != null)
                 XMLSGlobal.AppCommand(21, Domain);
+            Release();
         }
 
         /// <summary>

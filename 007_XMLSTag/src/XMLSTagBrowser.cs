@@ -67,8 +67,8 @@ namespace XMLSTag
                     return XMLSTagBrowserMethod.GetElementsLength(shell, node);
                 case 18:
                     return XMLSTagBrowserMethod.InvokeScript(shell, node);
-                // SaveImage is the only handler given seven attributes, read by index from path at
-                // 0 through srcH at 6.
+                // SaveImage is the only handler given seven attributes; it reads path at 0, width
+                // at 1, height at 2 and quality at 4.
                 case 19:
                     return XMLSTagBrowserMethod.SaveImage(shell, node);
                 case 20:
@@ -171,8 +171,7 @@ namespace XMLSTag
                 case "saveImage":
                     return new int[] { 19, -1 };
                 case "getLocationName":
-                    // getLocationName gets -1 like the setters, unlike every other get name.
-                    return new int[] { 20, -1 };
+                    return new int[] { 20, 270 };
                 case "getInnerHtml":
                     return new int[] { 21, 270 };
                 case "setInnerHtml":

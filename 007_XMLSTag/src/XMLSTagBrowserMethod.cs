@@ -2,7 +2,6 @@ namespace XMLSTag
 {
     using System;
     using WELVINIA;
-    using XMLS.Element;
     using XMLSCore;
 
     class XMLSTagBrowserMethod
@@ -60,17 +59,17 @@ namespace XMLSTag
             XMLSHtmlElement htmlel = elem as XMLSHtmlElement;
             string url;
             int width, height;
-            if (!node.TryGetAttribute(shell, 0, out width))
+            if (!node.TryGetAttribute(shell, 0, out url))
                 return XMLSReturn.Failure;
-            if (!node.TryGetAttribute(shell, 1, out height))
+            if (!node.TryGetAttribute(shell, 1, out width))
                 return XMLSReturn.Failure;
-            if (!node.TryGetAttribute(shell, 2, out url))
+            if (!node.TryGetAttribute(shell, 2, out height))
                 return XMLSReturn.Failure;
             url = shell.Environ.GetAbsoluteFilePath(url);
 
             int quality = 100;
-            if (node.ContainsAttribute(3))
-                if (!node.TryGetAttribute(shell, 3, out quality))
+            if (node.ContainsAttribute(4))
+                if (!node.TryGetAttribute(shell, 4, out quality))
                     return XMLSReturn.Failure;
 
             try

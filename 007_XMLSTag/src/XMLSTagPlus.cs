@@ -5,7 +5,6 @@ namespace XMLSTag
     using System.IO;
     using System.Reflection;
     using WELVINIA;
-    using XMLS.Element;
     using XMLSCore;
 
     public class XMLSTagPlus

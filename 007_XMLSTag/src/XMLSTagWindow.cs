@@ -78,7 +78,7 @@ namespace XMLSTag{
 			case "wait":
 				return new int[]{(int)XMLSTagWindowMethodCode.Wait, XMLSTagReturn.None};
 			case "getActiveName":			
-				return new int[]{(int)XMLSTagWindowMethodCode.GetActiveName, XMLSTagReturn.None};
+				return new int[]{(int)XMLSTagWindowMethodCode.GetActiveName, XMLSTagReturn.String};
 			case "getClipboard":			
 				return new int[]{(int)XMLSTagWindowMethodCode.GetClipboard, XMLSTagReturn.Unknown};
 			case "setClipboard":			

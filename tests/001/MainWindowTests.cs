@@ -1,0 +1,171 @@
+// Part 001 (Welneza): the main window, its page windows, tree, favourites, history and options,
+// run headless (xvfb) on the module in tests/data/001/application. Needs MONO_IOMAP=all.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using WELVINIA;
+using Welneza;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+namespace Welneza.Tests.Main
+{
+    [Collection("Welneza main window")]
+    public class MainWindowTests : IDisposable
+    {
+        static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory + "data/001/application/";
+        MDIParent form;
+
+        public MainWindowTests()
+        {
+            XMLSGlobal.Load(new Uri(Dir).ToString());
+            File.Delete(AppDomain.CurrentDomain.BaseDirectory + "_start.xml");
+            File.Delete(OrganizeFavorites.FileName);
+            form = new MDIParent();
+            Program.MainForm = form;
+            XMLSGlobal.AppCommand = (XMLSGlobal.XMLSAppCommand)Delegate.CreateDelegate(typeof(XMLSGlobal.XMLSAppCommand),
+                typeof(Program).GetMethod("AppCommand", BindingFlags.NonPublic | BindingFlags.Static));
+        }
+
+        public void Dispose()
+        {
+            form.Close();
+            form.Dispose();
+        }
+
+        static T Get<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        static bool Wait(Func<bool> done, int ms = 10000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done() && sw.ElapsedMilliseconds < ms)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        string Output()
+        {
+            return Get<RichTextBox>(form.OutputWindow, "richTextBoxOutput").Text;
+        }
+
+        [Fact]
+        public void StartFillsTreeRunsHomePageAndItsTask()
+        {
+            form.Show();
+            TreeView tree = Get<TreeView>(form, "treeViewNav");
+            Assert.Equal(2, tree.Nodes.Count);
+            TreeNode home = tree.Nodes[0].Nodes[0];
+            Assert.Equal("home", home.Text);
+            Assert.Equal("about:t?xmls=home.xmls", ((TreeNodeTag)home.Tag).Link);
+            Assert.Equal(TreeNodeTagType.Root, ((TreeNodeTag)tree.Nodes[0].Tag).NodeType);
+            Assert.True(Wait(() => Output().Contains("home ran")));
+            ChlidContent page = (ChlidContent)form.ActiveMdiChild;
+            Assert.Equal("about:t?xmls=home.xmls", page.Address);
+            // task.add runs job.xmls in the background: a row in the task window while it runs,
+            // its output in the Output window, the row gone when done.
+            Assert.True(Wait(() => form.BrowserWin.GetTaskCount() == 1));
+            Assert.True(Wait(() => Output().Contains("job done")));
+            Assert.True(Wait(() => form.BrowserWin.GetTaskCount() == 0));
+        }
+
+        [Fact]
+        public void OpenWindowReusesTargetAndCommandsFindIt()
+        {
+            form.Show();
+            form.OpenWindow("about:t?xmls=plain.xmls", "a");
+            int count = form.dockPanel.DocumentsCount;
+            form.OpenWindow("about:t?xmls=plain.xmls&x=1", "a");
+            Assert.Equal(count, form.dockPanel.DocumentsCount);
+            Assert.Equal("about:t?xmls=plain.xmls&x=1", XMLSGlobal.AppCommand(23, "a"));
+            Assert.Equal("a", XMLSGlobal.AppCommand(11, "about:t?xmls=plain.xmls&x=1"));
+            Assert.Null(XMLSGlobal.AppCommand(23, "none"));
+            Assert.True(Wait(() => Output().Contains("plain ran")));
+        }
+
+        [Fact]
+        public void CloseCommandsCloseByTabOrderAndFillHistory()
+        {
+            form.Show();
+            form.CloseAllWindow();
+            for (int i = 0; i < 4; i++)
+                form.OpenWindow("about:t?xmls=plain.xmls&n=" + i, "w" + i);
+            ChlidContent w1 = form.FindWindow("w1"), w2 = form.FindWindow("w2");
+            form.CloseLeftWindow(w1);
+            Assert.Null(form.FindWindow("w0"));
+            form.CloseRightWindow(w2);
+            Assert.Null(form.FindWindow("w3"));
+            form.CloseOtherWindow(w1);
+            Assert.Null(form.FindWindow("w2"));
+            Assert.Same(w1, form.FindWindow("w1"));
+            form.CloseAllWindow();
+            Assert.Equal(0, form.dockPanel.DocumentsCount);
+            ToolStripMenuItem history = Get<ToolStripMenuItem>(form, "tsmiHistory");
+            Assert.Equal("about:t?xmls=plain.xmls&n=1", history.DropDownItems[0].Text);
+            form.OpenWindow("about:t?xmls=plain.xmls&n=1", "w1");
+            form.CloseAllWindow();
+            Assert.Equal(5, history.DropDownItems.Count);
+        }
+
+        [Fact]
+        public void AddedFavoriteShowsInMenu()
+        {
+            form.Show();
+            OrganizeFavorites dlg = new OrganizeFavorites("about:t?xmls=plain.xmls", "plain", "p");
+            dlg.Show();
+            Get<Button>(dlg, "buttonAdd").PerformClick();
+            form.ReloadFavi();
+            ToolStripMenuItem favorites = Get<ToolStripMenuItem>(form, "tsmiFavorites");
+            Assert.Equal("plain", favorites.DropDownItems[2].Text);
+            favorites.DropDownItems[2].PerformClick();
+            Assert.Equal("about:t?xmls=plain.xmls", form.FindWindow("p").Address);
+        }
+
+        [Fact]
+        public void RebuildRewritesModuleLinks()
+        {
+            DataManage.Update();
+            string start = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "_start.xml");
+            Assert.Contains("link=\"about:t?xmls=home.xmls\"", start);
+            Assert.Contains(Path.Combine(Dir, "t") + "\\page.html", start);
+            Assert.Contains("link=\"http://127.0.0.1/\"", File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "_attach.xml"));
+        }
+
+        [Fact]
+        public void ShortcutTextBecomesKeys()
+        {
+            Assert.Equal(Keys.Control | Keys.Shift | Keys.F5, new TreeNodeTag { Shortcut = "Ctrl+Shift+F5" }.GetShortcutKey());
+            Assert.Equal(Keys.None, new TreeNodeTag { Shortcut = "Ctrl+Nope" }.GetShortcutKey());
+        }
+
+        [Fact]
+        public void OptionsOkSavesFileAndGlobals()
+        {
+            string file = Dir + "application.xml";
+            string saved = File.ReadAllText(file);
+            try
+            {
+                OptionDlg dlg = new OptionDlg();
+                Assert.Equal("about:t?xmls=home.xmls", dlg.homepage.Text);
+                dlg.textThreads.Text = "3";
+                dlg.Show();
+                Get<Button>(dlg, "button4").PerformClick();
+                Assert.Equal(3, XMLSGlobal.MaxThreads);
+                Assert.Equal("3", new XMLSXmlMap(file).GetValue("threads"));
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+                XMLSGlobal.Load(new Uri(Dir).ToString());
+            }
+        }
+    }
+}
