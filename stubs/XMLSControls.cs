@@ -238,13 +238,6 @@ namespace XMLSControls
                 Navigate(history[++historyIndex], null, false);
         }
 
-        public override void Refresh()
-        {
-            base.Refresh();
-            if (historyIndex >= 0)
-                Navigate(history[historyIndex], null, false);
-        }
-
         public object InvokeScript(string scriptName, object[] args)
         {
             return null;

@@ -720,6 +720,8 @@ namespace XMLSCore
             }
 
             List<XMLSNode> attribute = new List<XMLSNode>();
+            // "?" in a parameter list takes the rest of the arguments, in document order
+            int rest = parameters2 == null ? -1 : Array.IndexOf(parameters2, "?");
             for (int i = 0; i < names.Count; i++)
             {
                 int index = parameters2 == null ? -1 : Array.IndexOf(parameters2, names[i]);
@@ -740,12 +742,19 @@ namespace XMLSCore
                         node.Value = values[i];
                         continue;
                     }
-                    if (parameters2 != null)
+                    if (rest >= 0)
+                    {
+                        index = Math.Max(rest, attribute.Count);
+                    }
+                    else if (parameters2 != null)
                     {
                         this.Index = positions[i];
                         return this.Fail("unknown attribute '" + names[i] + "' of " + tag + (method.Length > 0 ? "." + method : string.Empty));
                     }
-                    index = attribute.Count;
+                    else
+                    {
+                        index = attribute.Count;
+                    }
                 }
                 XMLSNode value;
                 if (!this.ParseValue(node, values[i], positions[i], out value))

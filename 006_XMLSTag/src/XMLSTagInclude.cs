@@ -73,7 +73,7 @@ namespace XMLSTag
 					}
 					tempXMLS.Parse(func.Node);
 					
-					node.SetReturnValue(shell,tempShell.Buffer);
+					node.SetReturnValue(shell,tempShell.Buffer.ToString());
 				}
 			}
 			else
@@ -115,7 +115,7 @@ namespace XMLSTag
 			switch(name)
 			{
 				case "":
-					return new int[]{0,(int)XMLSVarType.NONE};
+					return new int[]{0,(int)XMLSVarType.STRING};
 			}
 			return null;
 		}

@@ -452,7 +452,7 @@ namespace XMLSTag
             Hashtable map = null;
 
             //获取文件路径
-            string file = shell.Environ.GetAbsoluteFilePath("data/global.xml");
+            string file = shell.Environ.GetAbsoluteFilePath("/data/global.xml");
 
             //非debug状态，从缓存中取出
             if (!XMLSGlobal.Debug)
@@ -585,7 +585,7 @@ namespace XMLSTag
             Hashtable map = varObject as Hashtable;
 
             //获取文件路径
-            string file = shell.Environ.GetAbsoluteFilePath("data/global.xml");
+            string file = shell.Environ.GetAbsoluteFilePath("/data/global.xml");
 
             if (!XMLSGlobal.Debug)
             {
@@ -845,7 +845,7 @@ namespace XMLSTag
                 return XMLSReturn.Error;
             }
             
-            param0 = shell.Environ.GetAbsoluteWebPath(param0);
+            param0 = shell.Environ.GetAbsoluteFilePath(param0);
 
             if (!XMLSGlobal.Debug)
             {

@@ -80,7 +80,7 @@ namespace XMLSTag
 
         public static string[] GetParameters(int methodCode)
         {
-            if (methodCode < PlusMethod.Count)
+            if (methodCode > 0 && methodCode < PlusMethod.Count)
                 return PlusMethod[methodCode].Parameters;
             return null;
         }

@@ -34,7 +34,7 @@ namespace XMLSTag
         SendMessage,
     }
 
-    class XMLSTagWindowMethod
+    public class XMLSTagWindowMethod
     {
         // How long wait polls a window's status before it gives up (seconds).
         public static int WaitSeconds = 60;

@@ -16,7 +16,7 @@ namespace Welneza.Tests.Main
     [Collection("Welneza main window")]
     public class MainWindowTests : IDisposable
     {
-        static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory + "data/001/application/";
+        static readonly string Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/001/application/");
         MDIParent form;
 
         public MainWindowTests()

@@ -34,7 +34,7 @@ namespace Welneza.Tests.Part006
             smtp = Start("-m aiosmtpd -n -l 127.0.0.1:" + SmtpPort + " -c aiosmtpd.handlers.Mailbox " + Root + "mail", SmtpPort);
         }
 
-        static int FreePort()
+        public static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -156,6 +156,25 @@ namespace Welneza.Tests.Part006
         }
 
         [Fact]
+        public void MapAndArrayFilesAndTheModuleGlobals()
+        {
+            File.WriteAllText(Mod + "data/global.xml", "<map><item name=\"a\">1</item></map>");
+            Assert.Equal("3|y|1|9|26|1", Run(@"
+    <map.loadXml value=""&lt;map&gt;&lt;item name='c'&gt;3&lt;/item&gt;&lt;/map&gt;"" name=""m""/>
+    <m.save path=""m.xml""/>
+    <array.loadXml value=""&lt;a&gt;&lt;item&gt;x&lt;/item&gt;&lt;item&gt;y&lt;/item&gt;&lt;/a&gt;"" name=""a""/>
+    <a.save path=""a.xml""/>
+    g = $map.loadGlobal();
+    <map.setGlobal id=""a"" value=""9""/>
+    n = $map.load(m.xml);
+    b = $array.load(a.xml);
+    <content.write value=""^{@n.get(c)}|{@b.get(1)}|{@g.get(a)}|{$map.getGlobal(a)}|""/>
+    <g.set id=""z"" value=""26""/>
+    <g.saveGlobal/>
+    <content.write value=""^{$map.getGlobal(z)}|{$map.getGlobal(a)}""/>"));
+        }
+
+        [Fact]
         public void CsvTableAndRowMethods()
         {
             string page = Run(@"
@@ -196,7 +215,7 @@ namespace Welneza.Tests.Part006
     w = @t.get(0);
     <w.list format=""#[x]"" range=""name|age"" name=""l""/>
     <content.write value=""^{*l}|""/>
-    <t.foreach varId=""i""><content.write value=""^{*i}|""/><break/></t.foreach>"));
+    <table.foreach ref=""t"" varRow=""r"" varId=""i""><content.write value=""^{*i}|""/><break/></table.foreach>"));
             Assert.Equal(XMLSReturn.Continue, ret);
         }
 
@@ -212,18 +231,23 @@ namespace Welneza.Tests.Part006
     <content.write value=""$content.eval(x.html,&lt;i&gt;{*title}&lt;/i&gt;)""/>
     <content.write value=""^|{$content.file()}|{$content.path()}|{$content.root()}|{$content.getMode()}|{$content.getLength()}|""/>
     <content.html path=""none.html""/>");
-            Assert.Equal("Hi<b>Hi</b>T:text<i>Hi</i>|ContentTagMethods.xmls|file://M/|f|task|50|File stream error: Could not find file \"M/none.html\"", page);
+            Assert.Equal("Hi<b>Hi</b>T:text<i>Hi</i>|ContentTagMethods.xmls|file://M/|f|task|26|File stream error: Could not find file \"M/none.html\"", page);
         }
 
         [Fact]
         public void IncludeRunsAFunctionWithArgumentsOrAPage()
         {
-            Assert.Equal("show:1+2|[lib-main|][<b>Hi</b>]Extension error: Could not find file \"M/none.html\"", Run(@"
+            // in a page, a path is read from the page's own folder
+            Directory.CreateDirectory(Mod + "inc");
+            File.WriteAllText(Mod + "inc/outer.html", "[{$include(part.html)}]");
+            File.WriteAllText(Mod + "inc/part.html", "P");
+            Assert.Equal("show:1+2|[lib-main|][<b>Hi</b>]9[P]Extension error: Could not find file \"M/none.html\"", Run(@"
     <content.set id=""title"" value=""Hi""/>
     <content.write value=""$include(lib.xmls,show,1,2)""/>
     <include path=""lib.xmls"" name=""a""/>
     <include path=""page.html"" name=""b""/>
-    <content.write value=""^[{*a}][{*b}]""/>
+    <content.write value=""^[{*a}][{*b}]{@a.length()}""/>
+    <content.html path=""inc/outer.html""/>
     <include path=""lib.xmls"" method=""nosuch""/>
     <include path=""none.html""/>"));
         }
@@ -330,6 +354,16 @@ namespace Welneza.Tests.Part006
             Assert.Contains("Subject: Hi there", mail);
             Assert.Contains("To: b@y.org", mail);
             Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("Body for Ann")), mail);
+        }
+
+        [Fact]
+        public void SendMailToAPortWithNoServerGivesZeroAndAMailError()
+        {
+            string page = Run(@"
+    <control.sendMail host=""127.0.0.1"" username=""u"" password=""p"" ssl=""0"" port=""" + MailFtpServers.FreePort() + @""" from=""a@x.org"" to=""b@y.org"" html=""0"" encoding=""utf-8"" subject=""s"" body=""b"" name=""r""/>
+    <content.write value=""@r""/>");
+            Assert.StartsWith("Mail error: ", page);
+            Assert.EndsWith("0", page);
         }
     }
 }
