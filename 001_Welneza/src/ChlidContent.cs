@@ -306,7 +306,8 @@ namespace Welneza
 
         public void GoRefresh()
         {
-            if (this.webBrowser1.Url.ToString() != "about:blank")
+            //Mono的WebBrowser写入DocumentText后Url为null（IE为about:blank）
+            if (this.webBrowser1.Url != null && this.webBrowser1.Url.ToString() != "about:blank")
                 this.webBrowser1.Refresh();
             else
                 this.Navigate(Address);
@@ -330,6 +331,20 @@ namespace Welneza
 
         public void Navigate(string url)
         {
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.Scheme == "about" && uri.AbsolutePath != "blank")
+            {
+                //Mono的WebBrowser不触发导航事件：脚本页直接走BeforeNavigate2，再像NavigateComplete2那样更新地址栏
+                object u = url, none = null;
+                bool cancel = false;
+                WebBrowser_BeforeNavigate2(null, ref u, ref none, ref none, ref none, ref none, ref cancel);
+                if (Program.MainForm.ActiveMdiChild == this)
+                {
+                    Program.MainForm.SetAddress(this.Address);
+                    Program.MainForm.UpdateButtonStatus(CanBack(), CanForward());
+                }
+                return;
+            }
             this.webBrowser1.Navigate(url);
         }
 

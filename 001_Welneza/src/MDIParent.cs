@@ -52,15 +52,18 @@ namespace Welneza
             OutputWindow = new OutputWindow();
             BrowserWin = new BrowserWindow();
             BrowserViewWindow = new BrowserView();
+            //切换标签时只有VisibleChanged
+            this.dockPanel.ContentAdded += delegate(object sender, DockContentEventArgs e) { e.Content.DockHandler.Form.VisibleChanged += dockPanel_ActiveDocumentChanged; };
         }
 
         /// <summary>
         /// The dock panel shows documents as docking windows (DockingMdi fails under Mono), which
-        /// leaves Form.ActiveMdiChild null, so the active document answers.
+        /// leaves Form.ActiveMdiChild null, so the document pane's active content answers (under
+        /// Mono dockPanel.ActiveDocument keeps the first document: no focus hook tracks it).
         /// </summary>
         public new Form ActiveMdiChild
         {
-            get { return this.dockPanel.ActiveDocument as Form; }
+            get { return this.dockPanel.ActiveDocumentPane == null ? null : this.dockPanel.ActiveDocumentPane.ActiveContent as Form; }
         }
 
         private ChlidContent ActiveChild
@@ -232,7 +235,7 @@ namespace Welneza
         #region 窗口
         /// <summary>
         /// Opens url in the page window whose target name is target, or in a new one. A script page
-        /// (about:ROOT?xmls=file&amp;...) runs at once through ChlidContent.Navigate.
+        /// (about:ROOT?xmls=file&amp;...) runs at once in ChlidContent.Navigate.
         /// </summary>
         public void OpenWindow(string url, string target)
         {
@@ -251,18 +254,7 @@ namespace Welneza
             {
                 win.Activate();
             }
-            Uri uri = new Uri(url);
-            if (uri.Scheme == "about" && uri.AbsolutePath != "blank")
-            {
-                NameValueCollection query = XMLSHelper.GetQueryString(uri.Query, true);
-                win.Address = url;
-                win.Navigate(uri.AbsolutePath, query["xmls"], query);
-                SetAddress(url);
-            }
-            else
-            {
-                win.Navigate(url);
-            }
+            win.Navigate(url);
         }
 
         /// <summary>

@@ -63,7 +63,6 @@ namespace XMLSCore {
                         error.Append(para[i] + "?=" + node.GetAttributeDescription(i));
                     }
                 }
-                error.Length = error.Length - 1;
             }
             else {
                 error.Append(node.Ref + ":[" + parameterCode + "]");

@@ -57,6 +57,7 @@ namespace XMLSPlus
                     sr = new StreamReader(resStream, Encoding.UTF8);
                     res = sr.ReadToEnd();
                 }
+                res1.Close();
 
                 string startTag = "<REACH RANK=\"";
                 int index1 = res.IndexOf(startTag);

@@ -65,25 +65,25 @@ namespace XMLSTag {
 				case 1:
 					return new string[2] { "sql", "connect" };
 				case 2:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 				case 3:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 				case 4:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 				case 5:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 				case 6:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 				case 7:
-					return new string[8] { "table", "columns", "where", "order", "count", "size", "page", "connent" };
+					return new string[8] { "table", "columns", "where", "order", "count", "size", "page", "connect" };
 				case 8:
-					return new string[4] { "table", "data", "test", "connent" };
+					return new string[4] { "table", "data", "test", "connect" };
 				case 9:
-					return new string[5] { "table", "id", "data", "test", "connent" };
+					return new string[5] { "table", "id", "data", "test", "connect" };
 				case 10:
-					return new string[5] { "table", "id", "data", "test", "connent" };
+					return new string[5] { "table", "id", "data", "test", "connect" };
 				case 11:
-					return new string[2] { "sql", "connent" };
+					return new string[2] { "sql", "connect" };
 			}
 			return null;
 		}

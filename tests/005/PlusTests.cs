@@ -50,8 +50,9 @@ namespace Welneza.Tests.Part005
                 // Load reads BaseDirectory + "plus"; the test host's BaseDirectory may lack the last '/'.
                 string plus = AppDomain.CurrentDomain.BaseDirectory + "plus";
                 Directory.CreateDirectory(plus);
-                if (!File.Exists(Path.Combine(plus, "alexa.dll")))
-                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll"), Path.Combine(plus, "alexa.dll"));
+                string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll");
+                if (Path.GetFullPath(built) != Path.GetFullPath(Path.Combine(plus, "alexa.dll")))
+                    File.Copy(built, Path.Combine(plus, "alexa.dll"), true);
                 XMLSTagPlus.Load();
                 Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
                 XMLSGlobal.Directory = "file://" + dir;

@@ -255,13 +255,15 @@ namespace Welneza.Tests.Part006
         [Fact]
         public void AssemblyRunsAnotherScript()
         {
-            Assert.Equal("3|7|30|v1|Not found: \r\npath=lib.xmls\r\nmethod=add\r\n??", Run(@"
+            Assert.Equal("3|7|30|v1|17|Not found: \r\npath=lib.xmls\r\nmethod=add\r\n??=", Run(@"
     s = $assembly(lib.xmls,task);
     <content.write value=""^{@s.add(1,2)}|{$assembly.execute(lib.xmls,add,3,4)}|{$assembly.call(times,5,6)}|""/>
     <s.setQuery id=""k"" value=""v1""/>
     <assembly.wait time=""1""/>
     <assembly.sleep time=""1""/>
     <content.write value=""^{@s.query()}|""/>
+    <assembly.execute path=""lib.xmls"" method=""add"" a=""8"" b=""9"" name=""e""/>
+    <content.write value=""^{*e}|""/>
     <s.clear/>
     <assembly.execute path=""lib.xmls"" method=""main""/>
     <assembly.execute path=""lib.xmls"" method=""add""/>", @"
