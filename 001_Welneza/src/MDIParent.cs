@@ -407,17 +407,17 @@ namespace Welneza
         }
 
         /// <summary>
-        /// Sends the keys text to the window named target, or else to the window showing url.
+        /// Shows the message text to the user; with a url, OK opens it in the window named target.
         /// </summary>
         public void SendMessage(string text, string url, string target)
         {
-            ChlidContent win = FindWindow(target);
-            if (win == null || string.IsNullOrEmpty(target))
-                win = FindWindow(url);
-            if (win != null)
+            if (string.IsNullOrEmpty(url))
             {
-                win.Activate();
-                win.sendKeys(text);
+                MessageBox.Show(this, text, this.Text);
+            }
+            else if (MessageBox.Show(this, text + "\r\n" + url, this.Text, MessageBoxButtons.OKCancel) == DialogResult.OK)
+            {
+                OpenWindow(url, target);
             }
         }
         #endregion

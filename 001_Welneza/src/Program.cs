@@ -79,10 +79,10 @@ namespace Welneza
                 case 5:
                     MainForm.BeginInvoke(new BrowserWindow.delegateUpdate(MainForm.BrowserWin.Update), avgs);
                     break;
-                // Remove returns nothing but still uses Invoke, so the caller blocks until the row
-                // is gone; codes 21, 28 and 29 block in the same way.
+                // Remove is queued like Add (4): a page script runs on the window's own thread,
+                // where an Invoke would run before the Add it had queued. Codes 21, 28 and 29 block.
                 case 6:
-                    MainForm.Invoke(new BrowserWindow.delegateRemove(MainForm.BrowserWin.Remove), avgs);
+                    MainForm.BeginInvoke(new BrowserWindow.delegateRemove(MainForm.BrowserWin.Remove), avgs);
                     break;
                 case 7:
                     // Codes 7 through 16 return the target method's result as an object, which the

@@ -38,9 +38,9 @@ namespace XMLSTag
 				case "getDataEx"	:	return new int[]{6	,270};
 				case "getCookie"	:	return new int[]{7	,260};
 				case "setCookie"	:	return new int[]{8	,-1};
-				case "post"			:	return new int[]{9	,-1};
+				case "post"			:	return new int[]{9	,270};
 				case "autoRedirect"	:	return new int[]{10	,-1};
-				case "isAvailable"	:	return new int[]{11	,-1};
+				case "isAvailable"	:	return new int[]{11	,280};
 			}
 			return null;
 		}

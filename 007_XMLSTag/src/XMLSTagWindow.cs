@@ -622,6 +622,7 @@ namespace XMLSTag{
 		}
 
 		public string Get(string url, Encoding encoding){
+			_url = url;
 			if((XMLSGlobal.AppCommand != null)){
 				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusText, (int)XMLSTagWindowCommand.StatusNavigate, url, "");
 			}
@@ -635,7 +636,7 @@ namespace XMLSTag{
 				req.AllowAutoRedirect = _allowAutoRedirect;
 			
 				System.Net.HttpWebResponse res = req.GetResponse() as System.Net.HttpWebResponse;
-				System.IO.Stream mystream = res.GetResponseStream();
+				using(System.IO.Stream mystream = res.GetResponseStream())
 				if(encoding != null){
 					System.IO.StreamReader sr = new System.IO.StreamReader(mystream, encoding);
 					return sr.ReadToEnd();
@@ -660,6 +661,7 @@ namespace XMLSTag{
 		}
 		
 		public string Post(string url, Encoding encoding){
+			_url = url;
 			try {
 				System.Net.HttpWebRequest req = System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest;
 				req.AllowAutoRedirect = _allowAutoRedirect;
@@ -676,7 +678,7 @@ namespace XMLSTag{
 				reqStream.Close();
 
 				System.Net.HttpWebResponse res = req.GetResponse() as System.Net.HttpWebResponse;
-				System.IO.Stream mystream = res.GetResponseStream();
+				using(System.IO.Stream mystream = res.GetResponseStream())
 				if(encoding != null){
 					System.IO.StreamReader sr = new System.IO.StreamReader(mystream, encoding);
 					return sr.ReadToEnd();

@@ -259,8 +259,8 @@ namespace XMLSTag
         }
 
         /// <summary>
-        /// sendMessage text url [target]: sends the keys text to the window named target, else
-        /// to the window showing url.
+        /// sendMessage text url [target]: shows text to the user; OK opens url in the window
+        /// named target.
         /// </summary>
         public static XMLSReturn SendMessage(XMLSShell shell, XMLSNode node)
         {

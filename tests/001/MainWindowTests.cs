@@ -153,6 +153,11 @@ namespace Welneza.Tests.Main
             string saved = File.ReadAllText(file);
             try
             {
+                OptionDlg bad = new OptionDlg();
+                bad.textThreads.Text = "abc";
+                bad.Show();
+                Get<Button>(bad, "button4").PerformClick();
+                Assert.Equal(saved, File.ReadAllText(file));
                 OptionDlg dlg = new OptionDlg();
                 Assert.Equal("about:t?xmls=home.xmls", dlg.homepage.Text);
                 dlg.textThreads.Text = "3";
@@ -166,6 +171,88 @@ namespace Welneza.Tests.Main
                 File.WriteAllText(file, saved);
                 XMLSGlobal.Load(new Uri(Dir).ToString());
             }
+        }
+
+        [Fact]
+        public void BackForwardRefreshAndTabSwitchFollowTheActiveWindow()
+        {
+            form.Show();
+            form.OpenWindow("about:t?xmls=plain.xmls", "a");
+            form.OpenWindow("about:t?xmls=plain.xmls&x=1", "a");
+            ChlidContent a = form.FindWindow("a");
+            ToolStripButton back = Get<ToolStripButton>(form, "btnBack"), forward = Get<ToolStripButton>(form, "btnForward");
+            Assert.True(back.Enabled);
+            a.GoBack();
+            Assert.Equal("about:t?xmls=plain.xmls", a.Address);
+            Assert.True(a.CanForward());
+            a.GoForward();
+            Assert.Equal("about:t?xmls=plain.xmls&x=1", Get<ToolStripComboBox>(form, "comboAddress").Text);
+            Assert.True(back.Enabled && !forward.Enabled);
+            int runs = Output().Split('\n').Length;
+            a.GoRefresh();
+            Assert.True(Wait(() => Output().Split('\n').Length > runs));
+            form.OpenWindow("about:t?xmls=plain.xmls&b=1", "b");
+            a.Pane.ActiveContent = a;
+            Application.DoEvents();
+            Assert.Same(a, form.ActiveMdiChild);
+            Assert.Equal(a.Address, XMLSGlobal.AppCommand(12));
+            Assert.Equal(a.Address, Get<ToolStripComboBox>(form, "comboAddress").Text);
+            XMLSGlobal.AppCommand(14, "b");
+            Assert.Equal("b", ((ChlidContent)form.ActiveMdiChild).TargetName);
+        }
+
+        [Fact]
+        public void PageRequestAndExecuteReturnScriptResults()
+        {
+            form.Show();
+            form.OpenWindow("about:t?xmls=plain.xmls", "a");
+            ChlidContent a = form.FindWindow("a");
+            Assert.Equal("plain page", a.request("?xmls=plain.xmls"));
+            Assert.Equal("hi", Convert.ToString(a.execute("greet", null)));
+            Assert.Null(a.request("?xmls=none.xmls"));
+        }
+
+        [Fact]
+        public void OutputAndTaskRowsFollowAppCommands()
+        {
+            form.Show();
+            XMLSGlobal.AppCommand(1, "u", "boom");
+            Assert.True(Wait(() => Output().Contains("boom")));
+            Assert.Equal("输出:" + form.OutputWindow.GetLength(), Get<ToolStripStatusLabel>(form, "toolStripStatusOut").Text);
+            ListView rows = Get<ListView>(form.BrowserWin, "listViewThread");
+            XMLSGlobal.AppCommand(4, 3, "http://d/x", "0%");
+            XMLSGlobal.AppCommand(5, "http://d/x", "50%");
+            Assert.True(Wait(() => rows.Items.ContainsKey("http://d/x") && rows.Items["http://d/x"].SubItems[1].Text == "50%"));
+            XMLSGlobal.AppCommand(6, "http://d/x");
+            Assert.True(Wait(() => !rows.Items.ContainsKey("http://d/x")));
+            // a hidden browser with a pending step: shown in BrowserView, whose continue queues it
+            XMLSGlobal.AppCommand(20, "dom", -1);
+            XMLSGlobal.AppCommand(29, "dom", "next", "about:t?xmls=plain.xmls&n=9");
+            rows.Items["dom"].Selected = true;
+            Get<ToolStripMenuItem>(form.BrowserWin, "menuItemClose").PerformClick();
+            Assert.False(rows.Items.ContainsKey("dom"));
+            XMLSGlobal.AppCommand(20, "dom", -1);
+            XMLSGlobal.AppCommand(29, "dom", "next", "about:t?xmls=plain.xmls&n=9");
+            XMLSGlobal.AppCommand(30, "dom");
+            Assert.True(Wait(() => form.BrowserViewWindow.Visible));
+            Get<ToolStripButton>(form.BrowserViewWindow, "btnNext").PerformClick();
+            Assert.Equal("完成", rows.Items["dom"].SubItems[1].Text);
+            Assert.True(Wait(() => Output().Contains("plain ran")));
+        }
+
+        [Fact]
+        public void SendMessageShowsTextAndOkOpensItsUrl()
+        {
+            form.Show();
+            System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer { Interval = 300 };
+            ok.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal) { ok.Stop(); f.DialogResult = DialogResult.OK; break; }
+            };
+            ok.Start();
+            XMLSGlobal.AppCommand(17, "hello", "about:t?xmls=plain.xmls", "m");
+            Assert.True(Wait(() => form.FindWindow("m") != null));
         }
     }
 }

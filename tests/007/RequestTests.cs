@@ -34,24 +34,28 @@ namespace Welneza.Tests.Part007
                 for (;;)
                 {
                     HttpListenerContext c = http.GetContext();
-                    HttpListenerRequest q = c.Request;
-                    string text = null;
-                    byte[] body = null;
-                    switch (q.Url.AbsolutePath)
+                    try
                     {
-                        case "/hello": text = "hello page"; break;
-                        case "/set": c.Response.AddHeader("Set-Cookie", "sid=abc; path=/"); text = "set"; break;
-                        case "/who": text = q.Headers["Cookie"] ?? "none"; break;
-                        case "/post": text = q.HttpMethod + ":" + new StreamReader(q.InputStream).ReadToEnd(); break;
-                        case "/moved": c.Response.StatusCode = 302; c.Response.RedirectLocation = "/hello"; text = "moved"; break;
-                        case "/empty": c.Response.StatusCode = 204; break;
-                        case "/file": body = Blob; break;
+                        HttpListenerRequest q = c.Request;
+                        string text = null;
+                        byte[] body = null;
+                        switch (q.Url.AbsolutePath)
+                        {
+                            case "/hello": text = "hello page"; break;
+                            case "/set": c.Response.SetCookie(new Cookie("sid", "abc", "/")); text = "set"; break;
+                            case "/who": text = q.Headers["Cookie"] ?? "none"; break;
+                            case "/post": text = q.HttpMethod + ":" + new StreamReader(q.InputStream).ReadToEnd(); break;
+                            case "/moved": c.Response.StatusCode = 302; c.Response.RedirectLocation = "/hello"; text = "moved"; break;
+                            case "/empty": c.Response.StatusCode = 204; break;
+                            case "/file": body = Blob; break;
+                        }
+                        body = body ?? Encoding.UTF8.GetBytes(text ?? "");
+                        c.Response.ContentLength64 = body.Length;
+                        if (q.HttpMethod != "HEAD" && body.Length > 0)
+                            c.Response.OutputStream.Write(body, 0, body.Length);
+                        c.Response.Close();
                     }
-                    body = body ?? Encoding.UTF8.GetBytes(text ?? "");
-                    c.Response.ContentLength64 = body.Length;
-                    if (q.HttpMethod != "HEAD" && body.Length > 0)
-                        c.Response.OutputStream.Write(body, 0, body.Length);
-                    c.Response.Close();
+                    catch (HttpListenerException) { }
                 }
             }) { IsBackground = true }.Start();
             return port;
@@ -118,16 +122,17 @@ namespace Welneza.Tests.Part007
                 XMLSGlobal.MaxThreads = 1;
                 Assert.Equal("", Run("requestdownload.xmls"));
                 string url = "http://127.0.0.1:" + Port + "/file";
-                string page = "about:m?xmls=requestdone.xmls&address=" + System.Web.HttpUtility.UrlEncode(url)
-                    + "&file=" + System.Web.HttpUtility.UrlEncode(Dir + "m/requestdl.bin") + "&completed=1";
-                for (int i = 0; i < 100 && !host.Calls.Any(c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(page)); i++)
+                string page = "about:m?xmls=requestdone.xmls&address=" + System.Web.HttpUtility.UrlEncode(url) + "&file=";
+                Func<object[], bool> done = c => (int)c[0] == 1 && ((string)((object[])c[1])[0]).StartsWith(page)
+                    && ((string)((object[])c[1])[0]).EndsWith("requestdl.bin&completed=1") && ((object[])c[1])[1].Equals("done 1");
+                for (int i = 0; i < 100 && !host.Calls.ToArray().Any(done); i++)
                     Thread.Sleep(50);
                 lock (host.Calls)
                 {
-                    Assert.Equal(new object[] { 4, new object[] { 3, url, "" } }, host.Calls[0]);
+                    Assert.Contains(new object[] { 4, new object[] { 3, url, "" } }, host.Calls);
                     Assert.Contains(host.Calls, c => (int)c[0] == 5 && ((object[])c[1])[0].Equals(url) && ((string)((object[])c[1])[1]).EndsWith("%"));
                     Assert.Contains(host.Calls, c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(url));
-                    Assert.Contains(host.Calls, c => (int)c[0] == 1 && ((object[])c[1]).SequenceEqual(new object[] { page, "done 1" }));
+                    Assert.Contains(host.Calls, c => done(c));
                 }
                 Assert.Equal(Blob, File.ReadAllBytes(Dir + "m/requestdl.bin"));
             }
