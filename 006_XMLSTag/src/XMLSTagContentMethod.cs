@@ -269,8 +269,9 @@ namespace XMLSTag
 
 		public static XMLSReturn GetMode(XMLSShell shell, XMLSNode node)
 		{
+			// the mode's own name: ToString may give one of its aliases (Core, Static...)
 			node.SetReturnValue(shell,
-				shell.Environ.Mode.ToString().ToLower());
+				new string[] { "standard", "task", "debug" }[(int)shell.Environ.Mode]);
 			return XMLSReturn.Success;
 		}
 

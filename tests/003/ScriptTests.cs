@@ -89,7 +89,9 @@ namespace Welneza.Tests.Part003
             Assert.Contains("href=\"t?k=1\"", direct);
             Assert.Contains("src=\"file://" + Dir + "t/img/a.png\"", direct);
             Assert.Contains(" t page.html", direct);
-            Assert.Contains("<h1>Hi</h1>", Run("show.xmls"));
+            string shown = Run("show.xmls");
+            Assert.Contains("<h1>Hi</h1>", shown);
+            Assert.EndsWith("standard", shown);
         }
 
         [Fact]
