@@ -11,26 +11,11 @@ namespace AxSHDocVw
 
     public class DWebBrowserEvents2_NewWindow2Event
     {
-        public object ppDisp;
         public bool cancel;
-
-        public DWebBrowserEvents2_NewWindow2Event(object ppDisp, bool cancel)
-        {
-            this.ppDisp = ppDisp;
-            this.cancel = cancel;
-        }
     }
 
     public class DWebBrowserEvents2_ProgressChangeEvent
     {
-        public int progress;
-        public int progressMax;
-
-        public DWebBrowserEvents2_ProgressChangeEvent(int progress, int progressMax)
-        {
-            this.progress = progress;
-            this.progressMax = progressMax;
-        }
     }
 
     public class DWebBrowserEvents2_StatusTextChangeEvent

@@ -206,7 +206,7 @@ namespace XMLSControls
             if (StatusTextChange != null)
                 StatusTextChange(this, new AxSHDocVw.DWebBrowserEvents2_StatusTextChangeEvent("完成"));
             if (ProgressChange != null)
-                ProgressChange(this, new AxSHDocVw.DWebBrowserEvents2_ProgressChangeEvent(100, 100));
+                ProgressChange(this, new AxSHDocVw.DWebBrowserEvents2_ProgressChangeEvent());
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace XMLSControls
         /// </summary>
         internal bool RaiseNewWindow()
         {
-            AxSHDocVw.DWebBrowserEvents2_NewWindow2Event e = new AxSHDocVw.DWebBrowserEvents2_NewWindow2Event(null, false);
+            AxSHDocVw.DWebBrowserEvents2_NewWindow2Event e = new AxSHDocVw.DWebBrowserEvents2_NewWindow2Event();
             if (NewWindow != null)
                 NewWindow(this, e);
             return e.cancel;

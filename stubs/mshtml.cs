@@ -36,17 +36,17 @@ namespace mshtml
     {
         string value { get; set; }
         bool @checked { get; set; }
-        bool defaultChecked { get; set; }
+        bool defaultChecked { set; }
     }
 
     public interface IHTMLScriptElement
     {
-        string text { get; set; }
+        string text { set; }
     }
 
     public interface IHTMLImgElement
     {
-        string src { get; set; }
+        string src { get; }
     }
 
     public interface IHTMLControlElement
@@ -89,8 +89,6 @@ namespace mshtml
                 {
                     case "input": e = new HTMLInputElementClass(); break;
                     case "select": e = new HTMLSelectElementClass(); break;
-                    case "script": e = new HTMLScriptElementClass(); break;
-                    case "img": e = new HTMLImgClass(); break;
                     case "body": e = new HTMLBody(); break;
                     default: e = new HTMLElementClass(); break;
                 }
@@ -378,7 +376,6 @@ namespace mshtml
         /// </summary>
         public bool defaultChecked
         {
-            get { return @checked; }
             set { @checked = value; }
         }
     }
@@ -412,28 +409,6 @@ namespace mshtml
                         options[i].Attributes.Remove("selected");
                 }
             }
-        }
-    }
-
-    public class HTMLScriptElementClass : HTMLElementClass, IHTMLScriptElement
-    {
-        public string text
-        {
-            get { return Node.InnerText; }
-            set
-            {
-                Node.RemoveAllChildren();
-                Node.AppendChild(Document.Html.CreateTextNode(value ?? ""));
-            }
-        }
-    }
-
-    public class HTMLImgClass : HTMLElementClass, IHTMLImgElement
-    {
-        public string src
-        {
-            get { return Document.Resolve(Node.GetAttributeValue("src", null)); }
-            set { Node.SetAttributeValue("src", value); }
         }
     }
 

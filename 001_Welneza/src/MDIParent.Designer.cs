@@ -30,8 +30,6 @@ namespace Welneza
             this.NavigateWindow = new WeifenLuo.WinFormsUI.Docking.DockContent();
             this.treeViewNav = new System.Windows.Forms.TreeView();
             this.imageListTree = new System.Windows.Forms.ImageList(this.components);
-            this.tsmiNew = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmiSaveAs = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmiPageSetup = new System.Windows.Forms.ToolStripMenuItem();
@@ -57,15 +55,6 @@ namespace Welneza
             this.toolStripSeparator6 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmiOptions = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiTools = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmiClose = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmiCloseOther = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripSeparator7 = new System.Windows.Forms.ToolStripSeparator();
-            this.tsmiCloseAll = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmiCloseLeft = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmiCloseRight = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripSeparator8 = new System.Windows.Forms.ToolStripSeparator();
-            this.tsmiSplit = new System.Windows.Forms.ToolStripMenuItem();
-            this.tsmiWindow = new System.Windows.Forms.ToolStripMenuItem();
             this.btnBack = new System.Windows.Forms.ToolStripButton();
             this.btnForward = new System.Windows.Forms.ToolStripButton();
             this.btnRefresh = new System.Windows.Forms.ToolStripButton();
@@ -77,12 +66,6 @@ namespace Welneza
             this.statusStrip1.SuspendLayout();
             this.NavigateWindow.SuspendLayout();
             this.SuspendLayout();
-            // 
-            // tsmiNew
-            // 
-            this.tsmiNew.Name = "tsmiNew";
-            this.tsmiNew.Text = "新建窗口(&N)";
-            this.tsmiNew.Click += new System.EventHandler(this.tsmiNew_Click);
             // 
             // tsmiSaveAs
             // 
@@ -118,7 +101,7 @@ namespace Welneza
             // 
             this.tsmiFile.Name = "tsmiFile";
             this.tsmiFile.Text = "文件(&F)";
-            this.tsmiFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiNew, this.toolStripSeparator1, this.tsmiSaveAs, this.toolStripSeparator2, this.tsmiPageSetup, this.tsmiPrint, this.tsmiPrintPreview, this.toolStripSeparator3, this.tsmiExit});
+            this.tsmiFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiSaveAs, this.toolStripSeparator2, this.tsmiPageSetup, this.tsmiPrint, this.tsmiPrintPreview, this.toolStripSeparator3, this.tsmiExit});
             // 
             // tsmiFind
             // 
@@ -207,48 +190,6 @@ namespace Welneza
             this.tsmiTools.Text = "工具(&T)";
             this.tsmiTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiInternetOptions, this.tsmiRebuild, this.toolStripSeparator6, this.tsmiOptions});
             // 
-            // tsmiClose
-            // 
-            this.tsmiClose.Name = "tsmiClose";
-            this.tsmiClose.Text = "关闭";
-            this.tsmiClose.Click += new System.EventHandler(this.tsmiClose_Click);
-            // 
-            // tsmiCloseOther
-            // 
-            this.tsmiCloseOther.Name = "tsmiCloseOther";
-            this.tsmiCloseOther.Text = "关闭其它窗口";
-            this.tsmiCloseOther.Click += new System.EventHandler(this.tsmiCloseOther_Click);
-            // 
-            // tsmiCloseAll
-            // 
-            this.tsmiCloseAll.Name = "tsmiCloseAll";
-            this.tsmiCloseAll.Text = "关闭所有窗口";
-            this.tsmiCloseAll.Click += new System.EventHandler(this.tsmiCloseAll_Click);
-            // 
-            // tsmiCloseLeft
-            // 
-            this.tsmiCloseLeft.Name = "tsmiCloseLeft";
-            this.tsmiCloseLeft.Text = "关闭左边窗口";
-            this.tsmiCloseLeft.Click += new System.EventHandler(this.tsmiCloseLeft_Click);
-            // 
-            // tsmiCloseRight
-            // 
-            this.tsmiCloseRight.Name = "tsmiCloseRight";
-            this.tsmiCloseRight.Text = "关闭右边窗口";
-            this.tsmiCloseRight.Click += new System.EventHandler(this.tsmiCloseRight_Click);
-            // 
-            // tsmiSplit
-            // 
-            this.tsmiSplit.Name = "tsmiSplit";
-            this.tsmiSplit.Text = "拆分为单个窗口";
-            this.tsmiSplit.Click += new System.EventHandler(this.tsmiSplit_Click);
-            // 
-            // tsmiWindow
-            // 
-            this.tsmiWindow.Name = "tsmiWindow";
-            this.tsmiWindow.Text = "窗口(&W)";
-            this.tsmiWindow.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiClose, this.tsmiCloseOther, this.toolStripSeparator7, this.tsmiCloseAll, this.tsmiCloseLeft, this.tsmiCloseRight, this.toolStripSeparator8, this.tsmiSplit});
-            // 
             // btnBack
             // 
             this.btnBack.Name = "btnBack";
@@ -291,7 +232,7 @@ namespace Welneza
             // 
             // menuStrip1
             // 
-            this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiFile, this.tsmiEdit, this.tsmiView, this.tsmiFavorites, this.tsmiHistory, this.tsmiTools, this.tsmiWindow});
+            this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {this.tsmiFile, this.tsmiEdit, this.tsmiView, this.tsmiFavorites, this.tsmiHistory, this.tsmiTools});
             this.menuStrip1.Location = new System.Drawing.Point(0, 0);
             this.menuStrip1.Name = "menuStrip1";
             this.menuStrip1.Size = new System.Drawing.Size(984, 24);
@@ -433,8 +374,6 @@ namespace Welneza
         private WeifenLuo.WinFormsUI.Docking.DockContent NavigateWindow;
         private System.Windows.Forms.TreeView treeViewNav;
         private System.Windows.Forms.ImageList imageListTree;
-        private System.Windows.Forms.ToolStripMenuItem tsmiNew;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem tsmiSaveAs;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
         private System.Windows.Forms.ToolStripMenuItem tsmiPageSetup;
@@ -460,15 +399,6 @@ namespace Welneza
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator6;
         private System.Windows.Forms.ToolStripMenuItem tsmiOptions;
         private System.Windows.Forms.ToolStripMenuItem tsmiTools;
-        private System.Windows.Forms.ToolStripMenuItem tsmiClose;
-        private System.Windows.Forms.ToolStripMenuItem tsmiCloseOther;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator7;
-        private System.Windows.Forms.ToolStripMenuItem tsmiCloseAll;
-        private System.Windows.Forms.ToolStripMenuItem tsmiCloseLeft;
-        private System.Windows.Forms.ToolStripMenuItem tsmiCloseRight;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator8;
-        private System.Windows.Forms.ToolStripMenuItem tsmiSplit;
-        private System.Windows.Forms.ToolStripMenuItem tsmiWindow;
         private System.Windows.Forms.ToolStripButton btnBack;
         private System.Windows.Forms.ToolStripButton btnForward;
         private System.Windows.Forms.ToolStripButton btnRefresh;

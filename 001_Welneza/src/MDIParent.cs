@@ -569,11 +569,6 @@ namespace Welneza
                 btnGo_Click(sender, e);
         }
 
-        private void tsmiNew_Click(object sender, EventArgs e)
-        {
-            OpenWindow("about:blank", "_blank");
-        }
-
         private void tsmiSaveAs_Click(object sender, EventArgs e)
         {
             if (ActiveChild != null) ActiveChild.ShowSaveAsDialog();
@@ -635,35 +630,6 @@ namespace Welneza
             dlg.ShowDialog(this);
         }
 
-        private void tsmiClose_Click(object sender, EventArgs e)
-        {
-            if (ActiveChild != null) ActiveChild.Close();
-        }
-
-        private void tsmiCloseOther_Click(object sender, EventArgs e)
-        {
-            if (ActiveChild != null) CloseOtherWindow(ActiveChild);
-        }
-
-        private void tsmiCloseAll_Click(object sender, EventArgs e)
-        {
-            CloseAllWindow();
-        }
-
-        private void tsmiCloseLeft_Click(object sender, EventArgs e)
-        {
-            if (ActiveChild != null) CloseLeftWindow(ActiveChild);
-        }
-
-        private void tsmiCloseRight_Click(object sender, EventArgs e)
-        {
-            if (ActiveChild != null) CloseRightWindow(ActiveChild);
-        }
-
-        private void tsmiSplit_Click(object sender, EventArgs e)
-        {
-            if (ActiveChild != null) ActiveChild.Show(this.dockPanel, DockState.DockRight);
-        }
         #endregion
     }
 }
