@@ -16,7 +16,7 @@ namespace WELVINIA
     {
         #region 路径
         /// <summary>
-        /// 应用根(相对 XMLSGlobal.Directory)，没有模块时为空
+        /// 应用根(相对 XMLSGlobal.Directory)：本程序没有 Web 请求可取模块，恒为空
         /// </summary>
         public static string GetRoot()
         {
