@@ -88,13 +88,10 @@ namespace XMLSTag
                 }
             }
 
-            lock (task.TaskQueue)
-            {
-                task.TaskQueue.Enqueue(url);
-            }
-
+            //入队与启动线程在同一把锁下，与线程的取址或退出互斥
             lock (task.lockObj)
             {
+                task.TaskQueue.Enqueue(url);
                 while (task.CurrentTask < XMLSGlobal.MaxThreads)
                 {
                     task.CurrentTask++;
@@ -139,7 +136,7 @@ namespace XMLSTag
             for (; ; )
             {
                 string url;
-                lock (task.TaskQueue)
+                lock (task.lockObj)
                 {                  
                     if (task.TaskQueue.Count > 0)
                     {
@@ -148,6 +145,12 @@ namespace XMLSTag
                     else
                     {
                         url = null;
+                        task.CurrentTask--;
+
+                        if (task.CurrentTask == 0 && task.Complete != null)
+                        {
+                            TimerComplete(task.Domain,task.Complete,task.Interval);
+                        }
                     }
                 }
 
@@ -158,16 +161,6 @@ namespace XMLSTag
 
                 OnRun(url);
             }
-
-            lock (task.lockObj)
-            {
-                task.CurrentTask--;
-                
-                if (task.CurrentTask == 0 && task.Complete != null)
-                {
-                    TimerComplete(task.Domain,task.Complete,task.Interval);
-                }
-            }           
         }
 
         public static void AddTimer(string domain,string url, double interval)
