@@ -4,8 +4,8 @@
  * reads two on/off flags, installs AppCommand as the engine's callback, loads the tag extensions
  * and runs MDIParent on an STA thread. AppCommand moves every command onto the window's UI thread.
  * Commands that return a value, or that the caller must wait for, use blocking Invoke. Output,
- * opening windows, adding or updating rows, Show and SendMessage use BeginInvoke and return null
- * at once. Exit removes the callback so the engine can no longer reach the window.
+ * opening windows, adding, updating or removing rows, Show and SendMessage use BeginInvoke and
+ * return null at once. Exit removes the callback so the engine can no longer reach the window.
  */
 using System;
 using System.Windows.Forms;

@@ -11,6 +11,7 @@ namespace XMLSCore {
         public int TagCode;
         public int ReturnTagCode;
         public int MethodCode;
+        public string Method;
         public int Position;
         public string Value;
         public object Instance;

@@ -254,6 +254,7 @@ namespace XMLSCore
         private bool SetCodes(XMLSNode node, string tag, string method)
         {
             node.TagCode = this.Script.GetTagCode(tag);
+            node.Method = method;
             if (node.TagCode < 0)
             {
                 return this.Fail("unknown tag '" + tag + "'");
@@ -737,7 +738,8 @@ namespace XMLSCore
                         node.Name = values[i];
                         continue;
                     }
-                    if (names[i] == "value" && tagCode >= 0)
+                    // a method with no parameter list yet (a plug-in loaded when it runs) takes value by position
+                    if (names[i] == "value" && tagCode >= 0 && (parameters2 != null || method.Length == 0))
                     {
                         node.Value = values[i];
                         continue;

@@ -470,7 +470,7 @@ namespace XMLSTag
                     using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(file))
                     {
                         reader.MoveToContent();
-                        reader.ReadToDescendant("item");
+                        if (reader.ReadToDescendant("item"))
                         do
                         {
                             map.Add(
@@ -537,7 +537,7 @@ namespace XMLSTag
                     using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(file))
                     {
                         reader.MoveToContent();
-                        reader.ReadToDescendant("item");
+                        if (reader.ReadToDescendant("item"))
                         do
                         {
                             map.Add(
@@ -659,7 +659,7 @@ namespace XMLSTag
                     using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(file))
                     {
                         reader.MoveToContent();
-                        reader.ReadToDescendant("item");
+                        if (reader.ReadToDescendant("item"))
                         do
                         {
                             map.Add(
@@ -727,7 +727,7 @@ namespace XMLSTag
                     using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(param0))
                     {
                         reader.MoveToContent();
-                        reader.ReadToDescendant("item");
+                        if (reader.ReadToDescendant("item"))
                         do
                         {
                             map.Add(

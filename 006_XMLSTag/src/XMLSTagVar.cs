@@ -470,7 +470,7 @@ namespace XMLSTag
                     using (XmlReader reader = XmlReader.Create(path))
                     {
                         reader.MoveToContent();
-                        reader.ReadToDescendant("item");
+                        if (reader.ReadToDescendant("item"))
                         do
                         {
                             list.Add(reader.ReadString());

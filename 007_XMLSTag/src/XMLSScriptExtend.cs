@@ -1,7 +1,8 @@
 /*
  * The script engine the program creates (pages, requests, execute and tasks): 006's engine plus
  * the tags that need the window side: task (250), window (1001), plus (1002), browser (1003) and
- * request (390, this part's XMLSTagRequest). Every other tag goes to the base class.
+ * request (390, this part's XMLSTagRequest), and assembly.addTask (380, method 8), which queues its
+ * path as task.add does. Every other tag goes to the base class.
  */
 using WELVINIA;
 using XMLSCore;
@@ -19,6 +20,9 @@ namespace XMLSTag
                 case 1001: return XMLSTagWindow.Parse(shell, node);
                 case 1002: return XMLSTagPlus.Parse(shell, node);
                 case 1003: return XMLSTagBrowser.Parse(shell, node);
+                case 380:
+                    if (node.MethodCode == 8) return XMLSTagTask.AddQueue(shell, node);
+                    break;
             }
             return base.Process(shell, node);
         }

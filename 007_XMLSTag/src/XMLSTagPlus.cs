@@ -32,6 +32,16 @@ namespace XMLSTag
 
         public static XMLSReturn Parse(XMLSShell shell, XMLSNode node)
         {
+            if (node.MethodCode == 0)
+            {
+                // the module's own plug-in, once loaded, answers as one loaded at start
+                int loaded = PlusMethod.FindIndex(p => p != null && p.MethodName == node.Method && p.Root == shell.Environ.ROOT);
+                if (loaded > 0)
+                {
+                    node.MethodCode = loaded;
+                    node.ReturnTagCode = PlusMethod[loaded].ReturnCode;
+                }
+            }
             if (node.MethodCode != 0)
             {
                 for (int i = node.MethodCode; i < PlusMethod.Count; i++)
@@ -45,20 +55,22 @@ namespace XMLSTag
                 return PlusMethod[node.MethodCode].Execute(shell, node);
             }
 
-            string pluginPath = new Uri(XMLSGlobal.Directory).LocalPath + shell.Environ.ROOT + "\\plus\\" + node.Name + ".dll";
-            if (node.Name != null && node.Name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(pluginPath))
+            string pluginPath = new Uri(XMLSGlobal.Directory).LocalPath + shell.Environ.ROOT + "\\plus\\" + node.Method + ".dll";
+            if (node.Method != null && node.Method.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(pluginPath))
             {
                 Assembly asm = Assembly.LoadFrom(pluginPath);
-                Type t = asm.GetType("XMLSPlus." + node.Name, false, true);
+                Type t = asm.GetType("XMLSPlus." + node.Method, false, true);
                 XMLSIPlus plus = (XMLSIPlus)Activator.CreateInstance(t);
-                plus.MethodName = node.Name;
+                plus.MethodName = node.Method;
                 plus.Root = shell.Environ.ROOT;
                 PlusMethod.Add(plus);
+                node.MethodCode = PlusMethod.Count - 1;
+                node.ReturnTagCode = plus.ReturnCode;
                 return plus.Execute(shell, node);
             }
             else
             {
-                shell.ThrowError(node, XMLSError.MethodNotFound, node.Name);
+                shell.ThrowError(node, XMLSError.MethodNotFound, node.Method);
                 return XMLSReturn.Failure;
             }
         }

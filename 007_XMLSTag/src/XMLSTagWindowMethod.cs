@@ -272,6 +272,7 @@ namespace XMLSTag
             {
                 if (node.TryGetAttribute(shell, 2, out target) == false) return XMLSReturn.Wait;
             }
+            if (url.Length > 0) url = shell.Environ.GetAbsoluteWebPath(url);
             Command(17, text, url, target);
             return XMLSReturn.Succeed;
         }
