@@ -1,7 +1,7 @@
 /*
  * The three steps behind XMLSMathCompute: GrammerAnalyzer splits the text into Token.cs's tokens,
- * SyntaxAnalyzer orders them by precedence into postfix form (unary minus and plus become the
- * operators '_' and '&'), and Calculator folds that form into a double. Bad input throws.
+ * SyntaxAnalyzer orders them by precedence into postfix form (unary minus becomes the operator
+ * '_'), and Calculator folds that form into a double. Bad input throws.
  */
 using System;
 using System.Collections.Generic;
@@ -37,19 +37,7 @@ namespace XMLSCore
                     {
                         i++;
                     }
-                    if (i < Text.Length && (Text[i] == 'e' || Text[i] == 'E'))
-                    {
-                        i++;
-                        if (i < Text.Length && (Text[i] == '+' || Text[i] == '-'))
-                        {
-                            i++;
-                        }
-                        while (i < Text.Length && char.IsDigit(Text[i]))
-                        {
-                            i++;
-                        }
-                    }
-                    list.Add(new Number(double.Parse(Text.Substring(start, i - start), NumberStyles.Float, CultureInfo.InvariantCulture)));
+                    list.Add(new Number(double.Parse(Text.Substring(start, i - start), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture)));
                 }
                 else if (c == '(')
                 {
@@ -61,7 +49,7 @@ namespace XMLSCore
                     list.Add(new RP());
                     i++;
                 }
-                else if (c == '+' || c == '-' || c == '*' || c == '/' || c == '%' || c == '^')
+                else if (c == '+' || c == '-' || c == '*' || c == '/')
                 {
                     list.Add(new Oper(c));
                     i++;
@@ -94,13 +82,9 @@ namespace XMLSCore
                     return 1;
                 case '*':
                 case '/':
-                case '%':
                     return 2;
                 case '_':
-                case '&':
                     return 3;
-                case '^':
-                    return 4;
             }
             return 0;
         }
@@ -150,17 +134,16 @@ namespace XMLSCore
                     char op = (char)token.Value;
                     if (operand)
                     {
-                        if (op != '-' && op != '+')
+                        if (op != '-')
                         {
                             throw new FormatException("operand expected before " + op);
                         }
-                        stack.Push(new Oper(op == '-' ? '_' : '&'));
+                        stack.Push(new Oper('_'));
                         continue;
                     }
-                    // '^' and the unary operators bind right to left, the others left to right.
+                    // The unary minus binds right to left, the others left to right.
                     while (stack.Count > 0 && stack.Peek() is Oper
-                        && (Priority((char)stack.Peek().Value) > Priority(op)
-                            || (Priority((char)stack.Peek().Value) == Priority(op) && op != '^')))
+                        && Priority((char)stack.Peek().Value) >= Priority(op))
                     {
                         output.Add(stack.Pop());
                     }
@@ -210,11 +193,6 @@ namespace XMLSCore
                     stack.Push(-b);
                     continue;
                 }
-                if (op == '&')
-                {
-                    stack.Push(b);
-                    continue;
-                }
                 double a = stack.Pop();
                 switch (op)
                 {
@@ -222,8 +200,6 @@ namespace XMLSCore
                     case '-': stack.Push(a - b); break;
                     case '*': stack.Push(a * b); break;
                     case '/': stack.Push(a / b); break;
-                    case '%': stack.Push(a % b); break;
-                    case '^': stack.Push(Math.Pow(a, b)); break;
                 }
             }
             if (stack.Count != 1)

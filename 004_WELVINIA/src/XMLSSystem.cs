@@ -130,8 +130,8 @@ namespace WELVINIA
         File, FileStreamError, Format, FoundTypeRef, Generic, IMAGE, Index, Internal,
         InvalidCast, LogicError, MAIL, Method, MethodNotFound, NameNotFoundMethod, NoFunctionName, NotDataTable,
         NotFindFile, NotFound, NotXMLFormat, NumberComputeError, Operate, OutOfIndex, OutOfMatch, ParameterCount,
-        Parse, ParseError, RefError, RefNotExists, RefType, RefTypeError, RuntimeError, StateFaliure,
-        System, SystemError, TagRender, TypeConvert, TypeMissmatch, TypeNotMatch, TypeUnmatched, URLError,
+        Parse, ParseError, RefError, RefNotExists, RefType, RefTypeError, StateFaliure,
+        System, SystemError, TagRender, TypeConvert, TypeNotMatch, TypeUnmatched, URLError,
         UndefinedVar, Value, VarConflict, VariableNotEnough, XMLS_ERROR_OTHER, Xml,
         ERROR_E10040, ERROR_E10080, ERROR_E10100,
     }
@@ -173,7 +173,6 @@ namespace WELVINIA
         Object = 260,
         String = 270,
         Boolean = 280,
-        Integer = 280,
         ArrayList = 320,
     }
 

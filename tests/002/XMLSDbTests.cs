@@ -31,8 +31,7 @@ namespace Welneza.Tests
             probe.Stop();
             Dir = Path.Combine(Path.GetTempPath(), "xmlsdb002_" + port) + "/";
             Directory.CreateDirectory(Dir + Module + "/data");
-            string script = Environment.GetEnvironmentVariable("WELNEZA_TDS_SERVER") ?? ServerScript();
-            server = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" --port " + port + " --db \"" + Dir + "db.sqlite\"")
+            server = Process.Start(new ProcessStartInfo("python3", "\"" + ServerScript() + "\" --port " + port + " --db \"" + Dir + "db.sqlite\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine(); // "listening": the port is bound
             // XMLSDbFactory's path has backslashes: MONO_IOMAP=all maps them to the module's data/; without it,
