@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using WELVINIA;
 using Welneza;
 using WeifenLuo.WinFormsUI.Docking;
+using XMLSTag;
 using Xunit;
 
 namespace Welneza.Tests.Main
@@ -32,6 +33,10 @@ namespace Welneza.Tests.Main
 
         public void Dispose()
         {
+            // Each start runs home.xmls, which adds job.xmls to the task domain "t": no job may run on
+            // after the test, into the directory of the tests that follow.
+            XMLSTask.Stop("t");
+            Wait(() => XMLSTask.TaskDomain["t"] == null || ((XMLSTask)XMLSTask.TaskDomain["t"]).CurrentTask == 0);
             form.Close();
             form.Dispose();
         }
