@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using WELVINIA;
 using Welneza;
 using WeifenLuo.WinFormsUI.Docking;
@@ -170,6 +171,9 @@ namespace Welneza.Tests.Main
                 Get<Button>(dlg, "button4").PerformClick();
                 Assert.Equal(3, XMLSGlobal.MaxThreads);
                 Assert.Equal("3", new XMLSXmlMap(file).GetValue("threads"));
+                XmlDocument doc = new XmlDocument();
+                doc.Load(file);
+                Assert.Equal(7, doc.SelectNodes("/map/item[@name]").Count);
             }
             finally
             {

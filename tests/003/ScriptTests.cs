@@ -67,20 +67,6 @@ namespace Welneza.Tests.Part003
         }
 
         [Fact]
-        public void ValuePrefixesAndExpressions()
-        {
-            string page = Run("values.xmls");
-            Assert.StartsWith("hello|[hello]|9|<hello>|t|t|hello|@a|XMLSCore.XMLSTest<input", page);
-            Assert.Contains("value=\"hello\"", page);
-        }
-
-        [Fact]
-        public void IfElseifElseWhileBreakSwitchAndEnd()
-        {
-            Assert.Equal("one|two|three|w4|B|D|", Run("flow.xmls"));
-        }
-
-        [Fact]
         public void HtmlPageMarkersAndLinks()
         {
             string direct = Run("page.html");

@@ -102,6 +102,7 @@ namespace Welneza.Tests.Part006
     b = @x;
     c = ^x={*x};
     d = %{*x}*2;
+    k = %(1+2)*-3+2*3*3;
     f = #fmt {*x};
     g = !<switch value=""@x""><case value=""7"">seven</case></switch>;
     t = ~$number;
@@ -109,10 +110,10 @@ namespace Welneza.Tests.Part006
     <var value=""%{*x}+1"" name=""i""/>
     <var value=""\@x"" name=""j""/>");
             Assert.Equal(XMLSReturn.Continue, ret);
-            Assert.Equal("||plain|7|x=7|14||seven||7|8|@x", Vars(sh, "z,e,a,b,c,d,f,g,t,h,i,j").Replace("XMLSCore.XMLSTextFormat", "").Replace("XMLSCore.XMLSTest", ""));
+            Assert.Equal("||plain|7|x=7|14|9||seven||7|8|@x", Vars(sh, "z,e,a,b,c,d,k,f,g,t,h,i,j").Replace("XMLSCore.XMLSTextFormat", "").Replace("XMLSCore.XMLSTest", ""));
             Assert.IsType<XMLSTextFormat>(sh.GetVarObject("f"));
             Assert.IsType<XMLSTest>(sh.GetVarObject("t"));
-            Assert.Equal("-1,270,270,270,270,280,360,270,410,270,280,270", Types(sh, "z,e,a,b,c,d,f,g,t,h,i,j"));
+            Assert.Equal("-1,270,270,270,270,280,280,360,270,410,270,280,270", Types(sh, "z,e,a,b,c,d,k,f,g,t,h,i,j"));
         }
 
         [Fact]

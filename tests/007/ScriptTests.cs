@@ -94,12 +94,12 @@ namespace Welneza.Tests.Part007
                 c.Response.OutputStream.Write(body, 0, body.Length);
                 c.Response.Close();
             }, null);
-            File.WriteAllText(Dir + "m/job.xmls", File.ReadAllText(Dir + "m/job.xmls").Replace("PORT", port.ToString()));
+            File.WriteAllText(Dir + "m/request.xmls", File.ReadAllText(Dir + "m/request.xmls").Replace("PORT", port.ToString()));
             using (BrowserHost host = new BrowserHost())
             {
                 XMLSGlobal.MaxThreads = 1;
                 Assert.Equal("", Run("task.xmls"));
-                string job = "about:m?xmls=job.xmls";
+                string job = "about:m?xmls=request.xmls";
                 for (int i = 0; i < 100 && !host.Calls.Any(c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(job)); i++)
                     Thread.Sleep(50);
                 lock (host.Calls)
