@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Specialized;
-using System.IO;
-using System.Runtime.CompilerServices;
 using WELVINIA;
 using XMLSCore;
 using XMLSTag;
@@ -17,38 +13,12 @@ namespace Welneza.Tests.Part003
     [Collection("007")]
     public class ScriptTests
     {
-        static readonly string Dir = Setup();
-
-        static string Setup()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xmls003_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "t");
-            foreach (string f in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "003")))
-                File.Copy(f, dir + "t/" + Path.GetFileName(f));
-            File.Copy(Path.Combine(Source(), "../../001_Welneza/application/resource.xml"), dir + "resource.xml");
-            XMLSGlobal.Directory = "file://" + dir;
-            return dir;
-        }
-
-        static string Source([CallerFilePath] string file = null)
-        {
-            return Path.GetDirectoryName(file);
-        }
-
-        static string Run(string file, XMLSMode mode = XMLSMode.Core)
-        {
-            XMLSGlobal.Directory = "file://" + Dir;
-            XMLSEnviron environ = new XMLSEnviron("t", file, new NameValueCollection(), mode);
-            XMLSScript script = new XMLSScriptEngine();
-            if (environ.Load(script))
-                new XMLSShell(script, environ).Parse();
-            return environ.GetBuffer();
-        }
+        static readonly ScriptRunner Runner = new ScriptRunner("xmls003", "t", () => new XMLSScriptEngine(), "003");
 
         [Fact]
         public void FunctionsBindArgumentsByPositionAndSubsShareVariables()
         {
-            Assert.Equal("outer|3|9", Run("call.xmls"));
+            Assert.Equal("outer|3|9", Runner.Run("call.xmls"));
         }
 
         [Fact]
@@ -57,8 +27,8 @@ namespace Welneza.Tests.Part003
             XMLSGlobal.Debug = false;
             try
             {
-                Assert.Equal("outer|3|9", Run("call.xmls"));
-                Assert.Equal("outer|3|9", Run("call.xmls"));
+                Assert.Equal("outer|3|9", Runner.Run("call.xmls"));
+                Assert.Equal("outer|3|9", Runner.Run("call.xmls"));
             }
             finally
             {
@@ -69,13 +39,13 @@ namespace Welneza.Tests.Part003
         [Fact]
         public void HtmlPageMarkersAndLinks()
         {
-            string direct = Run("page.html");
+            string direct = Runner.Run("page.html");
             Assert.Contains("<h1></h1>", direct);
             Assert.Contains("href=\"t?xmls=next.html\"", direct);
             Assert.Contains("href=\"t?k=1\"", direct);
-            Assert.Contains("src=\"file://" + Dir + "t/img/a.png\"", direct);
+            Assert.Contains("src=\"file://" + Runner.Module + "img/a.png\"", direct);
             Assert.Contains(" t page.html", direct);
-            string shown = Run("show.xmls");
+            string shown = Runner.Run("show.xmls");
             Assert.Contains("<h1>Hi</h1>", shown);
             Assert.EndsWith("standard", shown);
         }
@@ -83,7 +53,7 @@ namespace Welneza.Tests.Part003
         [Fact]
         public void ParseErrorShowsTheErrorPage()
         {
-            string page = Run("bad.xmls");
+            string page = Runner.Run("bad.xmls");
             Assert.Contains("Script error", page);
             Assert.Contains("Parse error: (line 2: unknown method &#39;if.===&#39;)", page);
         }
@@ -91,7 +61,7 @@ namespace Welneza.Tests.Part003
         [Fact]
         public void RuntimeErrorInRequestModeIsPlainText()
         {
-            XMLSGlobal.Directory = "file://" + Dir;
+            XMLSGlobal.Directory = "file://" + Runner.Dir;
             XMLSUrl url = new XMLSUrl("about:t?xmls=err.xmls&k=v");
             XMLSEnviron environ = new XMLSEnviron(url, XMLSMode.Request);
             XMLSScript script = new XMLSScriptEngine();

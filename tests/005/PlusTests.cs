@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
-using WELVINIA;
-using XMLSCore;
 using XMLSTag;
 using Xunit;
 
@@ -20,24 +16,16 @@ namespace Welneza.Tests.Part005
     [Collection("007")]
     public class PlusTests
     {
-        static string Source([CallerFilePath] string file = null)
-        {
-            return Path.GetDirectoryName(file);
-        }
-
         [Fact]
         public void PlusTagAsksTheLoadedPlugInForTheRank()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "xmls005_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "m");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "005", "rank.xmls"), dir + "m/rank.xmls");
-            File.Copy(Path.Combine(Source(), "../../001_Welneza/application/resource.xml"), dir + "resource.xml");
+            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             Process server = Process.Start(new ProcessStartInfo("python3",
-                "\"" + Path.Combine(Source(), "../../stubs/rank_server.py") + "\" " + port) { UseShellExecute = false });
+                "\"" + ScriptRunner.Source("stubs/rank_server.py") + "\" " + port) { UseShellExecute = false });
             IWebProxy proxy = WebRequest.DefaultWebProxy;
             try
             {
@@ -55,12 +43,7 @@ namespace Welneza.Tests.Part005
                     File.Copy(built, Path.Combine(plus, "alexa.dll"), true);
                 XMLSTagPlus.Load();
                 Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
-                XMLSGlobal.Directory = "file://" + dir;
-                XMLSEnviron environ = new XMLSEnviron("m", "rank.xmls", new NameValueCollection(), XMLSMode.Core);
-                XMLSScript script = new XMLSScriptExtend();
-                Assert.True(environ.Load(script));
-                new XMLSShell(script, environ).Parse();
-                Assert.Equal("1234|56789|0", environ.GetBuffer());
+                Assert.Equal("1234|56789|0", runner.Run("rank.xmls"));
             }
             finally
             {

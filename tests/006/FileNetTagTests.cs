@@ -77,43 +77,26 @@ namespace Welneza.Tests.Part006
     [Collection("007")]
     public class FileNetTagTests : IClassFixture<MailFtpServers>
     {
-        static readonly string Dir = Setup();
-        static readonly string Mod = Dir + "f/";
+        static readonly ScriptRunner Runner = new ScriptRunner("xmls006f", "f", () => new XMLSScriptEngine(), "006");
+        static readonly string Mod = Runner.Module;
         readonly MailFtpServers srv;
         XMLSReturn ret;
 
         public FileNetTagTests(MailFtpServers servers)
         {
             srv = servers;
-        }
-
-        static string Setup()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xmls006f_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "f/data");
-            foreach (string f in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "006")))
-                File.Copy(f, dir + "f/" + Path.GetFileName(f));
-            File.Copy(Path.Combine(Source(), "../../001_Welneza/application/resource.xml"), dir + "resource.xml");
-            return dir;
-        }
-
-        static string Source([CallerFilePath] string file = null)
-        {
-            return Path.GetDirectoryName(file);
+            Directory.CreateDirectory(Mod + "data");
         }
 
         string Run(string main, string more = "", [CallerMemberName] string name = null)
         {
             string file = name + ".xmls";
             File.WriteAllText(Mod + file, "<function ref=\"main\">\n" + main + "\n</function>\n" + more);
-            XMLSGlobal.Directory = "file://" + Dir;
             NameValueCollection query = new NameValueCollection();
             query["k"] = "v0";
-            XMLSEnviron environ = new XMLSEnviron("f", file, query, XMLSMode.Static);
-            XMLSScript script = new XMLSScriptEngine();
-            Assert.True(environ.Load(script), environ.GetBuffer());
-            ret = new XMLSShell(script, environ).Parse();
-            return environ.GetBuffer().Replace(Mod, "M/");
+            XMLSShell shell = Runner.Load(file, query, XMLSMode.Static);
+            ret = shell.Parse();
+            return shell.Environ.GetBuffer().Replace(Mod, "M/");
         }
 
         [Fact]

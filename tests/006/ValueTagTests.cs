@@ -21,36 +21,17 @@ namespace Welneza.Tests.Part006
     [Collection("007")]
     public class ValueTagTests
     {
-        static readonly string Dir = Setup();
+        static readonly ScriptRunner Runner = new ScriptRunner("xmls006", "v", () => new XMLSScriptEngine());
         XMLSReturn ret;
-
-        static string Setup()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xmls006_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "v");
-            string app = Path.Combine(Source(), "../../001_Welneza/application/");
-            File.Copy(app + "resource.xml", dir + "resource.xml");
-            File.Copy(app + "application.xml", dir + "application.xml");
-            return dir;
-        }
-
-        static string Source([CallerFilePath] string file = null)
-        {
-            return Path.GetDirectoryName(file);
-        }
 
         XMLSShell Run(string main, string more = "", [CallerMemberName] string name = null)
         {
             string file = name + ".xmls";
-            File.WriteAllText(Dir + "v/" + file, "<function ref=\"main\" value=\"\">\n" + main + "\n</function>\n" + more);
-            XMLSGlobal.Directory = "file://" + Dir;
+            File.WriteAllText(Runner.Module + file, "<function ref=\"main\" value=\"\">\n" + main + "\n</function>\n" + more);
             NameValueCollection query = new NameValueCollection();
             query["x"] = "42";
             query["y"] = "abc";
-            XMLSEnviron environ = new XMLSEnviron("v", file, query, XMLSMode.Static);
-            XMLSScript script = new XMLSScriptEngine();
-            Assert.True(environ.Load(script), environ.GetBuffer());
-            XMLSShell shell = new XMLSShell(script, environ);
+            XMLSShell shell = Runner.Load(file, query, XMLSMode.Static);
             ret = shell.Parse();
             return shell;
         }
@@ -415,7 +396,7 @@ namespace Welneza.Tests.Part006
         public void ApplicationGetAndSet()
         {
             if (XMLSGlobal.Application == null)
-                XMLSGlobal.Application = new XMLSXmlMap(Dir + "application.xml").Map;
+                XMLSGlobal.Application = new XMLSXmlMap(Runner.Dir + "application.xml").Map;
             XMLSShell sh = Run(@"
     th = $application.get(threads);
     <application.set id=""t006"" value=""v1""/>

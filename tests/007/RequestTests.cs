@@ -21,7 +21,12 @@ namespace Welneza.Tests.Part007
     {
         static readonly byte[] Blob = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
         static readonly int Port = Serve();
-        static readonly string Dir = Setup();
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlsreq", "m", () => new XMLSScriptExtend(), "007", "request*");
+
+        static RequestTests()
+        {
+            Runner.SetPort("request*", Port);
+        }
 
         static int Serve()
         {
@@ -61,33 +66,12 @@ namespace Welneza.Tests.Part007
             return port;
         }
 
-        static string Setup()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xmlsreq_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "m");
-            foreach (string f in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "007"), "request*"))
-                File.WriteAllText(dir + "m/" + Path.GetFileName(f), File.ReadAllText(f).Replace("PORT", Port.ToString()));
-            File.Copy(ResourceXml(), dir + "resource.xml");
-            return dir;
-        }
-
-        static string ResourceXml([System.Runtime.CompilerServices.CallerFilePath] string file = null)
-        {
-            return Path.Combine(Path.GetDirectoryName(file), "../../001_Welneza/application/resource.xml");
-        }
-
         static string Run(string file, object body = null)
         {
-            XMLSGlobal.Directory = "file://" + Dir;
-            XMLSEnviron environ = new XMLSEnviron("m", file, new NameValueCollection(), XMLSMode.Core);
-            XMLSScript script = new XMLSScriptExtend();
-            if (environ.Load(script))
-            {
-                XMLSShell shell = new XMLSShell(script, environ);
-                shell.SetVarObject("body", 260, body);
-                shell.Parse();
-            }
-            return environ.GetBuffer();
+            XMLSShell shell = Runner.Load(file, new NameValueCollection(), XMLSMode.Core);
+            shell.SetVarObject("body", 260, body);
+            shell.Parse();
+            return shell.Environ.GetBuffer();
         }
 
         [Fact]
@@ -134,7 +118,7 @@ namespace Welneza.Tests.Part007
                     Assert.Contains(host.Calls, c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(url));
                     Assert.Contains(host.Calls, c => done(c));
                 }
-                Assert.Equal(Blob, File.ReadAllBytes(Dir + "m/requestdl.bin"));
+                Assert.Equal(Blob, File.ReadAllBytes(Runner.Module + "requestdl.bin"));
             }
         }
     }

@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Specialized;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Runtime.CompilerServices;
 using WELVINIA;
-using XMLSCore;
 using XMLSTag;
 using Xunit;
 
@@ -21,32 +17,7 @@ namespace Welneza.Tests.Part007
     [Collection("007")]
     public class ScriptTests
     {
-        static readonly string Dir = Setup();
-
-        static string Setup()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "xmls007_" + Guid.NewGuid().ToString("N")) + "/";
-            Directory.CreateDirectory(dir + "m");
-            foreach (string f in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "007")))
-                File.Copy(f, dir + "m/" + Path.GetFileName(f));
-            File.Copy(Path.Combine(Source(), "../../001_Welneza/application/resource.xml"), dir + "resource.xml");
-            return dir;
-        }
-
-        static string Source([CallerFilePath] string file = null)
-        {
-            return Path.GetDirectoryName(file);
-        }
-
-        static string Run(string file)
-        {
-            XMLSGlobal.Directory = "file://" + Dir;
-            XMLSEnviron environ = new XMLSEnviron("m", file, new NameValueCollection(), XMLSMode.Core);
-            XMLSScript script = new XMLSScriptExtend();
-            if (environ.Load(script))
-                new XMLSShell(script, environ).Parse();
-            return environ.GetBuffer();
-        }
+        static readonly ScriptRunner Runner = new ScriptRunner("xmls007", "m", () => new XMLSScriptExtend(), "007");
 
         [Fact]
         public void BrowserTagDrivesAHiddenBrowser()
@@ -54,11 +25,11 @@ namespace Welneza.Tests.Part007
             using (BrowserHost host = new BrowserHost())
             {
                 XMLSGlobal.MaxBrowser = 1;
-                string page = Run("browser.xmls");
+                string page = Runner.Run("browser.xmls");
                 Assert.Equal("Sign up|shop|1|anna|True|2|2|2nd & last|big|Sign <b>up</b>|"
                     + "<h1 id=\"head\" title=\"big\"><i>New</i></h1>|Q|"
-                    + "1||file://" + Dir + "m/done.html?user=bob&agree=yes&city=gz|<p id=\"msg\">thanks</p>|0", page);
-                using (Image img = Image.FromFile(Dir + "m/shot.png"))
+                    + "1||file://" + Runner.Module + "done.html?user=bob&agree=yes&city=gz|<p id=\"msg\">thanks</p>|0", page);
+                using (Image img = Image.FromFile(Runner.Module + "shot.png"))
                     Assert.Equal(new Size(200, 100), img.Size);
                 Assert.Equal(new[] { "shop" }, host.Shown);
             }
@@ -72,7 +43,7 @@ namespace Welneza.Tests.Part007
                 host.Answer = (code, a) => code == 9 ? (object)false : code == 23 ? "about:m?xmls=a.xmls" : null;
                 XMLSTagWindowMethod.WaitSeconds = 1;
                 DateTime start = DateTime.Now;
-                Assert.Equal("0|about:m?xmls=a.xmls", Run("window.xmls"));
+                Assert.Equal("0|about:m?xmls=a.xmls", Runner.Run("window.xmls"));
                 Assert.InRange((DateTime.Now - start).TotalSeconds, 1, 10);
                 Assert.Equal(new object[] { "hi" }, host.Calls[0][1]);
                 Assert.Equal(new object[] { 3, new object[] { "about:m?xmls=a.xmls", "w1" } }, host.Calls[1]);
@@ -94,11 +65,11 @@ namespace Welneza.Tests.Part007
                 c.Response.OutputStream.Write(body, 0, body.Length);
                 c.Response.Close();
             }, null);
-            File.WriteAllText(Dir + "m/request.xmls", File.ReadAllText(Dir + "m/request.xmls").Replace("PORT", port.ToString()));
+            Runner.SetPort("request.xmls", port);
             using (BrowserHost host = new BrowserHost())
             {
                 XMLSGlobal.MaxThreads = 1;
-                Assert.Equal("", Run("task.xmls"));
+                Assert.Equal("", Runner.Run("task.xmls"));
                 string job = "about:m?xmls=request.xmls";
                 for (int i = 0; i < 100 && !host.Calls.Any(c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(job)); i++)
                     Thread.Sleep(50);
