@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using WELVINIA;
+using XMLSCore;
 using XMLSTag;
 using Xunit;
 
@@ -16,10 +19,9 @@ namespace Welneza.Tests.Part005
     [Collection("007")]
     public class PlusTests
     {
-        [Fact]
-        public void PlusTagAsksTheLoadedPlugInForTheRank()
+        /// <summary>Runs the module's file with the rank stand-in as the proxy.</summary>
+        static string RunWithRankServer(ScriptRunner runner, string file, XMLSMode mode)
         {
-            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -35,21 +37,40 @@ namespace Welneza.Tests.Part005
                     catch (SocketException) { Thread.Sleep(100); }
                 }
                 WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
-                // Load reads BaseDirectory + "plus"; the test host's BaseDirectory may lack the last '/'.
-                string plus = AppDomain.CurrentDomain.BaseDirectory + "plus";
-                Directory.CreateDirectory(plus);
-                string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll");
-                if (Path.GetFullPath(built) != Path.GetFullPath(Path.Combine(plus, "alexa.dll")))
-                    File.Copy(built, Path.Combine(plus, "alexa.dll"), true);
-                XMLSTagPlus.Load();
-                Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
-                Assert.Equal("1234|56789|0", runner.Run("rank.xmls"));
+                XMLSShell shell = runner.Load(file, new NameValueCollection(), mode);
+                shell.Parse();
+                return shell.Environ.GetBuffer();
             }
             finally
             {
                 WebRequest.DefaultWebProxy = proxy;
                 server.Kill();
             }
+        }
+
+        [Fact]
+        public void PlusTagAsksTheLoadedPlugInForTheRank()
+        {
+            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
+            // Load reads BaseDirectory + "plus"; the test host's BaseDirectory may lack the last '/'.
+            string plus = AppDomain.CurrentDomain.BaseDirectory + "plus";
+            Directory.CreateDirectory(plus);
+            string built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll");
+            if (Path.GetFullPath(built) != Path.GetFullPath(Path.Combine(plus, "alexa.dll")))
+                File.Copy(built, Path.Combine(plus, "alexa.dll"), true);
+            XMLSTagPlus.Load();
+            Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
+            Assert.Equal("1234|56789|0", RunWithRankServer(runner, "rank.xmls", XMLSMode.Core));
+        }
+
+        [Fact]
+        public void AModulesOwnPlugInLoadsWhenItsMethodIsFirstCalled()
+        {
+            ScriptRunner runner = new ScriptRunner("xmls005m", "m", () => new XMLSScriptExtend(), "005", "module.xmls");
+            // Named Alexa, so that it is not the alexa that XMLSTagPlus.Load may have loaded from plus/.
+            Directory.CreateDirectory(runner.Module + "plus");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll"), runner.Module + "plus/Alexa.dll");
+            Assert.Equal("1234|0|Method not found: nosuch", RunWithRankServer(runner, "module.xmls", XMLSMode.Request));
         }
     }
 }

@@ -158,6 +158,23 @@ namespace Welneza.Tests.Part006
         }
 
         [Fact]
+        public void EmptyArrayAndMapFilesLoadBackEmpty()
+        {
+            Assert.Equal("0|0|0||9", Run(@"
+    <array name=""e""/>
+    <e.save path=""e.xml""/>
+    <map name=""m""/>
+    <m.save path=""m.xml""/>
+    <m.saveGlobal/>
+    a = $array.load(e.xml);
+    n = $map.load(m.xml);
+    g = $map.loadGlobal();
+    <content.write value=""^{@a.count()}|{@n.count()}|{@g.count()}|{$map.getGlobal(k)}|""/>
+    <map.setGlobal id=""k"" value=""9""/>
+    <content.write value=""^{$map.getGlobal(k)}""/>"));
+        }
+
+        [Fact]
         public void CsvTableAndRowMethods()
         {
             string page = Run(@"

@@ -47,6 +47,7 @@ namespace Welneza.Tests.Part007
                 Assert.InRange((DateTime.Now - start).TotalSeconds, 1, 10);
                 Assert.Equal(new object[] { "hi" }, host.Calls[0][1]);
                 Assert.Equal(new object[] { 3, new object[] { "about:m?xmls=a.xmls", "w1" } }, host.Calls[1]);
+                Assert.Equal(new object[] { 17, new object[] { "Open it?", "about:m?xmls=a.xmls", "w1" } }, host.Calls[2]);
                 Assert.Equal(new object[] { 13, new object[] { "w1", "Copy", false, "x" } }, host.Calls.Last());
             }
         }
