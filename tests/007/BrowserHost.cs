@@ -64,6 +64,12 @@ namespace Welneza.Tests.Part007
             return Answer(code, a);
         }
 
+        public bool Called(Func<object[], bool> match)
+        {
+            lock (Calls)
+                return Calls.Exists(c => match(c));
+        }
+
         public void Dispose()
         {
             XMLSGlobal.AppCommand = null;

@@ -109,7 +109,7 @@ namespace Welneza.Tests.Part007
                 string page = "about:m?xmls=requestdone.xmls&address=" + System.Web.HttpUtility.UrlEncode(url) + "&file=";
                 Func<object[], bool> done = c => (int)c[0] == 1 && ((string)((object[])c[1])[0]).StartsWith(page)
                     && ((string)((object[])c[1])[0]).EndsWith("requestdl.bin&completed=1") && ((object[])c[1])[1].Equals("done 1");
-                for (int i = 0; i < 100 && !host.Calls.ToArray().Any(done); i++)
+                for (int i = 0; i < 100 && !host.Called(done); i++)
                     Thread.Sleep(50);
                 lock (host.Calls)
                 {

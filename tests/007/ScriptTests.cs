@@ -72,7 +72,7 @@ namespace Welneza.Tests.Part007
                 XMLSGlobal.MaxThreads = 1;
                 Assert.Equal("", Runner.Run("task.xmls"));
                 string job = "about:m?xmls=request.xmls";
-                for (int i = 0; i < 100 && !host.Calls.Any(c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(job)); i++)
+                for (int i = 0; i < 100 && !host.Called(c => (int)c[0] == 6 && ((object[])c[1])[0].Equals(job)); i++)
                     Thread.Sleep(50);
                 lock (host.Calls)
                 {
