@@ -34,10 +34,10 @@ namespace Welneza.Tests.Main
 
         public void Dispose()
         {
-            // Each start runs home.xmls, which adds job.xmls to the task domain "t": no job may run on
-            // after the test, into the directory of the tests that follow.
-            XMLSTask.Stop("t");
-            Wait(() => XMLSTask.TaskDomain["t"] == null || ((XMLSTask)XMLSTask.TaskDomain["t"]).CurrentTask == 0);
+            // Each start runs home.xmls, which adds job.xmls to the task domain "t:t" (module t, domain t):
+            // no job may run on after the test, into the tests that follow.
+            XMLSTask.Stop("t:t");
+            Wait(() => XMLSTask.TaskDomain["t:t"] == null || ((XMLSTask)XMLSTask.TaskDomain["t:t"]).CurrentTask == 0);
             form.Close();
             form.Dispose();
         }
