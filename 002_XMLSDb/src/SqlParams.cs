@@ -118,6 +118,10 @@ namespace XMLSDb
                     return System.Data.SqlDbType.Text;
                 case SqlDataType.Smallint:
                     return System.Data.SqlDbType.SmallInt;
+                case SqlDataType.Int:
+                    return System.Data.SqlDbType.Int;
+                case SqlDataType.Image:
+                    return System.Data.SqlDbType.Image;
             }
 
             return System.Data.SqlDbType.VarChar;
@@ -147,6 +151,10 @@ namespace XMLSDb
                     return System.Data.OleDb.OleDbType.LongVarChar;
                 case SqlDataType.Smallint:
                     return System.Data.OleDb.OleDbType.SmallInt;
+                case SqlDataType.Int:
+                    return System.Data.OleDb.OleDbType.Integer;
+                case SqlDataType.Image:
+                    return System.Data.OleDb.OleDbType.LongVarBinary;
             }
 
             return System.Data.OleDb.OleDbType.VarChar;

@@ -198,8 +198,11 @@ namespace XMLSDb
 
             XMLSDbProvider dp;
 
-            if (cs.TryGetValue(connectionName, out dp))
-                return dp;
+            lock (cs)
+            {
+                if (cs.TryGetValue(connectionName, out dp))
+                    return dp;
+            }
 
             return null;
         }
@@ -215,13 +218,14 @@ namespace XMLSDb
 
             if (dic != null)
             {
-                dic[cs.ConnectionName] = cs;
+                lock (dic)
+                    dic[cs.ConnectionName] = cs;
             }
             else
             {
                 dic = GetConnectionFromFile(directoryName);
 
-                dic.Add(cs.ConnectionName, cs);
+                dic[cs.ConnectionName] = cs;
 
                 HttpRuntime.Cache.Insert(directoryName, dic, null,
                     System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(5));
@@ -239,7 +243,8 @@ namespace XMLSDb
 
             if (dic != null)
             {
-                dic.Add(cs.ConnectionName, cs);
+                lock (dic)
+                    dic.Add(cs.ConnectionName, cs);
             }
             else
             {
@@ -263,7 +268,8 @@ namespace XMLSDb
 
             if (dic != null)
             {
-                dic.Remove(connectionName);
+                lock (dic)
+                    dic.Remove(connectionName);
             }
             else
             {
@@ -271,7 +277,8 @@ namespace XMLSDb
 
                 dic.Remove(connectionName);
 
-                HttpRuntime.Cache.Remove(directoryName);
+                HttpRuntime.Cache.Insert(directoryName, dic, null,
+                    System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromMinutes(5));
             }
         }
 

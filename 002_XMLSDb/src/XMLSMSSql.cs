@@ -69,7 +69,7 @@ namespace XMLSDb
             if (this.connect == null)
                 return;
 
-            if (this.sqlConn == null)
+            if (this.sqlConn == null || this.sqlConn.State == ConnectionState.Closed)
             {
                 this.sqlConn = new SqlConnection(this.connect);
                 this.sqlConn.Open();
@@ -451,10 +451,10 @@ namespace XMLSDb
                 if (line == "")
                     continue;
 
-                if (line != "GO")
+                if (string.Compare(line.Trim(), "GO", true) != 0)
                 {
                     data += line;
-                    data += " ";
+                    data += "\r\n";
                 }
                 else
                 {
@@ -464,6 +464,8 @@ namespace XMLSDb
             }
 
             sr.Close();
+            if (data.Trim() != "")
+                sqlArr.Add(data);
             ExecuteCommand(sqlArr);
 
             return true;
@@ -540,9 +542,14 @@ namespace XMLSDb
         public int ExecuteProcedure(string procName, System.Data.SqlClient.SqlParameter[] prams)
         {
             SqlCommand cmd = CreateCommand(procName, prams);
-            cmd.ExecuteNonQuery();
-
-            this.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.Close();
+            }
 
             return (int)cmd.Parameters["ReturnValue"].Value;
         }
@@ -573,9 +580,14 @@ namespace XMLSDb
                 ParameterDirection.ReturnValue, false, 0, 0, string.Empty,
                 DataRowVersion.Default, null));
 
-            cmd.ExecuteNonQuery();
-
-            this.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.Close();
+            }
 
             return (int)cmd.Parameters["ReturnValue"].Value;
         }

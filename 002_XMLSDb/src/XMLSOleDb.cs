@@ -60,7 +60,7 @@ namespace XMLSDb
             if (this.connect == null)
                 return;
 
-            if (this.sqlConn == null)
+            if (this.sqlConn == null || this.sqlConn.State == ConnectionState.Closed)
             {
                 this.sqlConn = new OleDbConnection(this.connect);
                 this.sqlConn.Open();
@@ -467,7 +467,7 @@ namespace XMLSDb
                 }
             }
 
-            cmd.Parameters.Add(new OleDbParameter("ReturnValue",
+            cmd.Parameters.Insert(0, new OleDbParameter("ReturnValue",
                 System.Data.OleDb.OleDbType.Integer, 4,
                 ParameterDirection.ReturnValue, false, 0, 0, string.Empty,
                 DataRowVersion.Default, null));
@@ -484,9 +484,14 @@ namespace XMLSDb
         public int ExecuteProcedure(string procName, OleDbParameter[] prams)
         {
             OleDbCommand cmd = CreateCommand(procName, prams);
-            cmd.ExecuteNonQuery();
-
-            this.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.Close();
+            }
 
             return (int)cmd.Parameters["ReturnValue"].Value;
         }
@@ -512,14 +517,19 @@ namespace XMLSDb
                 }
             }
 
-            cmd.Parameters.Add(new OleDbParameter("ReturnValue",
+            cmd.Parameters.Insert(0, new OleDbParameter("ReturnValue",
                 System.Data.OleDb.OleDbType.Integer, 4,
                 ParameterDirection.ReturnValue, false, 0, 0, string.Empty,
                 DataRowVersion.Default, null));
 
-            cmd.ExecuteNonQuery();
-
-            this.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.Close();
+            }
 
             return (int)cmd.Parameters["ReturnValue"].Value;
         }

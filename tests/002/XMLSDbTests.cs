@@ -83,6 +83,21 @@ namespace Welneza.Tests
         }
 
         [Fact]
+        public void ExecuteFileRunsCommentsLowerCaseGoAndTheLastBatchWithoutGo()
+        {
+            Assert.True(f.Db().ExecuteFile(Path.Combine(f.Data, "tail.sql")));
+            Assert.Equal(1, Convert.ToInt32(f.Db().ExecuteScalar("select count(*) from tail")));
+        }
+
+        [Fact]
+        public void ConnectionOpensAgainAfterAReaderClosedIt()
+        {
+            XMLSMSSql db = (XMLSMSSql)f.Db();
+            db.DataReader("select name from people", CommandBehavior.CloseConnection).Close();
+            Assert.Equal(5, Convert.ToInt32(db.ExecuteScalar("select count(*) from people")));
+        }
+
+        [Fact]
         public void DataSetReadsNumbersTextNullsAndCjk()
         {
             DataTable t = f.Db().DataSet("select id, name, score, note from people where id < 3 order by id").Tables[0];
@@ -164,6 +179,38 @@ namespace Welneza.Tests
             XMLSDbProvider dp = XMLSDbFactory.GetAt(TdsFixture.Module, "access");
             Assert.Equal(WELVINIA.XMLSDbType.OleDb, dp.DbType);
             Assert.Equal("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + f.Dir + TdsFixture.Module + @"\data\shop.mdb", dp.ConnectionStrings);
+        }
+
+        [Fact]
+        public void SetAtAndRemoveHoldWhenNothingIsCachedYet()
+        {
+            XMLSGlobal.Directory = f.Dir;
+            bool debug = XMLSGlobal.Debug;
+            XMLSGlobal.Debug = false; // debug reads the file again on every GetAt
+            try
+            {
+                System.Web.HttpRuntime.Cache.Remove(TdsFixture.Module);
+                XMLSDbFactory.SetAt(TdsFixture.Module, new XMLSDbProvider("access", "Data Source=other.mdb", "System.Data.OleDb"));
+                Assert.Equal("Data Source=other.mdb", XMLSDbFactory.GetAt(TdsFixture.Module, "access").ConnectionStrings);
+                System.Web.HttpRuntime.Cache.Remove(TdsFixture.Module);
+                XMLSDbFactory.Remove(TdsFixture.Module, "access");
+                Assert.Null(XMLSDbFactory.GetAt(TdsFixture.Module, "access"));
+            }
+            finally
+            {
+                System.Web.HttpRuntime.Cache.Remove(TdsFixture.Module);
+                XMLSGlobal.Debug = debug;
+            }
+        }
+
+        [Fact]
+        public void IntAndImageParametersKeepTheirTypes()
+        {
+            SqlParams p = new SqlParams();
+            Assert.Equal(SqlDbType.Int, p.ToSqlDbType(SqlDataType.Int));
+            Assert.Equal(SqlDbType.Image, p.ToSqlDbType(SqlDataType.Image));
+            Assert.Equal(System.Data.OleDb.OleDbType.Integer, p.ToOleDbType(SqlDataType.Int));
+            Assert.Equal(System.Data.OleDb.OleDbType.LongVarBinary, p.ToOleDbType(SqlDataType.Image));
         }
 
         [Fact]
