@@ -58,6 +58,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
 
@@ -83,6 +84,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
 
@@ -108,6 +110,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
 
@@ -133,6 +136,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
                                 pF = p;
@@ -157,6 +161,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
                                 pF = p;
@@ -182,6 +187,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
                                 p += 2;
                                 pF = p;
                                 for (; pF < pE; pF += 1)
@@ -205,6 +211,7 @@ namespace XMLSCore
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
                                 value.Type = WELVINIA.XMLSFormatType.XML_FORMAT_STRING;
                                 this._ParseValues.Add(value);
+                                start = System.Convert.ToInt32(p - pS);
 
                                 p += 2;
 
@@ -849,7 +856,7 @@ namespace XMLSCore
             string gto = null;
             string[] v1;
             string[] sv;
-            if (pos > 0)
+            if (pos >= 0)
             {
                 v1 = value.Value.Substring(0, pos).Split(';');
                 data = value.Value.Substring(pos + 5);
@@ -958,7 +965,7 @@ namespace XMLSCore
                         string[] v1;
                         string[] sv;
                         int pos = value.Value.IndexOf("data=");
-                        if (pos > 0)
+                        if (pos >= 0)
                         {
                             v1 = value.Value.Substring(0, pos).Split(';');
                             data = value.Value.Substring(pos + 5);
@@ -1027,7 +1034,7 @@ namespace XMLSCore
             string[] v1;
             string[] sv;
 
-            if (pos > 0)
+            if (pos >= 0)
             {
                 v1 = value.Value.Substring(0, pos).Split(';');
             }
@@ -1057,7 +1064,8 @@ namespace XMLSCore
             }
             if (String.IsNullOrEmpty(gto))
             {
-                value.Value = value.Value.Substring(0, pos + 5) + data;
+                // 没有 data= 项时保留原设置, 在其后加上 data=
+                value.Value = (pos < 0 ? value.Value + ";data=" : value.Value.Substring(0, pos + 5)) + data;
                 return true;
             }
             else
@@ -1069,7 +1077,7 @@ namespace XMLSCore
                     if (value.Type == XMLSFormatType.XML_FORMAT_DATA)
                     {
                         pos = value.Value.IndexOf("data=");
-                        if (pos > 0)
+                        if (pos >= 0)
                         {
                             v1 = value.Value.Substring(0, pos).Split(';');
                         }
@@ -1090,7 +1098,7 @@ namespace XMLSCore
                                 }
                                 if (gto == name)
                                 {
-                                    value.Value = value.Value.Substring(0, pos + 5) + data;
+                                    value.Value = (pos < 0 ? value.Value + ";data=" : value.Value.Substring(0, pos + 5)) + data;
                                     return true;
                                 }
                             }

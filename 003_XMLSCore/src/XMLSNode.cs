@@ -329,7 +329,7 @@ namespace XMLSCore {
                             node.MethodCode = 0;
                         }
                         if (shell.Script.Process(shell, node) == XMLSReturn.Normal) {
-                            value.Value = shell.Return;
+                            value.Value = shell.Return.Value;
                             value.Type = 270;
                             return true;
                         }
@@ -376,7 +376,13 @@ namespace XMLSCore {
                 if (v is bool) {
                     value = (bool)v;
                 } else {
-                    value = Convert.ToBoolean(v);
+                    try {
+                        value = Convert.ToBoolean(v);
+                    } catch {
+                        shell.ThrowError(this, XMLSError.Value, index);
+                        value = false;
+                        return false;
+                    }
                 }
                 return true;
             }

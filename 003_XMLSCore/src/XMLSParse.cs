@@ -137,6 +137,12 @@ namespace XMLSCore
                                     }
                                 }
                             }
+                            if (chrPtr2 >= chrPtrEnd)
+                            {
+                                // 值没有以 ',' 或 ')' 结束
+                                this.Index = this.End;
+                                return this.Fail("')' expected");
+                            }
                         }
                         else
                         {
@@ -343,6 +349,9 @@ namespace XMLSCore
                                 }
                             }
                         }
+                        // 值后面没有以换行或内容结尾的 ';'
+                        this.Index = this.End;
+                        return this.Fail("';' expected at the end of the statement");
                     }
                     else
                     {

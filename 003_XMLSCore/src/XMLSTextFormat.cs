@@ -40,7 +40,7 @@ namespace XMLSCore
                     int lastTextCaret = 0;
                     while (true)
                     {
-                        if (*p == '\\')
+                        if (*p == '\\' && p + 1 < pEnd)
                         {
                             Value = new XMLSFormatValue();
                             Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret) + (char)(*(p + 1));
@@ -61,6 +61,7 @@ namespace XMLSCore
                                     Value.Type = XMLSFormatType.Text;
                                     _ParseValues.Add(Value);
                                 }
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -74,7 +75,7 @@ namespace XMLSCore
                                             indexName = text.Substring(Convert.ToInt32(p - pText), Convert.ToInt32(pEndMax - p));
                                         }
 
-                                        if ((p - pEndMax) != 2)
+                                        if ((p - pText) != 2)
                                         {
                                             _ParseValues = new List<XMLSFormatValue>();
 
@@ -101,6 +102,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -125,6 +127,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -150,6 +153,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -174,6 +178,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -198,6 +203,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -222,6 +228,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;
@@ -246,6 +253,7 @@ namespace XMLSCore
                                 Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret);
                                 Value.Type = XMLSFormatType.Text;
                                 _ParseValues.Add(Value);
+                                lastTextCaret = Convert.ToInt32(p - pText);
 
                                 p = p + 2;
                                 pEndMax = p;

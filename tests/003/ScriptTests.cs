@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using WELVINIA;
 using XMLSCore;
 using XMLSTag;
@@ -69,6 +71,49 @@ namespace Welneza.Tests.Part003
             Assert.Equal(XMLSReturn.Error, new XMLSShell(script, environ).Parse());
             Assert.True(environ.Error);
             Assert.Equal("beforeNot found: nosuch", environ.GetBuffer());
+        }
+
+        [Fact]
+        public void XmlValueAndTrailingBackslash()
+        {
+            // a $var of an !xml value holds the tag's value; a template may end in a backslash
+            Assert.Equal("A|ab\\", Runner.Run("value.xmls"));
+        }
+
+        [Fact]
+        public void UnendedArgumentOrStatementIsAParseError()
+        {
+            string page = Runner.Run("unended.xmls");
+            Assert.Contains("Parse error: (line 2: &#39;)&#39; expected)", page);
+            XMLSNode node = new XMLSNode();
+            XMLSParse parse = new XMLSParse(new XMLSScriptEngine(), null, "abc");
+            Assert.False(parse.ParseAssignment(node));
+            Assert.EndsWith("';' expected at the end of the statement", parse.ErrorDescription);
+        }
+
+        [Fact]
+        public void BoolAttributeThatIsNoBoolIsAValueError()
+        {
+            XMLSShell shell = Runner.Load("call.xmls", new NameValueCollection(), XMLSMode.Static);
+            XMLSNode node = new XMLSNode();
+            node.Attribute = new List<XMLSNode> { new XMLSNode { NodeType = XMLSNodeType.Value, Value = "1" } };
+            bool b;
+            Assert.False(node.TryGetAttribute(shell, 0, out b));
+            Assert.True(shell.Environ.Error);
+        }
+
+        [Fact]
+        public void PrivateDataEntries()
+        {
+            XMLSEnviron environ = new XMLSEnviron("t", "p.html", new NameValueCollection(), XMLSMode.Core);
+            XMLSHtmlFormat format = new XMLSHtmlFormat(environ, "p.html", "a{%data=1}b{%name=y;title=T}c{%goto=y}d{%name=z}e", 0);
+            Assert.Equal("1", format.GetEditData(0));
+            Assert.True(format.SetEditData(2, "G"));
+            Assert.True(format.SetEditData(3, "N"));
+            Assert.Equal("a{%data=1}b{%name=y;title=T;data=G}c{%goto=y}d{%name=z;data=N}e", format.Rebuild());
+            Assert.Equal("G", format.GetEditData(2));
+            format = new XMLSHtmlFormat(environ, "p.html", "{%data=2;name=y}{%name=y;data=3}", 0);
+            Assert.Equal("3", format.GetEditData("y"));
         }
     }
 }
