@@ -52,7 +52,8 @@ namespace XMLSTag
 			if(node.ContainsAttribute(1)){
 				string arg1;
 				if(!node.TryGetAttribute(shell,1,out arg1))return XMLSReturn.Failed;
-				encoding = System.Text.Encoding.GetEncoding(arg1);
+				try{encoding = System.Text.Encoding.GetEncoding(arg1);}
+				catch(Exception ex){return shell.ThrowError(node,XMLSError.RuntimeError,ex.Message);}
 			}
 			
 			XMLSWebRequest request = (XMLSWebRequest)objref;
@@ -104,7 +105,8 @@ namespace XMLSTag
 			if(node.ContainsAttribute(1)){
 				string encStr;
 				if(!node.TryGetAttribute(shell,1,out encStr))return XMLSReturn.Failed;
-				encoding = System.Text.Encoding.GetEncoding(encStr);
+				try{encoding = System.Text.Encoding.GetEncoding(encStr);}
+				catch(Exception ex){return shell.ThrowError(node,XMLSError.RuntimeError,ex.Message);}
 			}
 			
 			try{
@@ -123,7 +125,8 @@ namespace XMLSTag
 			if(node.ContainsAttribute(1)){
 				string encStr;
 				if(!node.TryGetAttribute(shell,1,out encStr))return XMLSReturn.Failed;
-				encoding = System.Text.Encoding.GetEncoding(encStr);
+				try{encoding = System.Text.Encoding.GetEncoding(encStr);}
+				catch(Exception ex){return shell.ThrowError(node,XMLSError.RuntimeError,ex.Message);}
 			}
 			
 			try{
@@ -154,7 +157,8 @@ namespace XMLSTag
 			if(node.ContainsAttribute(1)){
 				string encStr;
 				if(!node.TryGetAttribute(shell,1,out encStr))return XMLSReturn.Failed;
-				encoding = System.Text.Encoding.GetEncoding(encStr);
+				try{encoding = System.Text.Encoding.GetEncoding(encStr);}
+				catch(Exception ex){return shell.ThrowError(node,XMLSError.RuntimeError,ex.Message);}
 			}
 			
 			try{
@@ -175,7 +179,8 @@ namespace XMLSTag
 			if(node.ContainsAttribute(0)){
 				string encStr;
 				if(!node.TryGetAttribute(shell,0,out encStr))return XMLSReturn.Failed;
-				encoding = System.Text.Encoding.GetEncoding(encStr);
+				try{encoding = System.Text.Encoding.GetEncoding(encStr);}
+				catch(Exception ex){return shell.ThrowError(node,XMLSError.RuntimeError,ex.Message);}
 			}
 			
 			try{

@@ -451,7 +451,7 @@ namespace XMLSTag
 
             Hashtable column = v as Hashtable;
 
-            if( column == null ) return shell.ThrowError( node, XMLSError.ArgumentType, 1 );
+            if( column == null || column.Count == 0 ) return shell.ThrowError( node, XMLSError.ArgumentType, 1 );
 
             //取出欄位過濾器
 

@@ -22,7 +22,7 @@ namespace XMLSTag
 				}
 				else if( result is double || result is int )
 				{
-					if( Convert.ToInt32( result ) != 0 )
+					if( Convert.ToDouble( result ) != 0 )
 						run = true;
 				}
 				else

@@ -25,7 +25,7 @@ namespace XMLSTag
                 }
                 else if (obj is int || obj is double)
                 {
-                    if (Convert.ToInt32(obj) != 0)
+                    if (Convert.ToDouble(obj) != 0)
                     {
                         match = true;
                     }

@@ -99,7 +99,7 @@ namespace XMLSTag
 			}
 			catch
 			{
-				shell.ThrowRef(node, XMLSError.RefTypeError);
+				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
 			node.SetReturnValue(shell, Math.Abs(text));
 			return XMLSReturn.Success;
@@ -230,7 +230,7 @@ namespace XMLSTag
 			}
 			catch
 			{
-				shell.ThrowRef(node, XMLSError.RefTypeError);
+				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
 			node.SetReturnValue(shell, Math.Round(text, digit));
 			return XMLSReturn.Success;
@@ -252,7 +252,7 @@ namespace XMLSTag
 			}
 			catch
 			{
-				shell.ThrowRef(node, XMLSError.RefTypeError);
+				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
 			node.SetReturnValue(shell, Math.Floor(text));
 			return XMLSReturn.Success;
@@ -274,7 +274,7 @@ namespace XMLSTag
 			}
 			catch
 			{
-				shell.ThrowRef(node, XMLSError.RefTypeError);
+				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
 			node.SetReturnValue(shell, Math.Ceiling(text));
 			return XMLSReturn.Success;
@@ -300,7 +300,7 @@ namespace XMLSTag
 			}
 			catch
 			{
-				shell.ThrowRef(node, XMLSError.RefTypeError);
+				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
 			node.SetReturnValue(shell, string.Format(result, text));
 			return XMLSReturn.Success;

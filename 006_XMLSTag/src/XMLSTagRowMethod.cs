@@ -61,7 +61,7 @@ namespace XMLSTag
 				XmlTextReader xml = new XmlTextReader(reader);
 				xml.XmlResolver = null;
 				xml.MoveToContent();
-				xml.ReadToDescendant("item");
+				if (xml.ReadToDescendant("item"))
 				do
 				{
 					table.Add(xml.GetAttribute("name"),
@@ -94,7 +94,7 @@ namespace XMLSTag
 				XmlTextReader xml = new XmlTextReader(reader);
 				xml.XmlResolver = null;
 				xml.MoveToContent();
-				xml.ReadToDescendant("item");
+				if (xml.ReadToDescendant("item"))
 				do
 				{
 					list.Add(xml.ReadString());
