@@ -223,6 +223,7 @@ namespace Welneza
             if ((this.BrowserEx != null))
             {
                 this.BrowserEx.ScrollBarsVisible = false;
+                this.BrowserEx.StatusTextChange -= new AxSHDocVw.DWebBrowserEvents2_StatusTextChangeEventHandler(this.OnStatusChange);
                 base.Controls.Remove(this.BrowserEx);
             }
             this.BrowserEx = browser;

@@ -397,6 +397,7 @@ namespace Welneza
                     listViewThread.SelectedItems[0].Remove();
                     break;
             }
+            Program.MainForm.SetTaskStatus();
         }
         /// <summary>
         /// Returns null when the domain has no row. Otherwise it returns whatever the browser's

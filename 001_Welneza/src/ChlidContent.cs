@@ -207,6 +207,9 @@ namespace Welneza
 
         private void WebBrowser_NavigateComplete2(object pDisp, ref object URL)
         {
+            //window.external只给程序自己的页面：写入的脚本页（about:）和application文件夹里的页面
+            Uri url = this.webBrowser1.Url;
+            this.webBrowser1.ObjectForScripting = (url.Scheme == "about" || new Uri(XMLSGlobal.Directory).IsBaseOf(url)) ? this : null;
             if (!IsLoad)
             {
                 EnterWindow();

@@ -74,7 +74,7 @@ namespace Welneza
         /// </summary>
         private static void InNode(DirectoryInfo dir, XmlNode root)
         {
-            foreach (XmlElement node in root)
+            foreach (XmlElement node in root.SelectNodes("*"))
             {
                 //link=?f.html转换成绝对地址 link=c:\***\f.html
                 string link = node.GetAttribute("link");
@@ -84,7 +84,7 @@ namespace Welneza
                     link = "about:" + dir.Name + link;
                     node.SetAttribute("link", link);
                 }
-                else if (!link.StartsWith("http://"))
+                else if (!link.StartsWith("http://") && !link.StartsWith("https://"))
                 {
                     // FullName has no trailing separator, so the link is expected to start with a
                     // backslash: "\page.html" becomes "C:\app\news\page.html". A missing attribute

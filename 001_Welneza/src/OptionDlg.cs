@@ -55,16 +55,15 @@ namespace Welneza
         private void button4_Click(object sender, EventArgs e)
         {
             // Each step depends on the one before it. A thread or browser count that is not a
-            // non-negative whole number throws before Save, so nothing is written and no global
-            // changes. A value such as 3000000000 passes the unsigned conversion and is saved, but
-            // then overflows Convert.ToInt32 below, which leaves the globals unchanged. The empty
-            // catch absorbs both cases.
+            // whole number from 0 to Int32.MaxValue throws before Save, so nothing is written and
+            // no global changes; the catch shows why, and the dialog stays open, as only a save
+            // that got through gives it the OK result.
             try
             {
                 XMLSXmlMap map = new XMLSXmlMap(new Uri(WELVINIA.XMLSGlobal.Directory + @"\application.xml").LocalPath);
                 map.SetValue("home", this.homepage.Text);
-                map.SetValue("threads", Convert.ToUInt32(this.textThreads.Text));
-                map.SetValue("browser", Convert.ToUInt32(this.textBrowser.Text));
+                map.SetValue("threads", Convert.ToUInt32(Convert.ToInt32(this.textThreads.Text)));
+                map.SetValue("browser", Convert.ToUInt32(Convert.ToInt32(this.textBrowser.Text)));
                 // Convert.ToUInt32 of a bool gives 1 or 0, which matches what the constructor
                 // reads back.
                 map.SetValue("debug", Convert.ToUInt32(this.checkBoxDebug.Checked));
@@ -80,9 +79,11 @@ namespace Welneza
                 WELVINIA.XMLSGlobal.Debug = this.checkBoxDebug.Checked;
                 Program.ScriptError = this.checkBoxScript.Checked;
                 Program.PopupWindow = this.checkBoxPopup.Checked;
+                this.DialogResult = DialogResult.OK;
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, this.Text);
             }
         }
 
@@ -177,7 +178,6 @@ namespace Welneza
             this.textThreads.Name = "textThreads";
             this.textThreads.Size = new Size(41, 21);
             this.textThreads.TabIndex = 6;
-            this.button4.DialogResult = DialogResult.OK;
             this.button4.Location = new Point(236, 272);
             this.button4.Name = "button4";
             this.button4.Size = new Size(75, 21);
@@ -237,7 +237,7 @@ namespace Welneza
             this.textBrowser.Name = "textBrowser";
             this.textBrowser.Size = new Size(41, 21);
             this.textBrowser.TabIndex = 11;
-            base.AcceptButton = this.button3;
+            base.AcceptButton = this.button4;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
             base.ClientSize = new Size(444, 363);

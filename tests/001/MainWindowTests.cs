@@ -142,6 +142,7 @@ namespace Welneza.Tests.Main
             string start = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "_start.xml");
             Assert.Contains("link=\"about:t?xmls=home.xmls\"", start);
             Assert.Contains(Path.Combine(Dir, "t") + "\\page.html", start);
+            Assert.Contains("link=\"https://127.0.0.1/\"", start);
             Assert.Contains("link=\"http://127.0.0.1/\"", File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "_attach.xml"));
         }
 
@@ -157,18 +158,34 @@ namespace Welneza.Tests.Main
         {
             string file = Dir + "application.xml";
             string saved = File.ReadAllText(file);
+            int messages = 0;
+            System.Windows.Forms.Timer ok = new System.Windows.Forms.Timer { Interval = 300 };
+            ok.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal) { messages++; f.DialogResult = DialogResult.OK; break; }
+            };
             try
             {
-                OptionDlg bad = new OptionDlg();
-                bad.textThreads.Text = "abc";
-                bad.Show();
-                Get<Button>(bad, "button4").PerformClick();
-                Assert.Equal(saved, File.ReadAllText(file));
+                // a count that is no whole number, or too large for an int: a message, the dialog stays open, nothing saved
+                ok.Start();
+                foreach (string count in new[] { "abc", "3000000000" })
+                {
+                    OptionDlg bad = new OptionDlg();
+                    bad.textThreads.Text = count;
+                    bad.Show();
+                    Get<Button>(bad, "button4").PerformClick();
+                    Assert.Equal(saved, File.ReadAllText(file));
+                    Assert.Equal(DialogResult.None, bad.DialogResult);
+                }
+                Assert.Equal(2, messages);
                 OptionDlg dlg = new OptionDlg();
                 Assert.Equal("about:t?xmls=home.xmls", dlg.homepage.Text);
                 dlg.textThreads.Text = "3";
                 dlg.Show();
-                Get<Button>(dlg, "button4").PerformClick();
+                // Enter in a field presses OK
+                dlg.textThreads.Focus();
+                typeof(Form).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { Keys.Enter });
                 Assert.Equal(3, XMLSGlobal.MaxThreads);
                 Assert.Equal("3", new XMLSXmlMap(file).GetValue("threads"));
                 XmlDocument doc = new XmlDocument();
@@ -177,6 +194,7 @@ namespace Welneza.Tests.Main
             }
             finally
             {
+                ok.Stop();
                 File.WriteAllText(file, saved);
                 XMLSGlobal.Load(new Uri(Dir).ToString());
             }
