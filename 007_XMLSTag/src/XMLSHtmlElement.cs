@@ -373,7 +373,7 @@ namespace XMLSTag
             {
                 try
                 {
-                    (Element as IHTMLInputElement).defaultChecked = checkedValue;
+                    (Element as IHTMLInputElement).@checked = checkedValue;
                 }
                 catch
                 { }

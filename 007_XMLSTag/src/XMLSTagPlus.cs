@@ -19,12 +19,17 @@ namespace XMLSTag
                 DirectoryInfo directoryInfo = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "plus");
                 foreach (FileInfo plusFileInfo in directoryInfo.GetFiles("*.dll"))
                 {
-                    string name = Path.GetFileNameWithoutExtension(plusFileInfo.Name);
-                    Assembly asm = Assembly.LoadFrom(plusFileInfo.FullName);
-                    Type t = asm.GetType("XMLSPlus." + name, false, true);
-                    XMLSIPlus plus = (XMLSIPlus)Activator.CreateInstance(t);
-                    plus.MethodName = name;
-                    PlusMethod.Add(plus);
+                    // one plug-in that fails to load leaves the others loaded
+                    try
+                    {
+                        string name = Path.GetFileNameWithoutExtension(plusFileInfo.Name);
+                        Assembly asm = Assembly.LoadFrom(plusFileInfo.FullName);
+                        Type t = asm.GetType("XMLSPlus." + name, false, true);
+                        XMLSIPlus plus = (XMLSIPlus)Activator.CreateInstance(t);
+                        plus.MethodName = name;
+                        PlusMethod.Add(plus);
+                    }
+                    catch { }
                 }
             }
             catch { }
@@ -47,7 +52,7 @@ namespace XMLSTag
                 for (int i = node.MethodCode; i < PlusMethod.Count; i++)
                 {
                     XMLSIPlus plus = PlusMethod[i];
-                    if (plus.Root == shell.Environ.ROOT)
+                    if (plus.MethodName == node.Method && plus.Root == shell.Environ.ROOT)
                     {
                         return plus.Execute(shell, node);
                     }

@@ -781,10 +781,10 @@ namespace XMLSTag{
                                        (new System.Uri(webResourceAddress));
  				webReq.Method = "HEAD";
  				webReq.Timeout = 1000;
- 				System.Net.HttpWebResponse res = (System.Net.HttpWebResponse)webReq.GetResponse();
+ 				using(System.Net.HttpWebResponse res = (System.Net.HttpWebResponse)webReq.GetResponse())
  				return (res.StatusCode == System.Net.HttpStatusCode.OK);
 			}catch{
-				return true;
+				return false;
 			}
 		}
 		

@@ -48,10 +48,13 @@ namespace Welneza.Tests.Part005
             }
         }
 
-        [Fact]
-        public void PlusTagAsksTheLoadedPlugInForTheRank()
+        static bool loaded;
+
+        /// <summary>Loads plus/ as the program does at its start, once: each Load adds its plug-ins again.</summary>
+        static void Load()
         {
-            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
+            if (loaded)
+                return;
             // Load reads BaseDirectory + "plus"; the test host's BaseDirectory may lack the last '/'.
             string plus = AppDomain.CurrentDomain.BaseDirectory + "plus";
             Directory.CreateDirectory(plus);
@@ -59,6 +62,14 @@ namespace Welneza.Tests.Part005
             if (Path.GetFullPath(built) != Path.GetFullPath(Path.Combine(plus, "alexa.dll")))
                 File.Copy(built, Path.Combine(plus, "alexa.dll"), true);
             XMLSTagPlus.Load();
+            loaded = true;
+        }
+
+        [Fact]
+        public void PlusTagAsksTheLoadedPlugInForTheRank()
+        {
+            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
+            Load();
             Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
             Assert.Equal("1234|56789|0", RunWithRankServer(runner, "rank.xmls", XMLSMode.Core));
         }
@@ -71,6 +82,41 @@ namespace Welneza.Tests.Part005
             Directory.CreateDirectory(runner.Module + "plus");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll"), runner.Module + "plus/Alexa.dll");
             Assert.Equal("1234|0|Method not found: nosuch", RunWithRankServer(runner, "module.xmls", XMLSMode.Request));
+        }
+
+        /// <summary>
+        /// After the module's own echo is loaded, plus.alexa still asks the alexa loaded at start, not
+        /// the module's plug-in of another method.
+        /// </summary>
+        [Fact]
+        public void AModulesOwnPlugInAnswersOnlyForItsMethod()
+        {
+            ScriptRunner runner = new ScriptRunner("xmls005e", "m", () => new XMLSScriptExtend(), "005", "echo.xmls");
+            Load();
+            Directory.CreateDirectory(runner.Module + "plus");
+            File.Copy(typeof(XMLSPlus.echo).Assembly.Location, runner.Module + "plus/echo.dll");
+            Assert.Equal("echo x|1234", RunWithRankServer(runner, "echo.xmls", XMLSMode.Core));
+        }
+    }
+}
+
+namespace XMLSPlus
+{
+    /// <summary>A plug-in that gives back its value after "echo ".</summary>
+    public class echo : XMLSIPlus
+    {
+        public string[] Parameters { get { return new string[] { "value" }; } }
+        public string MethodName { get; set; }
+        public string Root { get; set; }
+        public int ReturnCode { get { return XMLSTagReturn.String; } }
+
+        public XMLSReturn Execute(XMLSShell shell, XMLSNode node)
+        {
+            string value;
+            if (!node.TryGetAttribute(shell, 0, out value))
+                return XMLSReturn.EmptyArgument;
+            node.SetReturnValue(shell, "echo " + value);
+            return XMLSReturn.Ok;
         }
     }
 }

@@ -95,7 +95,7 @@ namespace Welneza.Tests.Part007
         [Fact]
         public void RedirectCanBeTurnedOffAndIsAvailableReadsTheHeadStatus()
         {
-            Assert.Equal("hello page|moved|1|0", Run("requestredirect.xmls"));
+            Assert.Equal("hello page|moved|0|0|1", Run("requestredirect.xmls"));
         }
 
         [Fact]
