@@ -217,7 +217,7 @@ namespace XMLSTag{
 			string encoding0;
 			if(node.ContainsAttribute(1)){
 				if(node.TryGetAttribute(shell, 1, out encoding0) == false) return XMLSReturn.Wait;
-				encoding = Encoding.GetEncoding(encoding0);
+				try{ encoding = Encoding.GetEncoding(encoding0); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			
 			XMLSWebRequest req;
@@ -318,7 +318,7 @@ namespace XMLSTag{
 			if(node.ContainsAttribute(1)){
 				string enc;
 				if(node.TryGetAttribute(shell, 1, out enc) == false) return XMLSReturn.Wait;
-				encoding = Encoding.GetEncoding(enc);
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
 				XMLSWebRequest req;
@@ -346,7 +346,7 @@ namespace XMLSTag{
 			if(node.ContainsAttribute(1)){
 				string enc;
 				if(node.TryGetAttribute(shell, 1, out enc) == false) return XMLSReturn.Wait;
-				encoding = Encoding.GetEncoding(enc);
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
 				node.SetReturnValue(shell, XMLSWebRequest.GetEx(request, encoding));
@@ -393,7 +393,7 @@ namespace XMLSTag{
 			if(node.ContainsAttribute(1)){
 				string enc;
 				if(node.TryGetAttribute(shell, 1, out enc) == false) return XMLSReturn.Wait;
-				encoding = Encoding.GetEncoding(enc);
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
 				XMLSWebRequest req;
@@ -424,7 +424,7 @@ namespace XMLSTag{
 			if(node.ContainsAttribute(0)){
 				string enc;
 				if(node.TryGetAttribute(shell, 0, out enc) == false) return XMLSReturn.Wait;
-				encoding = Encoding.GetEncoding(enc);
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
 				XMLSWebRequest req;
