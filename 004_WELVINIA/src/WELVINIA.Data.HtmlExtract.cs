@@ -53,7 +53,7 @@ namespace WELVINIA
             for (int i = 0; i < tagPathArray.Length; i++)
             {
                 pos = 0;
-                outHtml = FindTag(outHtml, tagPathArray[i], ref pos);
+                outHtml = i < tagPathArray.Length - 1 ? FindInnerTag(outHtml, tagPathArray[i], ref pos) : FindTag(outHtml, tagPathArray[i], ref pos);
             }
 
             return outHtml;
@@ -73,7 +73,14 @@ namespace WELVINIA
             string outHtml;
 
             int pos = 0;
-            while ((outHtml = FindTag(html, tagPathArray[0], ref pos)) != null)
+            for (int i = 0; i < tagPathArray.Length - 1; i++)
+            {
+                pos = 0;
+                html = FindInnerTag(html, tagPathArray[i], ref pos);
+            }
+
+            pos = 0;
+            while ((outHtml = FindTag(html, tagPathArray[tagPathArray.Length - 1], ref pos)) != null)
             {
                 list.Add(outHtml);
             }
@@ -620,7 +627,8 @@ namespace WELVINIA
 
             skip = skip + "|";
 
-            char[] newHtml = new char[html.Length];
+            //未闭合的保留标记会补上 '>'，多留一位
+            char[] newHtml = new char[html.Length + 1];
 
             fixed (char* pHtml = html, pValue = newHtml)
             {
@@ -1099,7 +1107,7 @@ namespace WELVINIA
                         break;
                     }
                     pBankStart = pBankStart + 1;
-                } while (pBankStart > pEnd);
+                } while (pBankStart < pEnd);
 
                 pBankEnd = pEnd;
 

@@ -192,9 +192,9 @@ namespace WELVINIA
                 //逐层解析
                 for (int j = 1; j < testType.Length; j++)
                 {
-                    testValue = testType[j].Split(':');
+                    testValue = testType[j].Split(new char[] { ':' }, 2);
 
-                    if (testValue.Length < 1)
+                    if (testValue.Length < 2)
                     {
                         this.Error = XMLSError.Match;
                         this.Message = testType[j];

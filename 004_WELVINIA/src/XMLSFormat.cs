@@ -926,7 +926,7 @@ namespace WELVINIA
                         return string.Empty;
                     }
 
-                    if (width > strInstance.Length)
+                    if (width >= strInstance.Length)
                     {
                         return strInstance;
                     }

@@ -63,6 +63,10 @@ namespace WELVINIA
             {
                 sql.AppendFormat(" where [{0}]={1};", id, verify.GetDbValue(id, val));
             }
+            else
+            {
+                return null;
+            }
             return sql.ToString();
         }
 

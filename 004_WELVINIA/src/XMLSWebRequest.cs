@@ -98,16 +98,19 @@ namespace WELVINIA
 
         public static void Download(string address, string fileName)
         {           
-            if (!DownloadList.ContainsKey(address))
+            lock (DownloadList)
             {
-                WebClientEx myWebClient = new WebClientEx();
-                myWebClient.Address = address;
-                myWebClient.FileName = fileName;
-                myWebClient.DownloadFileCompleted+=new System.ComponentModel.AsyncCompletedEventHandler(DownloadFileCompleted);
-                myWebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
-                myWebClient.DownloadFileAsync(new Uri(address), fileName);
+                if (!DownloadList.ContainsKey(address))
+                {
+                    WebClientEx myWebClient = new WebClientEx();
+                    myWebClient.Address = address;
+                    myWebClient.FileName = fileName;
+                    myWebClient.DownloadFileCompleted+=new System.ComponentModel.AsyncCompletedEventHandler(DownloadFileCompleted);
+                    myWebClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(DownloadProgressChanged);
+                    myWebClient.DownloadFileAsync(new Uri(address), fileName);
 
-                DownloadList.Add(address, myWebClient);
+                    DownloadList.Add(address, myWebClient);
+                }
             }
             
             if (XMLSGlobal.AppCommand != null)
@@ -335,12 +338,14 @@ namespace WELVINIA
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.CreateDefault(new Uri(webResourceAddress));
                 webRequest.Method = "HEAD";
                 webRequest.Timeout = 1000;
-                HttpWebResponse myHttpWebResponse = (HttpWebResponse)webRequest.GetResponse();
-                return myHttpWebResponse.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse myHttpWebResponse = (HttpWebResponse)webRequest.GetResponse())
+                {
+                    return myHttpWebResponse.StatusCode == HttpStatusCode.OK;
+                }
             }
             catch
             {
-                return true;
+                return false;
             }
         }
 

@@ -67,7 +67,33 @@ namespace Welneza.Tests
         }
 
         [Fact]
-        public void WebRequest_DetectsGb2312AndUtf8Pages()
+        public void Verify_RuleValuesKeepTheirColonsAndUpdateNeedsItsKey()
+        {
+            XMLSVerify v = new XMLSVerify(XMLSDbType.MsSql);
+            Assert.True(v.TryParse(@"id:$number&empty:$false|at:$string&match:^\d\d:\d\d$&text:Time (hh:mm)"));
+            string s = "12";
+            Assert.False(v.Test("at", ref s));
+            Assert.Equal("Time (hh:mm)(12)", v.Message);
+            s = "12:30";
+            Assert.True(v.Test("at", ref s));
+
+            Assert.Equal("update t set [at]= '12:30'  where [id]=7;", XMLSSql.CreateUpdate("t", "id", new Hashtable { { "id", "7" }, { "at", "12:30" } }, v));
+            Assert.Null(XMLSSql.CreateUpdate("t", "id", new Hashtable { { "id", "x" }, { "at", "12:30" } }, v));
+            Assert.Null(XMLSSql.CreateUpdate("t", "id", new Hashtable { { "at", "12:30" } }, v));
+        }
+
+        [Fact]
+        public void HtmlExtract_BlockTextAndPathsOfSeveralSegments()
+        {
+            string html = "<div>a</div>\n<p>text</p>\n<div>b</div><ul><li a=1><li a=2></ul><li a=3>";
+            Assert.Equal("text", XMLSHtmlExtract.GetBlockHtml(html, "div|", "1"));
+            Assert.Equal("<li a=1>", XMLSHtmlExtract.GetTag(html, "ul/li"));
+            Assert.Equal(new ArrayList { "<li a=1>", "<li a=2>" }, XMLSHtmlExtract.GetTagList(html, "ul/li"));
+            Assert.Equal(3, XMLSHtmlExtract.GetTagList(html, "li").Count);
+        }
+
+        [Fact]
+        public void WebRequest_DetectsGb2312AndUtf8PagesAndIsAvailableReadsTheHeadStatus()
         {
             HttpListener listener = null;
             int port = 0;
@@ -101,6 +127,8 @@ namespace Welneza.Tests
                 Assert.Contains(text, new XMLSWebRequest().Get(root + "page_gb2312.html"));
                 Assert.Contains(text, new XMLSWebRequest().Get(root + "page_utf8.html"));
                 Assert.Contains("<p>首都</p>", new XMLSWebRequest().Get(root + "page_meta_gb2312.html"));
+                Assert.True(XMLSWebRequest.IsAvailable(root + "page_utf8.html"));
+                Assert.False(XMLSWebRequest.IsAvailable("http://127.0.0.1:1/"));
             }
             finally
             {
