@@ -185,13 +185,13 @@ namespace WELVINIA
             return false;
         }
 
-        List<string> GetNames(bool directory)
+        List<string> GetNames(bool directory, string path = "")
         {
             List<string> list = new List<string>();
             string name;
             bool isDirectory;
             long size;
-            foreach (string line in GetFileDetails())
+            foreach (string line in ReadLines(GetDirectory(path), WebRequestMethods.Ftp.ListDirectoryDetails))
             {
                 if (ParseDetail(line, out name, out isDirectory, out size) && isDirectory == directory && name != "." && name != "..")
                 {
@@ -219,11 +219,11 @@ namespace WELVINIA
         }
 
         /// <summary>
-        /// 当前目录中的子目录名
+        /// path(相对当前目录，空为当前目录)中的子目录名
         /// </summary>
-        public string[] GetDirectoryList()
+        public string[] GetDirectoryList(string path)
         {
-            return GetNames(true).ToArray();
+            return GetNames(true, path).ToArray();
         }
 
         public bool FileExist(string remoteFile)

@@ -63,7 +63,7 @@ namespace XMLSTag
 				}
 			}
 
-			XMLSEnviron environ = new XMLSEnviron(shell.Environ.ROOT, path, shell.Environ.QueryString, shell.Environ.Mode);
+			XMLSEnviron environ = new XMLSEnviron(shell.Environ.ROOT, path, shell.Environ.QueryString, mode);
 			if (mode != WELVINIA.XMLSMode.Task)
 			{
 				environ.Buffer = shell.Environ.Buffer;

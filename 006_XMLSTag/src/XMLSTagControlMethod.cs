@@ -71,7 +71,7 @@ namespace XMLSTag
                 if (query.GetKey(i) != PageVarName)
                     Querystring += HttpUtility.UrlEncode(query.GetKey(i)) + "=" + HttpUtility.UrlEncode(query.Get(i)) + "&";
             }
-            hash["home"] = Querystring + PageVarName + "=1";//首页
+            hash["home"] = Querystring + PageVarName + "=" + PageHomeValue;//首页
             if (PageNext != Page)
             {
                 hash["next"] = Querystring + PageVarName + "=" + PageNext;//下一页
@@ -91,7 +91,7 @@ namespace XMLSTag
 
             if (CountPageList != 0)
             {
-                PageNext = Page - CountPageList < 1 ? 1 : Page - CountPageList;
+                PageNext = Page - CountPageList < PageHomeValue ? PageHomeValue : Page - CountPageList;
                 PagePrev = Page + CountPageList > PageEnd ? PageEnd : Page + CountPageList;
             }
             else
@@ -482,6 +482,11 @@ namespace XMLSTag
             {
                 node.SetReturnValue(shell, 0);
                 shell.ThrowError(node, XMLSError.MAIL, ex.Message);
+            }
+            finally
+            {
+                msg.Dispose();
+                client.Dispose();
             }
             return XMLSReturn.NORMAL;
 

@@ -166,9 +166,12 @@ namespace XMLSTag
             if (!(value is XMLSFtp)) { return shell.ThrowRef(node, XMLSError.RefError); }
             XMLSFtp ftp = value as XMLSFtp;
 
+            string directoryPath = string.Empty;        // 空为当前目录
+            if (node.ContainsAttribute(0) && !node.TryGetAttribute(shell, 0, out directoryPath)) { return XMLSReturn.Error; }
+
             try
             {
-                node.SetReturnValue(shell, new ArrayList(ftp.GetDirectoryList()));
+                node.SetReturnValue(shell, new ArrayList(ftp.GetDirectoryList(directoryPath)));
             }
             catch (Exception ex)
             {

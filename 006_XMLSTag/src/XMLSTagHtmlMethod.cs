@@ -270,7 +270,7 @@ namespace XMLSTag
                         }
                         else { continue; }
                     }
-                    catch { }
+                    catch { continue; }
                 }
                 else
                 {

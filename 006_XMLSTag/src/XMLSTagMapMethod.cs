@@ -498,8 +498,8 @@ namespace XMLSTag
                 }
             }
 
-            //设置返回值
-            node.SetReturnValue(shell, map);
+            //设置返回值(缓存中的数据各请求共用，返回副本)
+            node.SetReturnValue(shell, map.Clone());
             return XMLSReturn.Normal;
         }
 
@@ -755,8 +755,8 @@ namespace XMLSTag
                 }
             }
 
-            //设置返回值
-            node.SetReturnValue(shell, map);
+            //设置返回值(缓存中的数据各请求共用，返回副本)
+            node.SetReturnValue(shell, map.Clone());
             return XMLSReturn.Normal;
         }
 
@@ -778,7 +778,7 @@ namespace XMLSTag
                 System.Xml.XmlTextReader xml = new System.Xml.XmlTextReader(reader);
                 xml.XmlResolver = null;
                 xml.MoveToContent();
-                xml.ReadToDescendant("item");
+                if (xml.ReadToDescendant("item"))
                 do
                 {
                     map.Add(

@@ -61,11 +61,11 @@ namespace XMLSTag
 				XmlTextReader xml = new XmlTextReader(reader);
 				xml.XmlResolver = null;
 				xml.MoveToContent();
-				xml.ReadToDescendant("item");
+				if (xml.ReadToDescendant("item"))
 				do
 				{
-					table.Add(xml.GetAttribute("name"),
-						xml.ReadString());
+					table[xml.GetAttribute("name")] =
+						xml.ReadString();
 				} while (xml.ReadToNextSibling("item"));
 				node.SetReturnValue(shell, table);
 			}
@@ -94,7 +94,7 @@ namespace XMLSTag
 				XmlTextReader xml = new XmlTextReader(reader);
 				xml.XmlResolver = null;
 				xml.MoveToContent();
-				xml.ReadToDescendant("item");
+				if (xml.ReadToDescendant("item"))
 				do
 				{
 					list.Add(xml.ReadString());

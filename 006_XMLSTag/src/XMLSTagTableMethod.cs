@@ -95,12 +95,11 @@ namespace XMLSTag
                 XmlTextReader xreader = new XmlTextReader(reader);
                 xreader.XmlResolver = null;
                 xreader.MoveToContent();
-                xreader.ReadToDescendant("item");
+                if (xreader.ReadToDescendant("item"))
                 do
                 {
-                    table.Add(
-                        xreader.GetAttribute("name"),
-                        xreader.ReadString());
+                    table[xreader.GetAttribute("name")] =
+                        xreader.ReadString();
                 }
                 while (xreader.ReadToNextSibling("item"));
                 node.SetReturnValue(shell, table);
@@ -139,7 +138,7 @@ namespace XMLSTag
                 XmlTextReader xreader = new XmlTextReader(reader);
                 xreader.XmlResolver = null;
                 xreader.MoveToContent();
-                xreader.ReadToDescendant("item");
+                if (xreader.ReadToDescendant("item"))
                 do
                 {
                     array.Add(

@@ -500,7 +500,7 @@ namespace XMLSTag
                     xmlReader.DtdProcessing = DtdProcessing.Prohibit;
                     xmlReader.XmlResolver = null;
                     xmlReader.MoveToContent();
-                    xmlReader.ReadToDescendant("item");
+                    if (xmlReader.ReadToDescendant("item"))
                     do
                     {
                         list.Add(xmlReader.ReadString());

@@ -50,12 +50,13 @@ namespace XMLSTag
                     }
 
                     buffer.Append(">");
-                    ReadFormXml(shell, node, tag, buffer);
+                    xReturn = ReadFormXml(shell, node, tag, buffer);
+                    if (xReturn != XMLSReturn.Normal) { return xReturn; }
                     buffer.Append("</" + tag.Name + ">");
                 }
                 else
                 {
-                    buffer.Append(tag.InnerText);
+                    buffer.Append(tag.OuterXml);
                 }
             }
             return XMLSReturn.Normal;
@@ -99,7 +100,7 @@ namespace XMLSTag
             buffer.Append("<a ");
             XmlAttributeCollection atts = xmlNode.Attributes;
 
-            string src = ((XmlElement)xmlNode).GetAttribute("src");
+            string src = ((XmlElement)xmlNode).GetAttribute("href");
             if (!node.TryParseValue(shell, src, out src)) { return XMLSReturn.Error; }
             src = shell.Environ.GetAbsoluteWebPath(node.GetNodePath(), src);
             buffer.Append("href=\"" + HttpUtility.HtmlEncode(src) + "\" ");
@@ -131,7 +132,7 @@ namespace XMLSTag
                             continue;
                     }
 
-                    buffer.Append(tag.InnerXml);
+                    buffer.Append(tag.OuterXml);
                 }
             }
 
@@ -276,7 +277,7 @@ namespace XMLSTag
 
             foreach (XmlNode childNode in xmlNode.ChildNodes)
             {
-                switch (((XmlElement)childNode).Name)
+                switch (childNode.Name)
                 {
                     case "option":
                         optionValue = ((XmlElement)childNode).GetAttribute("value");

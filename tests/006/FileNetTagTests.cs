@@ -160,7 +160,7 @@ namespace Welneza.Tests.Part006
         [Fact]
         public void EmptyArrayAndMapFilesLoadBackEmpty()
         {
-            Assert.Equal("0|0|0||9", Run(@"
+            Assert.Equal("0|0|0||9|0|0|0|0", Run(@"
     <array name=""e""/>
     <e.save path=""e.xml""/>
     <map name=""m""/>
@@ -171,7 +171,41 @@ namespace Welneza.Tests.Part006
     g = $map.loadGlobal();
     <content.write value=""^{@a.count()}|{@n.count()}|{@g.count()}|{$map.getGlobal(k)}|""/>
     <map.setGlobal id=""k"" value=""9""/>
-    <content.write value=""^{$map.getGlobal(k)}""/>"));
+    <content.write value=""^{$map.getGlobal(k)}""/>
+    c = $csv();
+    <c.load file=""people.csv""/>
+    <c.setAt row=""2"" col=""4"" value=""&lt;a&gt;&lt;/a&gt;""/>
+    <c.getTable columns=""name,age,born,tags"" row=""2"" name=""t""/>
+    ta = @t.getArray(0,tags);
+    w = @t.get(0);
+    wa = @w.getArray(tags);
+    <array.loadXml value=""&lt;a/&gt;"" name=""xa""/>
+    <map.loadXml value=""&lt;m/&gt;"" name=""xm""/>
+    <content.write value=""^|{@ta.count()}|{@wa.count()}|{@xa.count()}|{@xm.count()}""/>"));
+        }
+
+        [Fact]
+        public void AMapFromTheCacheIsTheScriptsOwnCopy()
+        {
+            XMLSGlobal.Debug = false;
+            try
+            {
+                Assert.Equal("1|1", Run(@"
+    <map.loadXml value=""&lt;map&gt;&lt;item name='a'&gt;1&lt;/item&gt;&lt;/map&gt;"" name=""m""/>
+    <m.save path=""c.xml""/>
+    <m.saveGlobal/>
+    x = $map.load(c.xml);
+    <x.set id=""b"" value=""2""/>
+    g = $map.loadGlobal();
+    <g.clear/>
+    y = $map.load(c.xml);
+    h = $map.loadGlobal();
+    <content.write value=""^{@y.count()}|{@h.count()}""/>"));
+            }
+            finally
+            {
+                XMLSGlobal.Debug = true;
+            }
         }
 
         [Fact]
@@ -255,9 +289,10 @@ namespace Welneza.Tests.Part006
         [Fact]
         public void AssemblyRunsAnotherScript()
         {
-            Assert.Equal("3|7|30|v1|17|Not found: \r\npath=lib.xmls\r\nmethod=add\r\n??=", Run(@"
+            Assert.Equal("task|standard|3|7|30|v1|17|Not found: \r\npath=lib.xmls\r\nmethod=add\r\n??=", Run(@"
     s = $assembly(lib.xmls,task);
-    <content.write value=""^{@s.add(1,2)}|{$assembly.execute(lib.xmls,add,3,4)}|{$assembly.call(times,5,6)}|""/>
+    d = $assembly(lib.xmls,standard);
+    <content.write value=""^{@s.mode()}|{@d.mode()}|{@s.add(1,2)}|{$assembly.execute(lib.xmls,add,3,4)}|{$assembly.call(times,5,6)}|""/>
     <s.setQuery id=""k"" value=""v1""/>
     <assembly.wait time=""1""/>
     <assembly.sleep time=""1""/>
@@ -281,7 +316,9 @@ namespace Welneza.Tests.Part006
     <content.write value=""^{$control.stripHtml(&lt;p&gt;hi &lt;b&gt;there&lt;/b&gt;&lt;/p&gt;)}|{$control.getFileUrl(http://h/a/b.html,../c.png)}|{$control.getUrlPart(host,http://ex.com:8/p?x=1)}|{$control.getUrlPart(query,http://ex.com:8/p?x=1)}|""/>
     <content.write value=""^{$control.rand(6,0)}|{$control.rand(4,1)}|""/>
     <control.pager count=""35"" size=""10"" page=""2"" query=""p"" format=""#{=ctrl}{*home} {*prev} {*next} {*last} {*page}/{*pages} {*listPage}{=option}&lt;{*text}&gt;{=selected}[{*text}]"" listPage=""1"" name=""q""/>
-    <content.write value=""@q""/>");
+    <content.write value=""@q""/>
+    <control.pager count=""35"" size=""10"" page=""0"" query=""p"" format=""#{=ctrl}{*home} {*listPage}{=option}&lt;{*text}&gt;{=selected}[{*text}]"" listPage=""1"" startPage=""0"" name=""q0""/>
+    <content.write value=""^|{*q0}""/>");
             string[] part = page.Split('|');
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72|&lt;a&amp;b&gt;|<x>|a+b%26c|a b|%d6%d0|hi there|http://h/c.png|ex.com|?x=1",
                 string.Join("|", part, 0, 10));
@@ -289,6 +326,7 @@ namespace Welneza.Tests.Part006
             Assert.Matches("^[a-zA-Z]{4}$", part[11]);
             string q = "file://M/ControlTextMethodsAndPager.xmls?k=v0&p=";
             Assert.Equal(q + "1 " + q + "1 " + q + "3 " + q + "4 2/4 <1>[2]<3>", part[12]);
+            Assert.Equal(q + "0 [0]<1>", part[13]);
         }
 
         [Fact]
@@ -314,7 +352,7 @@ namespace Welneza.Tests.Part006
         {
             File.WriteAllText(Mod + "up.txt", "up data");
             string ftp = srv.Root + "ftp/";
-            Assert.Equal("1|1|7|up.txt|dir1|2|up data|1|0", Run(@"
+            Assert.Equal("1|1|7|up.txt|dir1|2|up data|1|sub|0", Run(@"
     f = $ftp(127.0.0.1:" + srv.FtpPort + @",u,p,/);
     <f.createDirectory directoryName=""dir1""/>
     <f.upload fileName=""up.txt""/>
@@ -326,10 +364,14 @@ namespace Welneza.Tests.Part006
     <f.download filePath=""down.txt"" fileName=""up2.txt""/>
     <content.write value=""^{@l.get(0)}|{@d.get(0)}|{@x.count()}|{$file.readText(down.txt)}|""/>
     <f.gotoDirectory directoryName=""dir1""/>
+    <f.createDirectory directoryName=""sub""/>
     <f.upload fileName=""up.txt""/>
     <content.write value=""@f.fileExist(up.txt)""/>
     <f.delete fileName=""up.txt""/>
     <f.gotoDirectory directoryName=""/"" isRoot=""1""/>
+    s = @f.getDirectoryList(dir1);
+    <content.write value=""^|{@s.get(0)}""/>
+    <f.removeDirectory folderName=""dir1/sub""/>
     <f.removeDirectory folderName=""dir1""/>
     <f.delete fileName=""up2.txt""/>
     <content.write value=""^|{@f.directoryExist(dir1)}""/>"));

@@ -3,8 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Xml;
 using WELVINIA;
 using XMLSCore;
 using XMLSTag;
@@ -366,12 +368,30 @@ namespace Welneza.Tests.Part006
     <xmlc value=""&lt;switch value='z'&gt;&lt;case value='a'&gt;A&lt;/case&gt;&lt;default&gt;D&lt;/default&gt;&lt;/switch&gt;"" name=""sw2""/>
     <xmlc value=""&lt;select name='s' value='@k'&gt;&lt;option value='b' text='Bb'/&gt;&lt;optionArray data='@opts'/&gt;&lt;/select&gt;"" name=""se""/>
     <xmlc value=""&lt;input type='checkbox' name='c' value='b' checked='@k'/&gt;"" name=""cb""/>
-    <xmlc value=""&lt;input type='textarea' name='t' value='a&amp;lt;b'/&gt;"" name=""ta""/>");
+    <xmlc value=""&lt;input type='textarea' name='t' value='a&amp;lt;b'/&gt;"" name=""ta""/>
+    <xmlc value=""&lt;select name='c'&gt;&lt;!-- one --&gt;&lt;option value='b' text='Bb'/&gt;&lt;/select&gt;"" name=""sc""/>");
             Assert.Equal("B|D", Vars(sh, "sw,sw2"));
             Assert.Equal("<select  name=\"s\"  value=\"b\" ><option value=\"b\" selected=\"selected\">Bb</option><option value=\"x\">x</option><option value=\"y\">y</option></select>", Vars(sh, "se"));
             Assert.Equal("<input  type=\"checkbox\"  name=\"c\"  checked=\"checked\"  value=\"b\" />", Vars(sh, "cb"));
             Assert.Equal("<textarea  type=\"textarea\"  name=\"t\" >a&lt;b</textarea>", Vars(sh, "ta"));
+            Assert.Equal("<select  name=\"c\" ><option value=\"b\">Bb</option></select>", Vars(sh, "sc"));
             Assert.Equal("270,270", Types(sh, "sw,se"));
+        }
+
+        // the form markup reader no xmlc method reaches yet: links, empty elements, text, a failed value
+        [Fact]
+        public void XmlcFormMarkup()
+        {
+            XMLSShell sh = Run(@"<xmlc value=""&lt;form/&gt;""/>");
+            XMLSNode node = sh.Environ.Method["main"].Node.Chlidren[0];
+            MethodInfo read = typeof(XMLSTagXmlc).Assembly.GetType("XMLSTag.XMLSTagXmlcMethod").GetMethod("ReadFormXml", BindingFlags.NonPublic | BindingFlags.Static);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<form><p>a &lt;b&gt;<br/><a href='x.html'>Go &amp; <b>see</b></a></p></form>");
+            StringBuilder sb = new StringBuilder();
+            Assert.Equal(XMLSReturn.Continue, read.Invoke(null, new object[] { sh, node, doc.DocumentElement, sb }));
+            Assert.Equal("<p>a &lt;b&gt;<br /><a href=\"file://" + Runner.Module + "x.html\" >Go &amp; <b>see</b></a></p>", sb.ToString());
+            doc.LoadXml("<form><p><img src='x.png' alt='$number.nosuch()'/></p>after</form>");
+            Assert.Equal(XMLSReturn.Error, read.Invoke(null, new object[] { sh, node, doc.DocumentElement, new StringBuilder() }));
         }
 
         [Fact]
