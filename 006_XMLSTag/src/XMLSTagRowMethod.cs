@@ -64,8 +64,8 @@ namespace XMLSTag
 				if (xml.ReadToDescendant("item"))
 				do
 				{
-					table.Add(xml.GetAttribute("name"),
-						xml.ReadString());
+					table[xml.GetAttribute("name")] =
+						xml.ReadString();
 				} while (xml.ReadToNextSibling("item"));
 				node.SetReturnValue(shell, table);
 			}
