@@ -41,8 +41,8 @@ namespace Welneza.Tests
                 foreach (string f in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", data), pattern))
                     File.Copy(f, Module + Path.GetFileName(f));
             }
-            File.Copy(Source("001_Welneza/application/resource.xml"), Dir + "resource.xml");
-            File.Copy(Source("001_Welneza/application/application.xml"), Dir + "application.xml");
+            File.Copy(Source("Welneza/application/resource.xml"), Dir + "resource.xml");
+            File.Copy(Source("Welneza/application/application.xml"), Dir + "application.xml");
         }
 
         /// <summary>A file of the checkout, by its path from the top.</summary>

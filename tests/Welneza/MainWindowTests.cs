@@ -1,5 +1,5 @@
-// Part 001 (Welneza): the main window, its page windows, tree, favourites, history and options,
-// run headless (xvfb) on the module in tests/data/001/application. Needs MONO_IOMAP=all.
+// The main window, its page windows, tree, favourites, history and options,
+// run headless (xvfb) on the module in tests/data/Welneza/application. Needs MONO_IOMAP=all.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -18,7 +18,7 @@ namespace Welneza.Tests.Main
     [Collection("Welneza main window")]
     public class MainWindowTests : IDisposable
     {
-        static readonly string Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/001/application/");
+        static readonly string Dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data/Welneza/application/");
         MDIParent form;
 
         public MainWindowTests()
