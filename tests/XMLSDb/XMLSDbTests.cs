@@ -16,20 +16,20 @@ namespace Welneza.Tests
     /// module's connection.xml pointing at it; people.sql is loaded through XMLSIDb.ExecuteFile.</summary>
     public class TdsFixture : IDisposable
     {
-        public const string Module = "xmlsdb002";
+        public const string Module = "xmlsdb";
         public readonly string Dir, Data;
         public readonly bool FileLoaded;
         readonly Process server;
 
         public TdsFixture()
         {
-            Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "002");
+            Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "XMLSDb");
             string config = File.ReadAllText(Path.Combine(Data, "connection.xml"));
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Dir = Path.Combine(Path.GetTempPath(), "xmlsdb002_" + port) + "/";
+            Dir = Path.Combine(Path.GetTempPath(), "xmlsdb_" + port) + "/";
             Directory.CreateDirectory(Dir + Module + "/data");
             server = Process.Start(new ProcessStartInfo("python3", "\"" + ServerScript() + "\" --port " + port + " --db \"" + Dir + "db.sqlite\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
