@@ -8,14 +8,14 @@ using Xunit;
 namespace Welneza.Tests.Part003
 {
     /// <summary>
-    /// Runs the scripts of tests/data/003 as the program does: XMLSEnviron loads the file with the
+    /// Runs the scripts of tests/data/XMLSCore as the program does: XMLSEnviron loads the file with the
     /// script engine, XMLSShell runs main, and the page is read from GetBuffer(). The scripts are
     /// copied into a module folder "t" next to the application's resource.xml.
     /// </summary>
     [Collection("007")]
     public class ScriptTests
     {
-        static readonly ScriptRunner Runner = new ScriptRunner("xmls003", "t", () => new XMLSScriptEngine(), "003");
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlscore", "t", () => new XMLSScriptEngine(), "XMLSCore");
 
         [Fact]
         public void FunctionsBindArgumentsByPositionAndSubsShareVariables()
