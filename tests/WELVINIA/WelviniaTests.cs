@@ -10,7 +10,7 @@ namespace Welneza.Tests
 {
     public class WelviniaTests
     {
-        static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "004");
+        static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "WELVINIA");
 
         [Fact]
         public void Format_SymbolsInteriorEscapeAndSections()
