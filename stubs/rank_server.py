@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the rank service that the alexa plug-in (005_XMLSPlus) asks
+"""Stand-in for the rank service that the alexa plug-in (XMLSPlus) asks
 (http://data.alexa.com/data?cli=10&dat=snba&url=SITE), which cannot be reached from here.
 
 A small HTTP server on 127.0.0.1 that the plug-in reaches as its proxy (http_proxy=http://127.0.0.1:PORT),

@@ -68,7 +68,7 @@ namespace Welneza.Tests.Part005
         [Fact]
         public void PlusTagAsksTheLoadedPlugInForTheRank()
         {
-            ScriptRunner runner = new ScriptRunner("xmls005", "m", () => new XMLSScriptExtend(), "005", "rank.xmls");
+            ScriptRunner runner = new ScriptRunner("xmlsplus", "m", () => new XMLSScriptExtend(), "XMLSPlus", "rank.xmls");
             Load();
             Assert.Equal(1002, new XMLSScriptExtend().GetTagCode("plus"));
             Assert.Equal("1234|56789|0", RunWithRankServer(runner, "rank.xmls", XMLSMode.Core));
@@ -77,7 +77,7 @@ namespace Welneza.Tests.Part005
         [Fact]
         public void AModulesOwnPlugInLoadsWhenItsMethodIsFirstCalled()
         {
-            ScriptRunner runner = new ScriptRunner("xmls005m", "m", () => new XMLSScriptExtend(), "005", "module.xmls");
+            ScriptRunner runner = new ScriptRunner("xmlsplusm", "m", () => new XMLSScriptExtend(), "XMLSPlus", "module.xmls");
             // Named Alexa, so that it is not the alexa that XMLSTagPlus.Load may have loaded from plus/.
             Directory.CreateDirectory(runner.Module + "plus");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plus", "alexa.dll"), runner.Module + "plus/Alexa.dll");
@@ -91,7 +91,7 @@ namespace Welneza.Tests.Part005
         [Fact]
         public void AModulesOwnPlugInAnswersOnlyForItsMethod()
         {
-            ScriptRunner runner = new ScriptRunner("xmls005e", "m", () => new XMLSScriptExtend(), "005", "echo.xmls");
+            ScriptRunner runner = new ScriptRunner("xmlspluse", "m", () => new XMLSScriptExtend(), "XMLSPlus", "echo.xmls");
             Load();
             Directory.CreateDirectory(runner.Module + "plus");
             File.Copy(typeof(XMLSPlus.echo).Assembly.Location, runner.Module + "plus/echo.dll");
