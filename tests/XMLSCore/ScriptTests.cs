@@ -5,7 +5,7 @@ using XMLSCore;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part003
+namespace Welneza.Tests.Core
 {
     /// <summary>
     /// Runs the scripts of tests/data/XMLSCore as the program does: XMLSEnviron loads the file with the

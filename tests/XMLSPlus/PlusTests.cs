@@ -10,7 +10,7 @@ using XMLSCore;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part005
+namespace Welneza.Tests.Plus
 {
     /// <summary>
     /// The alexa plug-in, loaded from plus/ by XMLSTagPlus.Load as the program does, asked through the

@@ -12,7 +12,7 @@ using XMLSCore;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part006
+namespace Welneza.Tests.Tags
 {
     /// <summary>
     /// Runs small .xmls scripts through XMLSEnviron, XMLSScriptEngine and XMLSShell as the program
@@ -23,7 +23,7 @@ namespace Welneza.Tests.Part006
     [Collection("007")]
     public class ValueTagTests
     {
-        static readonly ScriptRunner Runner = new ScriptRunner("xmls006", "v", () => new XMLSScriptEngine());
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlstagv", "v", () => new XMLSScriptEngine());
         XMLSReturn ret;
 
         XMLSShell Run(string main, string more = "", [CallerMemberName] string name = null)

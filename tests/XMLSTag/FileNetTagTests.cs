@@ -13,7 +13,7 @@ using XMLSCore;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part006
+namespace Welneza.Tests.Tags
 {
     /// <summary>
     /// An FTP server (Debian's python3-pyftpdlib, user u, password p) and an SMTP server (Debian's
@@ -21,7 +21,7 @@ namespace Welneza.Tests.Part006
     /// </summary>
     public class MailFtpServers : IDisposable
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "xmls006srv_" + Guid.NewGuid().ToString("N")) + "/";
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "xmlstagsrv_" + Guid.NewGuid().ToString("N")) + "/";
         public readonly int FtpPort, SmtpPort;
         readonly Process ftp, smtp;
 
@@ -72,12 +72,12 @@ namespace Welneza.Tests.Part006
     /// The file, csv, table, row, content, include, assembly, control and ftp tags, run from .xmls
     /// scripts through XMLSEnviron, XMLSScriptEngine and XMLSShell as the program joins them. Each
     /// test writes its script (named after the test) into the module folder "f", beside the files
-    /// of tests/data/006, and reads the page the script wrote.
+    /// of tests/data/XMLSTag, and reads the page the script wrote.
     /// </summary>
     [Collection("007")]
     public class FileNetTagTests : IClassFixture<MailFtpServers>
     {
-        static readonly ScriptRunner Runner = new ScriptRunner("xmls006f", "f", () => new XMLSScriptEngine(), "006");
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlstag", "f", () => new XMLSScriptEngine(), "XMLSTag");
         static readonly string Mod = Runner.Module;
         readonly MailFtpServers srv;
         XMLSReturn ret;
