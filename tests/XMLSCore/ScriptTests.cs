@@ -12,7 +12,7 @@ namespace Welneza.Tests.Core
     /// script engine, XMLSShell runs main, and the page is read from GetBuffer(). The scripts are
     /// copied into a module folder "t" next to the application's resource.xml.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class ScriptTests
     {
         static readonly ScriptRunner Runner = new ScriptRunner("xmlscore", "t", () => new XMLSScriptEngine(), "XMLSCore");

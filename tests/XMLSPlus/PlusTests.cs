@@ -16,7 +16,7 @@ namespace Welneza.Tests.Plus
     /// The alexa plug-in, loaded from plus/ by XMLSTagPlus.Load as the program does, asked through the
     /// plus tag; the rank service is the stand-in stubs/rank_server.py, reached as the proxy.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class PlusTests
     {
         /// <summary>Runs the module's file with the rank stand-in as the proxy.</summary>

@@ -74,7 +74,7 @@ namespace Welneza.Tests.Tags
     /// test writes its script (named after the test) into the module folder "f", beside the files
     /// of tests/data/XMLSTag, and reads the page the script wrote.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class FileNetTagTests : IClassFixture<MailFtpServers>
     {
         static readonly ScriptRunner Runner = new ScriptRunner("xmlstag", "f", () => new XMLSScriptEngine(), "XMLSTag");
@@ -124,7 +124,7 @@ namespace Welneza.Tests.Tags
     <content.write value=""^{*a}{*b}{*c}|{*e}|{*u}|{*n}|{$file.getExtension(a.txt)}|{$file.getFileName(d/c.txt)}|{$file.getFileTitle(d/c.txt)}|""/>
     <content.write value=""^{$file.getDirectoryName(d/c.txt)}|{$file.combine(d,x.txt)}|{$file.getFilePath(a.txt)}|{$file.getTextEncode(a.txt)}|{@l.count()}|{@s.count()}|{@l.get(0)}|""/>
     <content.write value=""@t""/>");
-            Assert.Equal("010|hello|plain|12|.txt|c.txt|c|M/d|M//d/x.txt|M//a.txt|utf-16|1|2|c.txt|" + File.GetLastWriteTime(Mod + "a.txt"), page);
+            Assert.Equal("010|hello|plain|12|.txt|c.txt|c|M/d|M//d/x.txt|M//a.txt|utf-16|1|" + Directory.GetDirectories(Mod).Length + "|c.txt|" + File.GetLastWriteTime(Mod + "a.txt"), page);
             Assert.False(Directory.Exists(Mod + "d2"));
         }
 

@@ -18,9 +18,9 @@ namespace Welneza.Tests.Tags
     /// Runs small .xmls scripts through XMLSEnviron, XMLSScriptEngine and XMLSShell as the program
     /// joins them, then reads the variables the script set. Each test writes its own file (named
     /// after the test, so the parse cache never mixes them) into the module folder "v". In the
-    /// collection of 007's tests, which also set XMLSGlobal.AppCommand.
+    /// collection of the tests that set XMLSGlobal.AppCommand.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class ValueTagTests
     {
         static readonly ScriptRunner Runner = new ScriptRunner("xmlstagv", "v", () => new XMLSScriptEngine());

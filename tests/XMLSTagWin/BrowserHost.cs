@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using WELVINIA;
 using XMLSControls;
 
-namespace Welneza.Tests.Part007
+namespace Welneza.Tests.Window
 {
     /// <summary>
     /// Test double of the main window's side of XMLSGlobal.AppCommand: a UI thread with a message

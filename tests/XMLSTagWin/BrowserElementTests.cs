@@ -6,14 +6,14 @@ using WELVINIA;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part007
+namespace Welneza.Tests.Window
 {
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class BrowserElementTests
     {
         static string Page(string name)
         {
-            return new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "007", name)).AbsoluteUri;
+            return new Uri(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "XMLSTagWin", name)).AbsoluteUri;
         }
 
         /// <summary>

@@ -8,16 +8,16 @@ using WELVINIA;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part007
+namespace Welneza.Tests.Window
 {
     /// <summary>
-    /// Runs the scripts of tests/data/007 with XMLSScriptExtend, as the program's pages and tasks
+    /// Runs the scripts of tests/data/XMLSTagWin with XMLSScriptExtend, as the program's pages and tasks
     /// do, from a module folder "m" beside the application's resource.xml.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class ScriptTests
     {
-        static readonly ScriptRunner Runner = new ScriptRunner("xmls007", "m", () => new XMLSScriptExtend(), "007");
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlstagwin", "m", () => new XMLSScriptExtend(), "XMLSTagWin");
 
         [Fact]
         public void BrowserTagDrivesAHiddenBrowser()

@@ -5,12 +5,12 @@ using WELVINIA;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part007
+namespace Welneza.Tests.Window
 {
     /// <summary>
     /// XMLSTask's queue, with OnRun recording the urls it is handed instead of running them.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class TaskQueueTests
     {
         static List<string> Record(out XMLSTask.XMLSOnRun onRun)
@@ -48,7 +48,7 @@ namespace Welneza.Tests.Part007
         [Fact]
         public void AssemblyAddTaskQueuesItsPathAsTaskAddDoes()
         {
-            ScriptRunner runner = new ScriptRunner("xmls007t", "m", () => new XMLSScriptExtend());
+            ScriptRunner runner = new ScriptRunner("xmlstask", "m", () => new XMLSScriptExtend());
             File.WriteAllText(runner.Module + "add.xmls", "<function ref=\"main\">\n"
                 + "    <assembly.addTask path=\"?xmls=job.xmls\"/>\n    <task.add path=\"?xmls=job.xmls\"/>\n</function>");
             File.WriteAllText(runner.Module + "none.xmls", "<function ref=\"main\">\n    <assembly.addTask/>\n</function>");

@@ -10,18 +10,18 @@ using XMLSCore;
 using XMLSTag;
 using Xunit;
 
-namespace Welneza.Tests.Part007
+namespace Welneza.Tests.Window
 {
     /// <summary>
     /// The request tag (390) through XMLSScriptExtend, against an HttpListener on 127.0.0.1 that
     /// sets and echoes cookies, echoes posts, redirects, answers HEAD with 204 and serves a file.
     /// </summary>
-    [Collection("007")]
+    [Collection("AppCommand")]
     public class RequestTests
     {
         static readonly byte[] Blob = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
         static readonly int Port = Serve();
-        static readonly ScriptRunner Runner = new ScriptRunner("xmlsreq", "m", () => new XMLSScriptExtend(), "007", "request*");
+        static readonly ScriptRunner Runner = new ScriptRunner("xmlsreq", "m", () => new XMLSScriptExtend(), "XMLSTagWin", "request*");
 
         static RequestTests()
         {
