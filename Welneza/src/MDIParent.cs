@@ -1,5 +1,5 @@
 /*
- * The main window. A dock panel holds the page windows (ChlidContent) as documents, the navigation
+ * The main window. A dock panel holds the page windows (ChildContent) as documents, the navigation
  * tree built from _start.xml and _attach.xml, the output window and the task window. The toolbar
  * drives the active page window (back, forward, refresh, stop, home, address), the menus reach its
  * print, save, source, find and option commands, the favourites kept in favorites.xml beside the
@@ -66,9 +66,9 @@ namespace Welneza
             get { return this.dockPanel.ActiveDocumentPane == null ? null : this.dockPanel.ActiveDocumentPane.ActiveContent as Form; }
         }
 
-        private ChlidContent ActiveChild
+        private ChildContent ActiveChild
         {
-            get { return this.ActiveMdiChild as ChlidContent; }
+            get { return this.ActiveMdiChild as ChildContent; }
         }
 
         private void MDIParent_Load(object sender, EventArgs e)
@@ -235,16 +235,16 @@ namespace Welneza
         #region 窗口
         /// <summary>
         /// Opens url in the page window whose target name is target, or in a new one. A script page
-        /// (about:ROOT?xmls=file&amp;...) runs at once in ChlidContent.Navigate.
+        /// (about:ROOT?xmls=file&amp;...) runs at once in ChildContent.Navigate.
         /// </summary>
         public void OpenWindow(string url, string target)
         {
-            ChlidContent win = null;
+            ChildContent win = null;
             if (!string.IsNullOrEmpty(target) && target != "_blank")
                 win = FindWindow(target);
             if (win == null)
             {
-                win = new ChlidContent();
+                win = new ChildContent();
                 if (!string.IsNullOrEmpty(target) && target != "_blank")
                     win.setWindowName(target);
                 win.Text = url;
@@ -260,14 +260,14 @@ namespace Welneza
         /// <summary>
         /// The page window with this target name or address; an empty name gives the active one.
         /// </summary>
-        public ChlidContent FindWindow(string name)
+        public ChildContent FindWindow(string name)
         {
             if (string.IsNullOrEmpty(name))
                 return ActiveChild;
-            ChlidContent byUrl = null;
+            ChildContent byUrl = null;
             foreach (IDockContent c in this.dockPanel.Contents)
             {
-                ChlidContent win = c as ChlidContent;
+                ChildContent win = c as ChildContent;
                 if (win == null)
                     continue;
                 if (win.TargetName == name)
@@ -278,41 +278,41 @@ namespace Welneza
             return byUrl;
         }
 
-        private List<ChlidContent> GetWindows(ChlidContent win)
+        private List<ChildContent> GetWindows(ChildContent win)
         {
-            List<ChlidContent> list = new List<ChlidContent>();
+            List<ChildContent> list = new List<ChildContent>();
             IEnumerable<IDockContent> contents = (win != null && win.Pane != null) ? win.Pane.Contents : this.dockPanel.Contents;
             foreach (IDockContent c in contents)
             {
-                if (c is ChlidContent)
-                    list.Add((ChlidContent)c);
+                if (c is ChildContent)
+                    list.Add((ChildContent)c);
             }
             return list;
         }
 
         public void CloseAllWindow()
         {
-            foreach (ChlidContent c in GetWindows(null))
+            foreach (ChildContent c in GetWindows(null))
                 c.Close();
         }
 
-        public void CloseOtherWindow(ChlidContent win)
+        public void CloseOtherWindow(ChildContent win)
         {
-            foreach (ChlidContent c in GetWindows(win))
+            foreach (ChildContent c in GetWindows(win))
                 if (c != win) c.Close();
         }
 
-        public void CloseLeftWindow(ChlidContent win)
+        public void CloseLeftWindow(ChildContent win)
         {
-            List<ChlidContent> list = GetWindows(win);
+            List<ChildContent> list = GetWindows(win);
             int i = list.IndexOf(win);
             for (int k = 0; k < i; k++)
                 list[k].Close();
         }
 
-        public void CloseRightWindow(ChlidContent win)
+        public void CloseRightWindow(ChildContent win)
         {
-            List<ChlidContent> list = GetWindows(win);
+            List<ChildContent> list = GetWindows(win);
             int i = list.IndexOf(win);
             for (int k = i + 1; k < list.Count; k++)
                 list[k].Close();
@@ -320,7 +320,7 @@ namespace Welneza
 
         public object InvokeScript(string name, string scriptName, object[] args)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null)
                 return null;
             return win.InvokeScript(scriptName, args);
@@ -328,7 +328,7 @@ namespace Welneza
 
         public void InsertScript(string name, string script)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win != null)
                 win.InsertScript(script);
         }
@@ -338,7 +338,7 @@ namespace Welneza
         /// </summary>
         public bool GetWindowStatus(string name)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null)
                 return true;
             return win.Complete;
@@ -346,7 +346,7 @@ namespace Welneza
 
         public object GetWindowImage(string name, string src)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null)
                 return null;
             return win.GetImage(src);
@@ -354,7 +354,7 @@ namespace Welneza
 
         public string GetWindowName(string url)
         {
-            ChlidContent win = FindWindow(url);
+            ChildContent win = FindWindow(url);
             if (win == null)
                 return null;
             return win.getWindowName();
@@ -362,7 +362,7 @@ namespace Welneza
 
         public string GetActiveWindowUrl()
         {
-            ChlidContent win = ActiveChild;
+            ChildContent win = ActiveChild;
             if (win == null)
                 return null;
             return win.getUrl();
@@ -370,7 +370,7 @@ namespace Welneza
 
         public string GetWindowUrl(string name)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null)
                 return null;
             return win.getUrl();
@@ -378,21 +378,21 @@ namespace Welneza
 
         public void ExecCommand(string name, string cmd, bool showUI, object value)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win != null)
                 win.execCommand(cmd, showUI, value);
         }
 
         public void ActiveWindow(string name)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win != null)
                 win.Activate();
         }
 
         public string GetDocumentText(string name)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null || win.webBrowser1.Document == null)
                 return null;
             return win.webBrowser1.DocumentText;
@@ -400,7 +400,7 @@ namespace Welneza
 
         public string GetBodyText(string name)
         {
-            ChlidContent win = FindWindow(name);
+            ChildContent win = FindWindow(name);
             if (win == null || win.webBrowser1.Document == null || win.webBrowser1.Document.Body == null)
                 return null;
             return win.webBrowser1.Document.Body.InnerText;
@@ -464,7 +464,7 @@ namespace Welneza
 
         private void dockPanel_ActiveDocumentChanged(object sender, EventArgs e)
         {
-            ChlidContent win = ActiveChild;
+            ChildContent win = ActiveChild;
             if (win != null)
             {
                 SetAddress(win.Address);

@@ -74,7 +74,7 @@ namespace Welneza.Tests.Main
             Assert.Equal("about:t?xmls=home.xmls", ((TreeNodeTag)home.Tag).Link);
             Assert.Equal(TreeNodeTagType.Root, ((TreeNodeTag)tree.Nodes[0].Tag).NodeType);
             Assert.True(Wait(() => Output().Contains("home ran")));
-            ChlidContent page = (ChlidContent)form.ActiveMdiChild;
+            ChildContent page = (ChildContent)form.ActiveMdiChild;
             Assert.Equal("about:t?xmls=home.xmls", page.Address);
             // task.add runs job.xmls in the background: a row in the task window while it runs,
             // its output in the Output window, the row gone when done.
@@ -104,7 +104,7 @@ namespace Welneza.Tests.Main
             form.CloseAllWindow();
             for (int i = 0; i < 4; i++)
                 form.OpenWindow("about:t?xmls=plain.xmls&n=" + i, "w" + i);
-            ChlidContent w1 = form.FindWindow("w1"), w2 = form.FindWindow("w2");
+            ChildContent w1 = form.FindWindow("w1"), w2 = form.FindWindow("w2");
             form.CloseLeftWindow(w1);
             Assert.Null(form.FindWindow("w0"));
             form.CloseRightWindow(w2);
@@ -206,7 +206,7 @@ namespace Welneza.Tests.Main
             form.Show();
             form.OpenWindow("about:t?xmls=plain.xmls", "a");
             form.OpenWindow("about:t?xmls=plain.xmls&x=1", "a");
-            ChlidContent a = form.FindWindow("a");
+            ChildContent a = form.FindWindow("a");
             ToolStripButton back = Get<ToolStripButton>(form, "btnBack"), forward = Get<ToolStripButton>(form, "btnForward");
             Assert.True(back.Enabled);
             a.GoBack();
@@ -225,7 +225,7 @@ namespace Welneza.Tests.Main
             Assert.Equal(a.Address, XMLSGlobal.AppCommand(12));
             Assert.Equal(a.Address, Get<ToolStripComboBox>(form, "comboAddress").Text);
             XMLSGlobal.AppCommand(14, "b");
-            Assert.Equal("b", ((ChlidContent)form.ActiveMdiChild).TargetName);
+            Assert.Equal("b", ((ChildContent)form.ActiveMdiChild).TargetName);
         }
 
         [Fact]
@@ -233,7 +233,7 @@ namespace Welneza.Tests.Main
         {
             form.Show();
             form.OpenWindow("about:t?xmls=plain.xmls", "a");
-            ChlidContent a = form.FindWindow("a");
+            ChildContent a = form.FindWindow("a");
             Assert.Equal("plain page", a.request("?xmls=plain.xmls"));
             Assert.Equal("hi", Convert.ToString(a.execute("greet", null)));
             Assert.Null(a.request("?xmls=none.xmls"));

@@ -1,5 +1,5 @@
 /*
- * The rest of the page window: Load wires the browser's events to the handlers in ChlidContent.cs,
+ * The rest of the page window: Load wires the browser's events to the handlers in ChildContent.cs,
  * and Show places a window opened from another one right after it.
  */
 using System;
@@ -8,9 +8,9 @@ using WeifenLuo.WinFormsUI.Docking;
 
 namespace Welneza
 {
-    public partial class ChlidContent
+    public partial class ChildContent
     {
-        private void ChlidContent_Load(object sender, EventArgs e)
+        private void ChildContent_Load(object sender, EventArgs e)
         {
             this.webBrowser1.StatusTextChanged += new EventHandler(this.webBrowser1_StatusTextChanged);
             this.webBrowser1.ProgressChanged += new WebBrowserProgressChangedEventHandler(this.webBrowser1_ProgressChanged);

@@ -18,7 +18,7 @@ using WeifenLuo.WinFormsUI.Docking;
 namespace Welneza
 {
     [System.Runtime.InteropServices.ComVisible(true)]
-    public partial class ChlidContent : DockContent
+    public partial class ChildContent : DockContent
     {
         public string Address;
         public string TargetName;
@@ -40,7 +40,7 @@ namespace Welneza
             Options
         }
 
-        public ChlidContent()
+        public ChildContent()
         {
             Address = "about:blank";
             TargetName = DateTime.Now.Ticks.ToString();
@@ -380,7 +380,7 @@ namespace Welneza
             if (this.UserClick || !Program.PopupWindow || bstrUrlContext!=Address)
             {
                 UserClick = false;
-                ChlidContent win = new ChlidContent();
+                ChildContent win = new ChildContent();
                 win.Text = bstrUrl;
                 win.Show(Program.MainForm.dockPanel, WeifenLuo.WinFormsUI.Docking.DockState.Document,this);
                 win.Navigate(bstrUrl);
@@ -713,7 +713,7 @@ namespace Welneza
             return bmp;
         }
 
-        private void ChlidContent_FormClosing(object sender, FormClosingEventArgs e)
+        private void ChildContent_FormClosing(object sender, FormClosingEventArgs e)
         {
             Program.MainForm.AddHistory(this.Address,this.TargetName);
         }
@@ -773,7 +773,7 @@ namespace Welneza
 
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(ChlidContent));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(ChildContent));
             this.webBrowser1 = new WebBrowser();
             this.SuspendLayout();
             // 
@@ -788,7 +788,7 @@ namespace Welneza
             this.webBrowser1.TabStop = false;
             this.webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.webBrowser1_DocumentCompleted);
             // 
-            // ChlidContent
+            // ChildContent
             // 
             this.AutoScaleDimensions = new SizeF(6F, 12F);
             this.AutoScaleMode = AutoScaleMode.Font;
@@ -796,10 +796,10 @@ namespace Welneza
             this.Controls.Add(this.webBrowser1);
             this.Font = new Font("宋体", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(134)));
             this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "ChlidContent";
+            this.Name = "ChildContent";
             this.Text = "about:blank";
-            this.Load += new EventHandler(this.ChlidContent_Load);
-            this.FormClosing += new FormClosingEventHandler(this.ChlidContent_FormClosing);
+            this.Load += new EventHandler(this.ChildContent_Load);
+            this.FormClosing += new FormClosingEventHandler(this.ChildContent_FormClosing);
             this.ResumeLayout(false);
         }
 
