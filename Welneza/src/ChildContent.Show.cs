@@ -19,7 +19,7 @@ namespace Welneza
                 SHDocVw.WebBrowser wb = (SHDocVw.WebBrowser)this.webBrowser1.ActiveXInstance;
                 wb.BeforeNavigate2 += new SHDocVw.DWebBrowserEvents2_BeforeNavigate2EventHandler(this.WebBrowser_BeforeNavigate2);
                 wb.NavigateComplete2 += new SHDocVw.DWebBrowserEvents2_NavigateComplete2EventHandler(this.WebBrowser_NavigateComplete2);
-                wb.NewWindow3 += new SHDocVw.DWebBrowserEvents2_NewWindow3EventHandler(this.WebViewForm_NewWindow3);
+                wb.NewWindow3 += new SHDocVw.DWebBrowserEvents2_NewWindow3EventHandler(this.WebBrowser_NewWindow3);
             }
             catch (NotSupportedException)
             {

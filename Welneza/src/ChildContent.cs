@@ -374,7 +374,7 @@ namespace Welneza
             }
         }
 
-        private void WebViewForm_NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
+        private void WebBrowser_NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
         {
             Cancel = true;
             if (this.UserClick || !Program.PopupWindow || bstrUrlContext!=Address)
