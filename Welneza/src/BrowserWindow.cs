@@ -161,7 +161,7 @@ namespace Welneza
                 // serves every browser made here.
                 k.NewWindow += new AxSHDocVw.DWebBrowserEvents2_NewWindow2EventHandler(OnNewWindow);
                 k.ProgressChange 
-                    += new AxSHDocVw.DWebBrowserEvents2_ProgressChangeEventHandler(ProgressChanage);
+                    += new AxSHDocVw.DWebBrowserEvents2_ProgressChangeEventHandler(OnProgressChange);
                 // The two-way link lets progress events find the row from the browser, and lets
                 // domain lookups find the browser from the row.
                 k.Tag = a;
@@ -220,7 +220,7 @@ namespace Welneza
         }
         /// <summary>
         /// Stores a follow-up location on the domain's browser and shows its text in the status
-        /// column. Once the browser reports completion, ProgressChanage keeps showing this text
+        /// column. Once the browser reports completion, OnProgressChange keeps showing this text
         /// instead of the fixed done text. Setting Next is also what lets ShowWebBrowser display
         /// the browser. Does nothing for an unknown domain.
         /// </summary>
@@ -325,7 +325,7 @@ namespace Welneza
         /// writes either the fixed done text or the pending Next text into the row. A browser whose
         /// Tag was cleared by Close has no row and is skipped.
         /// </summary>
-        void ProgressChanage(object sender, AxSHDocVw.DWebBrowserEvents2_ProgressChangeEvent e)
+        void OnProgressChange(object sender, AxSHDocVw.DWebBrowserEvents2_ProgressChangeEvent e)
         {
                 WebBrowserEx x = (WebBrowserEx)sender;
                 if (x.Completed)
