@@ -16,7 +16,7 @@ namespace Welneza
 {
     public class OutputWindow : DockContent
     {
-        public delegate void delegateOutput(string url);
+        public delegate void delegateOutput(string msg);
         public delegate void delegateOutputEx(string url, string msg);
 
         private IContainer components;
