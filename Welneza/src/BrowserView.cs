@@ -249,9 +249,7 @@ namespace Welneza
         {
             // Keeps the status label 20 pixels narrower than the strip, so at the designed width
             // of 607 it becomes 587.
-            int num2 = this.statusStrip1.Width;
-            int num = -20;
-            this.btnStatusText.Width = num2 + num;
+            this.btnStatusText.Width = this.statusStrip1.Width - 20;
         }
 
         private void toolStripButton1_Click(object sender, EventArgs e)

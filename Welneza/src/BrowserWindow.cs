@@ -267,8 +267,7 @@ namespace Welneza
             {
                Object o = listViewThread.Items[s].Tag;
                WebBrowserEx k = o as WebBrowserEx;
-               Bitmap b = k.DrawToBitmap(w, h);
-               return b;
+               return k.DrawToBitmap(w, h);
             }
             return null;
         }

@@ -525,8 +525,7 @@ namespace Welneza
         {
             if (Clipboard.ContainsText(TextDataFormat.Html))
             {//读取到剪贴板的字符串
-                MemoryStream StreamSource = new MemoryStream();
-                StreamSource = (MemoryStream)Clipboard.GetData("Html Format");
+                MemoryStream StreamSource = (MemoryStream)Clipboard.GetData("Html Format");
                 StreamSource.Position = 0;
                 byte[] data = new byte[StreamSource.Length];
                 StreamSource.Read(data, 0, (int)StreamSource.Length);
