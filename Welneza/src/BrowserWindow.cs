@@ -55,8 +55,8 @@ namespace Welneza
             int h = listViewThread.Items.IndexOfKey(url);
             if (h < 0)
             {
-                ListViewItem a = listViewThread.Items.Add(url, url, ctrl);
-                a.SubItems.Add(status);
+                ListViewItem item = listViewThread.Items.Add(url, url, ctrl);
+                item.SubItems.Add(status);
             }            
             Program.MainForm.SetTaskStatus();
         }
@@ -99,23 +99,23 @@ namespace Welneza
             int h = listViewThread.Items.IndexOfKey(domain);
             if (h < 0)
             {
-                ListViewItem a = listViewThread.Items.Add(domain, "加载中...", 2);
-                a.SubItems.Add("");
-                WebBrowserEx k = new WebBrowserEx();
-                k.Size = new Size(1024, 768);
-                k.EnableHtmlDocumentEventHandling = false;
-                k.FullScreen = false;
-                k.Location = new Point(0,0);
-                k.Name = "webBrowserEx1";
-                k.Offline = false;
-                k.OpenInNewWindow = false;
-                k.RegisterAsBrowser = false;
-                k.RegisterAsDropTarget = true;
-                k.ShowWebsiteInDesigner = false;                
-                k.TabIndex = 0;
-                k.TheaterMode = false;
-                k.ScrollBarsVisible = false;
-                k.Border3D = false;
+                ListViewItem item = listViewThread.Items.Add(domain, "加载中...", 2);
+                item.SubItems.Add("");
+                WebBrowserEx browser = new WebBrowserEx();
+                browser.Size = new Size(1024, 768);
+                browser.EnableHtmlDocumentEventHandling = false;
+                browser.FullScreen = false;
+                browser.Location = new Point(0,0);
+                browser.Name = "webBrowserEx1";
+                browser.Offline = false;
+                browser.OpenInNewWindow = false;
+                browser.RegisterAsBrowser = false;
+                browser.RegisterAsDropTarget = true;
+                browser.ShowWebsiteInDesigner = false;                
+                browser.TabIndex = 0;
+                browser.TheaterMode = false;
+                browser.ScrollBarsVisible = false;
+                browser.Border3D = false;
                 // grade picks the option flags: -1 and 1 block scripts, Java and ActiveX; 2 does
                 // the same but also downloads images; 0 and 3 allow scripts only; 4 allows
                 // scripts, Java and running ActiveX but not downloading it; 5 sets only image
@@ -124,50 +124,50 @@ namespace Welneza
                 switch (grade)
                 {
                     case -1:
-                        k.Options = BrowserOptions.NoScripts | BrowserOptions.NoJava |
+                        browser.Options = BrowserOptions.NoScripts | BrowserOptions.NoJava |
                             BrowserOptions.NoRunActiveXControls | BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 0:
-                        k.Options = BrowserOptions.NoJava |
+                        browser.Options = BrowserOptions.NoJava |
                             BrowserOptions.NoRunActiveXControls | BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 1:
-                        k.Options = BrowserOptions.NoScripts | BrowserOptions.NoJava |
+                        browser.Options = BrowserOptions.NoScripts | BrowserOptions.NoJava |
                             BrowserOptions.NoRunActiveXControls | BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 2:
-                        k.Options = BrowserOptions.DownloadImages | BrowserOptions.NoScripts | BrowserOptions.NoJava |
+                        browser.Options = BrowserOptions.DownloadImages | BrowserOptions.NoScripts | BrowserOptions.NoJava |
                             BrowserOptions.NoRunActiveXControls | BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 3:
-                        k.Options = BrowserOptions.NoJava |
+                        browser.Options = BrowserOptions.NoJava |
                             BrowserOptions.NoRunActiveXControls | BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 4:
-                        k.Options = BrowserOptions.DownloadImages | 
+                        browser.Options = BrowserOptions.DownloadImages | 
                             BrowserOptions.NoDownloadActiveXControls |
                             BrowserOptions.NoClientPull | BrowserOptions.Silent;
                         break;
                     case 5:
-                        k.Options = BrowserOptions.DownloadImages | BrowserOptions.Silent;
+                        browser.Options = BrowserOptions.DownloadImages | BrowserOptions.Silent;
                         break;
                 }
                 // Both handlers work only from the sender and its Tag, so one pair of methods
                 // serves every browser made here.
-                k.NewWindow += new AxSHDocVw.DWebBrowserEvents2_NewWindow2EventHandler(OnNewWindow);
-                k.ProgressChange 
+                browser.NewWindow += new AxSHDocVw.DWebBrowserEvents2_NewWindow2EventHandler(OnNewWindow);
+                browser.ProgressChange 
                     += new AxSHDocVw.DWebBrowserEvents2_ProgressChangeEventHandler(OnProgressChange);
                 // The two-way link lets progress events find the row from the browser, and lets
                 // domain lookups find the browser from the row.
-                k.Tag = a;
-                a.Tag = k;
+                browser.Tag = item;
+                item.Tag = browser;
                 Program.MainForm.SetTaskStatus();
-                return k;
+                return browser;
             }            
             Program.MainForm.SetTaskStatus();
             return listViewThread.Items[h].Tag;
@@ -186,10 +186,10 @@ namespace Welneza
                 {
                     Object o = listViewThread.Items[h].Tag;
                     listViewThread.Items.RemoveByKey(domain);
-                    WebBrowserEx k = o as WebBrowserEx;                    
-                    k.Stop();
-                    k.Tag = null;
-                    k.Dispose();
+                    WebBrowserEx browser = o as WebBrowserEx;                    
+                    browser.Stop();
+                    browser.Tag = null;
+                    browser.Dispose();
                 }
             }
             catch {
@@ -206,12 +206,12 @@ namespace Welneza
             for (int i = 0; i < listViewThread.Items.Count; i++)
             {
                 Object o = listViewThread.Items[i].Tag;
-                WebBrowserEx k = o as WebBrowserEx;
-                if (k == wx)
+                WebBrowserEx browser = o as WebBrowserEx;
+                if (browser == wx)
                 {
-                    k.Stop();
-                    k.Tag = null;
-                    k.Dispose();
+                    browser.Stop();
+                    browser.Tag = null;
+                    browser.Dispose();
                     listViewThread.Items[i].Remove();
                     break;
                 }
@@ -249,8 +249,8 @@ namespace Welneza
             if (h >= 0)
             {
                 Object o = listViewThread.Items[h].Tag;
-                WebBrowserEx k = o as WebBrowserEx;
-                if (k.Completed)
+                WebBrowserEx browser = o as WebBrowserEx;
+                if (browser.Completed)
                     return true;
                 else return false;
             }
@@ -266,8 +266,8 @@ namespace Welneza
             if (s >= 0)
             {
                Object o = listViewThread.Items[s].Tag;
-               WebBrowserEx k = o as WebBrowserEx;
-               return k.DrawToBitmap(w, h);
+               WebBrowserEx browser = o as WebBrowserEx;
+               return browser.DrawToBitmap(w, h);
             }
             return null;
         }
@@ -296,8 +296,8 @@ namespace Welneza
                 listViewThread.Items[s].Text = newUrl;
                 Object o = listViewThread.Items[s].Tag;        
                 listViewThread.Items[s].SubItems[1].Text = "正在下载";      
-                WebBrowserEx k = o as WebBrowserEx;
-                k.Navigate(newUrl);
+                WebBrowserEx browser = o as WebBrowserEx;
+                browser.Navigate(newUrl);
             }
         }
         /// <summary>
@@ -361,10 +361,10 @@ namespace Welneza
             if (s >= 0)
             {
                 Object o = listViewThread.Items[s].Tag;
-                WebBrowserEx k = o as WebBrowserEx;
+                WebBrowserEx browser = o as WebBrowserEx;
                 if (o != null)
                 {
-                    ShowWebBrowser(k);
+                    ShowWebBrowser(browser);
                 }
             }
         }
@@ -386,8 +386,8 @@ namespace Welneza
             {
                 case 2:
                     {
-                        WebBrowserEx he = (WebBrowserEx)listViewThread.SelectedItems[0].Tag;
-                        he.Dispose();
+                        WebBrowserEx browser = (WebBrowserEx)listViewThread.SelectedItems[0].Tag;
+                        browser.Dispose();
                         listViewThread.SelectedItems[0].Remove();
                     }
                     break;
@@ -410,10 +410,10 @@ namespace Welneza
                 return null;
             }
             object o = listViewThread.Items[s].Tag;
-            WebBrowserEx k = o as WebBrowserEx;
+            WebBrowserEx browser = o as WebBrowserEx;
             if (o != null)
             {
-                return k.InvokeScript(scriptName, avgs);
+                return browser.InvokeScript(scriptName, avgs);
             }
             return null;
         }
@@ -429,10 +429,10 @@ namespace Welneza
                 return;
             }
             object o = listViewThread.Items[s].Tag;
-            WebBrowserEx k = o as WebBrowserEx;
+            WebBrowserEx browser = o as WebBrowserEx;
             if (o != null)
             {
-                k.InsertScript(script);
+                browser.InsertScript(script);
             }
         }
 
