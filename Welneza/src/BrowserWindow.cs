@@ -39,7 +39,7 @@ namespace Welneza
         public delegate object delegateExist(string domain);
         public delegate void delegateOpen(string domain, string newUrl);
         public delegate void delegateShow(string domain);
-        public Dictionary<string, WebBrowserEx> BrowerList = new Dictionary<string, WebBrowserEx>();
+        public Dictionary<string, WebBrowserEx> BrowserList = new Dictionary<string, WebBrowserEx>();
         public BrowserWindow()
         {
             InitializeComponent();

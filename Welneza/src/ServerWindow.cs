@@ -17,7 +17,7 @@ namespace Welneza
 {
     public partial class ServerWindow : DockContent
     {
-        public Dictionary<string, XMLSControls.WebBrowserEx> BrowerList = new Dictionary<string, XMLSControls.WebBrowserEx>();
+        public Dictionary<string, XMLSControls.WebBrowserEx> BrowserList = new Dictionary<string, XMLSControls.WebBrowserEx>();
        
         /// <summary>
         /// These match the signatures of Add, Remove and Update, so those methods can be wrapped
