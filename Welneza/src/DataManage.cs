@@ -58,7 +58,7 @@ namespace Welneza
                 // DTD or entity.
                 xml.XmlResolver = null;
                 xml.Load(path);
-                InNode(dir, xml.DocumentElement);
+                MakeAbsolute(dir, xml.DocumentElement);
 
                 // InnerXml drops the module's own root element and keeps only its children, so
                 // they nest directly under the shared <tree>.
@@ -72,7 +72,7 @@ namespace Welneza
         /// Walks the elements of the tree recursively and rewrites each link and icon relative to
         /// the module folder dir.
         /// </summary>
-        private static void InNode(DirectoryInfo dir, XmlNode root)
+        private static void MakeAbsolute(DirectoryInfo dir, XmlNode root)
         {
             foreach (XmlElement node in root.SelectNodes("*"))
             {
@@ -96,7 +96,7 @@ namespace Welneza
                 //如果有孩子节点递归
                 if (node.HasChildNodes)
                 {
-                    InNode(dir, node);
+                    MakeAbsolute(dir, node);
                 }
 
                 //模组文件夹的图标绝对路径
