@@ -307,15 +307,15 @@ namespace Welneza
         /// </summary>
         void OnNewWindow(object sender, AxSHDocVw.DWebBrowserEvents2_NewWindow2Event e)
         {
-            WebBrowserEx x = (WebBrowserEx)sender;
+            WebBrowserEx browser = (WebBrowserEx)sender;
             e.cancel = true;
-            if (x.Visible == true)
+            if (browser.Visible == true)
             {
-                object r = x.CurrentDocument.activeElement.getAttribute("href", 0);
+                object r = browser.CurrentDocument.activeElement.getAttribute("href", 0);
                 string url = r as string;
                 if (!string.IsNullOrEmpty(url))
                 {
-                    x.Navigate(url);
+                    browser.Navigate(url);
                 }
             }
         }
@@ -326,16 +326,16 @@ namespace Welneza
         /// </summary>
         void OnProgressChange(object sender, AxSHDocVw.DWebBrowserEvents2_ProgressChangeEvent e)
         {
-                WebBrowserEx x = (WebBrowserEx)sender;
-                if (x.Completed)
+                WebBrowserEx browser = (WebBrowserEx)sender;
+                if (browser.Completed)
                 {
-                    ListViewItem lvi = x.Tag as ListViewItem;
+                    ListViewItem lvi = browser.Tag as ListViewItem;
                     if (lvi != null)
                     {
-                        if (x.Next == null)
+                        if (browser.Next == null)
                             lvi.SubItems[1].Text = "完成";
                         else
-                            lvi.SubItems[1].Text = x.Next.Text;
+                            lvi.SubItems[1].Text = browser.Next.Text;
                     }
                 }
         }
