@@ -286,11 +286,11 @@ namespace XMLSDb
         /// 取出資料庫連線物件
         /// </summary>
         /// <param name="directoryName">目錄名稱</param>
-        /// <param name="conectionName">連線名稱</param>
+        /// <param name="connectionName">連線名稱</param>
         /// <returns>資料庫連線物件</returns>
-        public static XMLSIDb GetDb(string directoryName, string conectionName)
+        public static XMLSIDb GetDb(string directoryName, string connectionName)
         {
-            XMLSDbProvider dp = XMLSDbFactory.GetAt(directoryName, conectionName);
+            XMLSDbProvider dp = XMLSDbFactory.GetAt(directoryName, connectionName);
             if (dp != null)
             {
                 switch (dp.DbType)
@@ -298,12 +298,12 @@ namespace XMLSDb
                     case WELVINIA.XMLSDbType.MsSql:
                         XMLSMSSql db = new XMLSMSSql();
                         db.Connect = dp.ConnectionStrings;
-                        db.ConnectName = conectionName;
+                        db.ConnectName = connectionName;
                         return db;
                     case WELVINIA.XMLSDbType.OleDb:
                         XMLSOleDb odb = new XMLSOleDb();
                         odb.Connect = dp.ConnectionStrings;
-                        odb.ConnectName = conectionName;
+                        odb.ConnectName = connectionName;
                         return odb;
                 }
             }
