@@ -18,6 +18,6 @@ namespace XMLSDb
 		Hashtable DataMap(string strSql);
 		DataRow DataRow(string strSql);
 		bool ExecuteFile(string fileName);
-		int ExecuteProcedure(string procdureName,SqlParams sqlPrams);
+		int ExecuteProcedure(string procName,SqlParams sqlPrams);
 	}
 }
