@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using XMLSTag;
-using Convert = System.Convert;
 
 namespace XMLSPlus
 {
