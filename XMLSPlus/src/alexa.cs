@@ -60,16 +60,16 @@ namespace XMLSPlus
 
                 string startTag = "<REACH RANK=\"";
                 int index1 = res.IndexOf(startTag);
-                string strrong2 = "";
+                string rank = "";
                 if (index1 > -1)
                 {
                     int index2 = res.IndexOf("/>", index1);
                     if (index2 > 0)
                     {
-                        strrong2 = res.Substring(index1 + startTag.Length, (index2 - index1) - startTag.Length - 1).Replace(",", "");
+                        rank = res.Substring(index1 + startTag.Length, (index2 - index1) - startTag.Length - 1).Replace(",", "");
                         try
                         {
-                            return Convert.ToInt32(strrong2);
+                            return Convert.ToInt32(rank);
                         }
                         catch
                         {
