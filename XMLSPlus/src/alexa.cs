@@ -49,14 +49,14 @@ namespace XMLSPlus
                 string res = "";
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strUrl);
-                HttpWebResponse res1 = (HttpWebResponse)req.GetResponse();
-                if (res1.StatusDescription.ToString().ToUpper() == "OK")
+                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+                if (response.StatusDescription.ToString().ToUpper() == "OK")
                 {
-                    resStream = res1.GetResponseStream();
+                    resStream = response.GetResponseStream();
                     sr = new StreamReader(resStream, Encoding.UTF8);
                     res = sr.ReadToEnd();
                 }
-                res1.Close();
+                response.Close();
 
                 string startTag = "<REACH RANK=\"";
                 int index1 = res.IndexOf(startTag);
