@@ -50,7 +50,7 @@ namespace XMLSPlus
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strUrl);
                 HttpWebResponse response = (HttpWebResponse)req.GetResponse();
-                if (response.StatusDescription.ToString().ToUpper() == "OK")
+                if (response.StatusDescription.ToUpper() == "OK")
                 {
                     resStream = response.GetResponseStream();
                     sr = new StreamReader(resStream, Encoding.UTF8);
