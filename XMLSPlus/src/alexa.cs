@@ -96,16 +96,16 @@ namespace XMLSPlus
         public static string strForm2S(string sstr, string s, string e)
         {
             string str;
-            int num;
-            int num2;
+            int start;
+            int end;
             str = "";
-            num = sstr.IndexOf(s, 0);
-            if (num >= 0)
+            start = sstr.IndexOf(s, 0);
+            if (start >= 0)
             {
-                num2 = sstr.IndexOf(e, num);
-                if (num2 >= 0)
+                end = sstr.IndexOf(e, start);
+                if (end >= 0)
                 {
-                    str = sstr.Substring(num + s.Length, num2 - num - s.Length);
+                    str = sstr.Substring(start + s.Length, end - start - s.Length);
                 }
             }
             return str;
