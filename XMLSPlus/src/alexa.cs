@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using XMLSTag;
-using Convert = System.Convert;
 
 namespace XMLSPlus
 {
@@ -50,27 +49,27 @@ namespace XMLSPlus
                 string res = "";
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strUrl);
-                HttpWebResponse res1 = (HttpWebResponse)req.GetResponse();
-                if (res1.StatusDescription.ToString().ToUpper() == "OK")
+                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+                if (response.StatusDescription.ToUpper() == "OK")
                 {
-                    resStream = res1.GetResponseStream();
+                    resStream = response.GetResponseStream();
                     sr = new StreamReader(resStream, Encoding.UTF8);
                     res = sr.ReadToEnd();
                 }
-                res1.Close();
+                response.Close();
 
                 string startTag = "<REACH RANK=\"";
                 int index1 = res.IndexOf(startTag);
-                string strrong2 = "";
+                string rank = "";
                 if (index1 > -1)
                 {
                     int index2 = res.IndexOf("/>", index1);
                     if (index2 > 0)
                     {
-                        strrong2 = res.Substring(index1 + startTag.Length, (index2 - index1) - startTag.Length - 1).Replace(",", "");
+                        rank = res.Substring(index1 + startTag.Length, (index2 - index1) - startTag.Length - 1).Replace(",", "");
                         try
                         {
-                            return Convert.ToInt32(strrong2);
+                            return Convert.ToInt32(rank);
                         }
                         catch
                         {
@@ -97,16 +96,16 @@ namespace XMLSPlus
         public static string strForm2S(string sstr, string s, string e)
         {
             string str;
-            int num;
-            int num2;
+            int start;
+            int end;
             str = "";
-            num = sstr.IndexOf(s, 0);
-            if (num >= 0)
+            start = sstr.IndexOf(s, 0);
+            if (start >= 0)
             {
-                num2 = sstr.IndexOf(e, num);
-                if (num2 >= 0)
+                end = sstr.IndexOf(e, start);
+                if (end >= 0)
                 {
-                    str = sstr.Substring(num + s.Length, num2 - num - s.Length);
+                    str = sstr.Substring(start + s.Length, end - start - s.Length);
                 }
             }
             return str;
