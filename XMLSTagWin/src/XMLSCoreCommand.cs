@@ -7,9 +7,9 @@ namespace XMLSTag
 {
     public enum XMLSCoreCommand
     {
-        SetStatusText = 4,
-        SetStatusProgress = 5,
-        UpdateStatusText = 6,
+        AddTask = 4,
+        UpdateTask = 5,
+        RemoveTask = 6,
     }
 
     public enum XMLSTagWindowCommand

@@ -555,7 +555,7 @@ namespace XMLSTag{
 			}
 
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusText, (int)XMLSTagWindowCommand.StatusNavigate, address, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.StatusNavigate, address, "");
 			}
 			
 		}
@@ -566,7 +566,7 @@ namespace XMLSTag{
 				double totalBytes = double.Parse(e.TotalBytesToReceive.ToString()) / 1024 / 1024;
 				double percentage = double.Parse(e.BytesReceived.ToString()) / e.TotalBytesToReceive * 100;
 				string msg = string.Format("{0,4:G2}Mb/{1,4:G2}Mb {2,4:G2}%", bytesIn, totalBytes, percentage);
-	            XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusProgress, 
+	            XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateTask, 
 	            	((WebClientEx)sender).Address, msg);
 			}
         }
@@ -584,7 +584,7 @@ namespace XMLSTag{
 		        XMLSTask.Add("task", xmlPath);
 		     }
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, 
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, 
 					((WebClientEx)sender).Address);
 			}
 		}
@@ -624,7 +624,7 @@ namespace XMLSTag{
 		public string Get(string url, Encoding encoding){
 			_url = url;
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusText, (int)XMLSTagWindowCommand.StatusNavigate, url, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.StatusNavigate, url, "");
 			}
 			try{
 				System.Net.HttpWebRequest req = System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest;
@@ -647,7 +647,7 @@ namespace XMLSTag{
 				throw;
 			}finally{
 				if((XMLSGlobal.AppCommand != null)){
-					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, url);
+					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, url);
 				}
 			}
 		}
@@ -689,7 +689,7 @@ namespace XMLSTag{
 				throw;
 			}finally{
 				if((XMLSGlobal.AppCommand != null)){
-					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, url);
+					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, url);
 				}
 			}
 		}
