@@ -1,5 +1,5 @@
 /*
- * AppCommand codes that XMLSWebRequest (in XMLSTagWindow.cs) sends; the values are fixed by
+ * AppCommand codes that XMLSWebRequest (in XMLSTagWindow.cs) and XMLSTask send; the values are fixed by
  * Program.AppCommand's switch: 4 adds a row to the task window (the first argument is the row's
  * icon, 3 for a download), 5 updates the row's status text, 6 removes the row.
  */

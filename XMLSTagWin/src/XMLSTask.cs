@@ -157,7 +157,7 @@ namespace XMLSTag
                 if(url == null) break;
 
                 if (XMLSGlobal.AppCommand != null)
-                    XMLSGlobal.AppCommand(4, 0, url, "");//触发事件
+                    XMLSGlobal.AppCommand((int)XMLSCoreCommand.AddTask, 0, url, "");//触发事件
 
                 OnRun(url);
             }
@@ -166,7 +166,7 @@ namespace XMLSTag
         public static void AddTimer(string domain,string url, double interval)
         {
             if (XMLSGlobal.AppCommand != null)
-                XMLSGlobal.AppCommand(4, 1, url, "");//触发事件
+                XMLSGlobal.AppCommand((int)XMLSCoreCommand.AddTask, 1, url, "");//触发事件
  
             TaskTimer t = new TaskTimer();
             t.Url = url;
@@ -181,7 +181,7 @@ namespace XMLSTag
         private static void TimerComplete(string domain, string url, double interval)
         {
             if (XMLSGlobal.AppCommand != null)
-                XMLSGlobal.AppCommand(4, 1, url, "");//触发事件
+                XMLSGlobal.AppCommand((int)XMLSCoreCommand.AddTask, 1, url, "");//触发事件
 
             TaskTimer t = new TaskTimer();
             t.Url = url;
@@ -241,7 +241,7 @@ namespace XMLSTag
             }
 
             if (XMLSGlobal.AppCommand != null)
-                XMLSGlobal.AppCommand(6, url);
+                XMLSGlobal.AppCommand((int)XMLSCoreCommand.RemoveTask, url);
         }
 
         /// <summary>
