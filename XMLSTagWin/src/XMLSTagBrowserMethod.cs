@@ -8,19 +8,19 @@ namespace XMLSTag
     {
         public static XMLSReturn New(XMLSShell shell, XMLSNode node)
         {
-            int width;
-            if (!node.TryGetAttribute(shell, 0, out width))
+            int grade;
+            if (!node.TryGetAttribute(shell, 0, out grade))
                 return XMLSReturn.Failure;
-            string value = "";
+            string domain = "";
             if (node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out value))
+                if (!node.TryGetAttribute(shell, 1, out domain))
                     return XMLSReturn.Failure;
-                node.SetReturnValue(shell, new XMLSHtmlElement(value, width));
+                node.SetReturnValue(shell, new XMLSHtmlElement(domain, grade));
             }
             else
             {
-                node.SetReturnValue(shell, new XMLSHtmlElement(width));
+                node.SetReturnValue(shell, new XMLSHtmlElement(grade));
             }
             return XMLSReturn.Success;
         }
