@@ -34,18 +34,18 @@ namespace XMLSTag
                 return shell.ThrowRef(node, XMLSError.TypeUnmatched);
             XMLSHtmlElement htmlel = elem as XMLSHtmlElement;
             string url = null;
-            int height = 300;
+            int times = 300;
             if (node.ContainsAttribute(0))
             {
                 if (!node.TryGetAttribute(shell, 0, out url))
                     return XMLSReturn.Failure;
                 if (node.ContainsAttribute(1))
                 {
-                    if (!node.TryGetAttribute(shell, 1, out height))
+                    if (!node.TryGetAttribute(shell, 1, out times))
                         return XMLSReturn.Failure;
                 }
             }
-            htmlel.Open(url, height);
+            htmlel.Open(url, times);
             return XMLSReturn.Success;
         }
 
