@@ -57,15 +57,15 @@ namespace XMLSTag
             if (!(elem is XMLSHtmlElement))
                 return shell.ThrowRef(node, XMLSError.TypeUnmatched);
             XMLSHtmlElement htmlel = elem as XMLSHtmlElement;
-            string url;
+            string path;
             int width, height;
-            if (!node.TryGetAttribute(shell, 0, out url))
+            if (!node.TryGetAttribute(shell, 0, out path))
                 return XMLSReturn.Failure;
             if (!node.TryGetAttribute(shell, 1, out width))
                 return XMLSReturn.Failure;
             if (!node.TryGetAttribute(shell, 2, out height))
                 return XMLSReturn.Failure;
-            url = shell.Environ.GetAbsoluteFilePath(url);
+            path = shell.Environ.GetAbsoluteFilePath(path);
 
             int quality = 100;
             if (node.ContainsAttribute(4))
@@ -74,7 +74,7 @@ namespace XMLSTag
 
             try
             {
-                htmlel.SaveImage(width, height, url, quality);
+                htmlel.SaveImage(width, height, path, quality);
             }
             catch (Exception ex)
             {
