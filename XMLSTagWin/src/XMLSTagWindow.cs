@@ -214,10 +214,10 @@ namespace XMLSTag{
 				return shell.ThrowError(node, WELVINIA.XMLSError.InvalidCast, 0);
 			}
 			Encoding encoding = null;
-			string encoding0;
+			string enc;
 			if(node.ContainsAttribute(1)){
-				if(node.TryGetAttribute(shell, 1, out encoding0) == false) return XMLSReturn.Wait;
-				try{ encoding = Encoding.GetEncoding(encoding0); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
+				if(node.TryGetAttribute(shell, 1, out enc) == false) return XMLSReturn.Wait;
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			
 			XMLSWebRequest req;
