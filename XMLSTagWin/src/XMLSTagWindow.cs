@@ -262,11 +262,11 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			int method;
-			if(node.TryGetAttribute(shell, 0, out method) == false) return XMLSReturn.Wait;
+			int allow;
+			if(node.TryGetAttribute(shell, 0, out allow) == false) return XMLSReturn.Wait;
 			XMLSWebRequest req;
 			req = (XMLSWebRequest)obj;
-			req.AllowAutoRedirect = Convert.ToBoolean(method);
+			req.AllowAutoRedirect = Convert.ToBoolean(allow);
 			return XMLSReturn.Succeed;
 		}
 
