@@ -312,8 +312,8 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			string data;
-			if(node.TryGetAttribute(shell, 0, out data) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -323,7 +323,7 @@ namespace XMLSTag{
 			try{			
 				XMLSWebRequest req;
 				req = (XMLSWebRequest)obj;
-				node.SetReturnValue(shell, req.Get(data, encoding));
+				node.SetReturnValue(shell, req.Get(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -387,8 +387,8 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			string data;
-			if(node.TryGetAttribute(shell, 0, out data) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -398,7 +398,7 @@ namespace XMLSTag{
 			try{			
 				XMLSWebRequest req;
 				req = (XMLSWebRequest)obj;
-				node.SetReturnValue(shell, req.Post(data, encoding));
+				node.SetReturnValue(shell, req.Post(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
