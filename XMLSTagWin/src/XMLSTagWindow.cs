@@ -340,8 +340,8 @@ namespace XMLSTag{
 		///   ポストデータ
 		/// </summary>
 		public static XMLSReturn GetDataEx(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -349,7 +349,7 @@ namespace XMLSTag{
 				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
-				node.SetReturnValue(shell, XMLSWebRequest.GetEx(request, encoding));
+				node.SetReturnValue(shell, XMLSWebRequest.GetEx(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -365,9 +365,9 @@ namespace XMLSTag{
 		///   利用可否 (1/0)
 		/// </summary>
 		public static XMLSReturn IsAvailable(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
-			node.SetReturnValue(shell, Convert.ToInt32(XMLSWebRequest.IsAvailable(request)));
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
+			node.SetReturnValue(shell, Convert.ToInt32(XMLSWebRequest.IsAvailable(url)));
 			return XMLSReturn.Succeed;
 		}
 		
@@ -447,19 +447,19 @@ namespace XMLSTag{
 		/// 
 		/// </summary>
 		public static XMLSReturn Download(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			string path;
 			if(node.TryGetAttribute(shell, 1, out path) == false) return XMLSReturn.Wait;
 			string progress = null;
 			if(node.ContainsAttribute(2)){
 				if(node.TryGetAttribute(shell, 2, out progress) == false) return XMLSReturn.Wait;
 				progress = shell.Environ.GetAbsoluteWebPath(progress);
-				progress = progress + "&address=" + System.Web.HttpUtility.UrlEncode(request);
+				progress = progress + "&address=" + System.Web.HttpUtility.UrlEncode(url);
 				progress = progress + "&file=" + System.Web.HttpUtility.UrlEncode(shell.Environ.GetAbsoluteFilePath(path));
 			}
 			try{
-				XMLSWebRequest.Download(request, shell.Environ.GetAbsoluteFilePath(path), progress);
+				XMLSWebRequest.Download(url, shell.Environ.GetAbsoluteFilePath(path), progress);
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
