@@ -542,10 +542,10 @@ namespace XMLSTag{
 
 		public static void Download(string address, string fileName, string statusProgress){
 			if(!DownloadList.ContainsKey(address)) {
-				System.Net.WebClient wc = new WebClientEx();
-				((WebClientEx)wc).Address = address;
-				((WebClientEx)wc).FileName = fileName;
-				((WebClientEx)wc).Progress = statusProgress;
+				WebClientEx wc = new WebClientEx();
+				wc.Address = address;
+				wc.FileName = fileName;
+				wc.Progress = statusProgress;
 				wc.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(DownloadFileCompleted);
 				wc.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(DownloadProgressChanged);
 				System.Uri url = new System.Uri(address);
