@@ -530,7 +530,6 @@ namespace XMLSTag{
 			lock(DownloadList){
 				foreach(DictionaryEntry item in DownloadList){
 					WebClientEx wc = item.Value as WebClientEx;
-					string address = item.Value.ToString();
 					wc.CancelAsync();
 				}
 				DownloadList.Clear();
