@@ -19,39 +19,39 @@ namespace XMLSTag{
 			XMLSReturn ret = XMLSReturn.Succeed;
 
 			switch(node.MethodCode){
-			case 1:
+			case (int)XMLSTagWindowMethodCode.Out:
 				ret = XMLSTagWindowMethod.Out(shell, node);	break;
-			case 2:
+			case (int)XMLSTagWindowMethodCode.Open:
 				ret = XMLSTagWindowMethod.Open(shell, node);	break;
-			case 3:
+			case (int)XMLSTagWindowMethodCode.InvokeScript:
 				ret = XMLSTagWindowMethod.InvokeScript(shell, node);	break;
-			case 4:
+			case (int)XMLSTagWindowMethodCode.InsertScript:
 				ret = XMLSTagWindowMethod.InsertScript(shell, node);	break;
-			case 5:
+			case (int)XMLSTagWindowMethodCode.GetUrl:
 				ret = XMLSTagWindowMethod.GetUrl(shell, node);	break;
-			case 6:
+			case (int)XMLSTagWindowMethodCode.GetStatus:
 				ret = XMLSTagWindowMethod.GetStatus(shell, node);	break;
-			case 7:
+			case (int)XMLSTagWindowMethodCode.GetImage:
 				ret = XMLSTagWindowMethod.GetImage(shell, node);	break;
-			case 8:
+			case (int)XMLSTagWindowMethodCode.GetName:
 				ret = XMLSTagWindowMethod.GetName(shell, node);	break;
-			case 9:
+			case (int)XMLSTagWindowMethodCode.Wait:
 				ret = XMLSTagWindowMethod.Wait(shell, node);	break;
-			case 10:
+			case (int)XMLSTagWindowMethodCode.GetActiveName:
 				ret = XMLSTagWindowMethod.GetActiveUrl(shell, node);	break;
-			case 11:
+			case (int)XMLSTagWindowMethodCode.GetClipboard:
 				ret = XMLSTagWindowMethod.GetClipboard(shell, node);	break;
-			case 12:
+			case (int)XMLSTagWindowMethodCode.SetClipboard:
 				ret = XMLSTagWindowMethod.SetClipboard(shell, node);	break;
-			case 13:
+			case (int)XMLSTagWindowMethodCode.ExecCommand:
 				ret = XMLSTagWindowMethod.ExecCommand(shell, node);	break;
-			case 14:
+			case (int)XMLSTagWindowMethodCode.Active:
 				ret = XMLSTagWindowMethod.Active(shell, node);	break;
-			case 15:
+			case (int)XMLSTagWindowMethodCode.GetDocumentText:
 				ret = XMLSTagWindowMethod.GetDocumentText(shell, node);	break;
-			case 16:
+			case (int)XMLSTagWindowMethodCode.GetBodyText:
 				ret = XMLSTagWindowMethod.GetBodyText(shell, node);	break;
-			case 17:
+			case (int)XMLSTagWindowMethodCode.SendMessage:
 				ret = XMLSTagWindowMethod.SendMessage(shell, node);	break;
 			}
 			return ret;
