@@ -1,8 +1,8 @@
 /*
- * The script engine the program creates (pages, requests, execute and tasks): 006's engine plus
+ * The script engine the program creates (pages, requests, execute and tasks): XMLSScriptEngine plus
  * the tags that need the window side: task (250), window (1001), plus (1002), browser (1003) and
- * request (390, this part's XMLSTagRequest), and assembly.addTask (380, method 8), which queues its
- * path as task.add does. Every other tag goes to the base class.
+ * request (390, the XMLSTagRequest of this assembly), and assembly.addTask (380, method 8), which
+ * queues its path as task.add does. Every other tag goes to the base class.
  */
 using WELVINIA;
 using XMLSCore;
