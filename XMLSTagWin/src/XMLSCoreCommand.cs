@@ -14,6 +14,6 @@ namespace XMLSTag
 
     public enum XMLSTagWindowCommand
     {
-        StatusNavigate = 3,
+        DownloadIcon = 3,
     }
 }

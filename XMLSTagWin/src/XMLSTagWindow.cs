@@ -554,7 +554,7 @@ namespace XMLSTag{
 			}
 
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.StatusNavigate, address, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.DownloadIcon, address, "");
 			}
 			
 		}
@@ -623,7 +623,7 @@ namespace XMLSTag{
 		public string Get(string url, Encoding encoding){
 			_url = url;
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.StatusNavigate, url, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.DownloadIcon, url, "");
 			}
 			try{
 				System.Net.HttpWebRequest req = System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest;
