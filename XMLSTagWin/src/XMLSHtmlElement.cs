@@ -509,9 +509,9 @@ namespace XMLSTag
         /// <summary>
         /// 保存图像
         /// </summary>
-        public void SaveImage(int srcW, int srcH, string fileName, long quality)
+        public void SaveImage(int width, int height, string fileName, long quality)
         {  
-            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)XMLSGlobal.AppCommand(26, Domain, srcW, srcH);
+            System.Drawing.Bitmap bmp = (System.Drawing.Bitmap)XMLSGlobal.AppCommand(26, Domain, width, height);
             if (bmp != null)
             {
                 XMLSImage.Save(bmp, fileName, quality);
