@@ -8,19 +8,19 @@ namespace XMLSTag
     {
         public static XMLSReturn New(XMLSShell shell, XMLSNode node)
         {
-            int width;
-            if (!node.TryGetAttribute(shell, 0, out width))
+            int grade;
+            if (!node.TryGetAttribute(shell, 0, out grade))
                 return XMLSReturn.Failure;
-            string value = "";
+            string domain = "";
             if (node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out value))
+                if (!node.TryGetAttribute(shell, 1, out domain))
                     return XMLSReturn.Failure;
-                node.SetReturnValue(shell, new XMLSHtmlElement(value, width));
+                node.SetReturnValue(shell, new XMLSHtmlElement(domain, grade));
             }
             else
             {
-                node.SetReturnValue(shell, new XMLSHtmlElement(width));
+                node.SetReturnValue(shell, new XMLSHtmlElement(grade));
             }
             return XMLSReturn.Success;
         }
@@ -34,18 +34,18 @@ namespace XMLSTag
                 return shell.ThrowRef(node, XMLSError.TypeUnmatched);
             XMLSHtmlElement htmlel = elem as XMLSHtmlElement;
             string url = null;
-            int height = 300;
+            int times = 300;
             if (node.ContainsAttribute(0))
             {
                 if (!node.TryGetAttribute(shell, 0, out url))
                     return XMLSReturn.Failure;
                 if (node.ContainsAttribute(1))
                 {
-                    if (!node.TryGetAttribute(shell, 1, out height))
+                    if (!node.TryGetAttribute(shell, 1, out times))
                         return XMLSReturn.Failure;
                 }
             }
-            htmlel.Open(url, height);
+            htmlel.Open(url, times);
             return XMLSReturn.Success;
         }
 
@@ -57,15 +57,15 @@ namespace XMLSTag
             if (!(elem is XMLSHtmlElement))
                 return shell.ThrowRef(node, XMLSError.TypeUnmatched);
             XMLSHtmlElement htmlel = elem as XMLSHtmlElement;
-            string url;
+            string path;
             int width, height;
-            if (!node.TryGetAttribute(shell, 0, out url))
+            if (!node.TryGetAttribute(shell, 0, out path))
                 return XMLSReturn.Failure;
             if (!node.TryGetAttribute(shell, 1, out width))
                 return XMLSReturn.Failure;
             if (!node.TryGetAttribute(shell, 2, out height))
                 return XMLSReturn.Failure;
-            url = shell.Environ.GetAbsoluteFilePath(url);
+            path = shell.Environ.GetAbsoluteFilePath(path);
 
             int quality = 100;
             if (node.ContainsAttribute(4))
@@ -74,7 +74,7 @@ namespace XMLSTag
 
             try
             {
-                htmlel.SaveImage(width, height, url, quality);
+                htmlel.SaveImage(width, height, path, quality);
             }
             catch (Exception ex)
             {

@@ -19,39 +19,39 @@ namespace XMLSTag{
 			XMLSReturn ret = XMLSReturn.Succeed;
 
 			switch(node.MethodCode){
-			case 1:
+			case (int)XMLSTagWindowMethodCode.Out:
 				ret = XMLSTagWindowMethod.Out(shell, node);	break;
-			case 2:
+			case (int)XMLSTagWindowMethodCode.Open:
 				ret = XMLSTagWindowMethod.Open(shell, node);	break;
-			case 3:
+			case (int)XMLSTagWindowMethodCode.InvokeScript:
 				ret = XMLSTagWindowMethod.InvokeScript(shell, node);	break;
-			case 4:
+			case (int)XMLSTagWindowMethodCode.InsertScript:
 				ret = XMLSTagWindowMethod.InsertScript(shell, node);	break;
-			case 5:
+			case (int)XMLSTagWindowMethodCode.GetUrl:
 				ret = XMLSTagWindowMethod.GetUrl(shell, node);	break;
-			case 6:
+			case (int)XMLSTagWindowMethodCode.GetStatus:
 				ret = XMLSTagWindowMethod.GetStatus(shell, node);	break;
-			case 7:
+			case (int)XMLSTagWindowMethodCode.GetImage:
 				ret = XMLSTagWindowMethod.GetImage(shell, node);	break;
-			case 8:
+			case (int)XMLSTagWindowMethodCode.GetName:
 				ret = XMLSTagWindowMethod.GetName(shell, node);	break;
-			case 9:
+			case (int)XMLSTagWindowMethodCode.Wait:
 				ret = XMLSTagWindowMethod.Wait(shell, node);	break;
-			case 10:
+			case (int)XMLSTagWindowMethodCode.GetActiveName:
 				ret = XMLSTagWindowMethod.GetActiveUrl(shell, node);	break;
-			case 11:
+			case (int)XMLSTagWindowMethodCode.GetClipboard:
 				ret = XMLSTagWindowMethod.GetClipboard(shell, node);	break;
-			case 12:
+			case (int)XMLSTagWindowMethodCode.SetClipboard:
 				ret = XMLSTagWindowMethod.SetClipboard(shell, node);	break;
-			case 13:
+			case (int)XMLSTagWindowMethodCode.ExecCommand:
 				ret = XMLSTagWindowMethod.ExecCommand(shell, node);	break;
-			case 14:
+			case (int)XMLSTagWindowMethodCode.Active:
 				ret = XMLSTagWindowMethod.Active(shell, node);	break;
-			case 15:
+			case (int)XMLSTagWindowMethodCode.GetDocumentText:
 				ret = XMLSTagWindowMethod.GetDocumentText(shell, node);	break;
-			case 16:
+			case (int)XMLSTagWindowMethodCode.GetBodyText:
 				ret = XMLSTagWindowMethod.GetBodyText(shell, node);	break;
-			case 17:
+			case (int)XMLSTagWindowMethodCode.SendMessage:
 				ret = XMLSTagWindowMethod.SendMessage(shell, node);	break;
 			}
 			return ret;
@@ -214,10 +214,10 @@ namespace XMLSTag{
 				return shell.ThrowError(node, WELVINIA.XMLSError.InvalidCast, 0);
 			}
 			Encoding encoding = null;
-			string encoding0;
+			string enc;
 			if(node.ContainsAttribute(1)){
-				if(node.TryGetAttribute(shell, 1, out encoding0) == false) return XMLSReturn.Wait;
-				try{ encoding = Encoding.GetEncoding(encoding0); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
+				if(node.TryGetAttribute(shell, 1, out enc) == false) return XMLSReturn.Wait;
+				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			
 			XMLSWebRequest req;
@@ -262,11 +262,11 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			int method;
-			if(node.TryGetAttribute(shell, 0, out method) == false) return XMLSReturn.Wait;
+			int allow;
+			if(node.TryGetAttribute(shell, 0, out allow) == false) return XMLSReturn.Wait;
 			XMLSWebRequest req;
 			req = (XMLSWebRequest)obj;
-			req.AllowAutoRedirect = Convert.ToBoolean(method);
+			req.AllowAutoRedirect = Convert.ToBoolean(allow);
 			return XMLSReturn.Succeed;
 		}
 
@@ -312,8 +312,8 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			string data;
-			if(node.TryGetAttribute(shell, 0, out data) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -323,7 +323,7 @@ namespace XMLSTag{
 			try{			
 				XMLSWebRequest req;
 				req = (XMLSWebRequest)obj;
-				node.SetReturnValue(shell, req.Get(data, encoding));
+				node.SetReturnValue(shell, req.Get(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -340,8 +340,8 @@ namespace XMLSTag{
 		///   ポストデータ
 		/// </summary>
 		public static XMLSReturn GetDataEx(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -349,7 +349,7 @@ namespace XMLSTag{
 				try{ encoding = Encoding.GetEncoding(enc); }catch(Exception ex){ return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message); }
 			}
 			try{			
-				node.SetReturnValue(shell, XMLSWebRequest.GetEx(request, encoding));
+				node.SetReturnValue(shell, XMLSWebRequest.GetEx(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -365,9 +365,9 @@ namespace XMLSTag{
 		///   利用可否 (1/0)
 		/// </summary>
 		public static XMLSReturn IsAvailable(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
-			node.SetReturnValue(shell, Convert.ToInt32(XMLSWebRequest.IsAvailable(request)));
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
+			node.SetReturnValue(shell, Convert.ToInt32(XMLSWebRequest.IsAvailable(url)));
 			return XMLSReturn.Succeed;
 		}
 		
@@ -387,8 +387,8 @@ namespace XMLSTag{
 			if(obj is XMLSWebRequest == false){
 				return shell.ThrowRef(node, WELVINIA.XMLSError.InvalidCast);
 			}
-			string data;
-			if(node.TryGetAttribute(shell, 0, out data) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			Encoding encoding = null;
 			if(node.ContainsAttribute(1)){
 				string enc;
@@ -398,7 +398,7 @@ namespace XMLSTag{
 			try{			
 				XMLSWebRequest req;
 				req = (XMLSWebRequest)obj;
-				node.SetReturnValue(shell, req.Post(data, encoding));
+				node.SetReturnValue(shell, req.Post(url, encoding));
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -447,19 +447,19 @@ namespace XMLSTag{
 		/// 
 		/// </summary>
 		public static XMLSReturn Download(XMLSShell shell, XMLSNode node){
-			string request;
-			if(node.TryGetAttribute(shell, 0, out request) == false) return XMLSReturn.Wait;
+			string url;
+			if(node.TryGetAttribute(shell, 0, out url) == false) return XMLSReturn.Wait;
 			string path;
 			if(node.TryGetAttribute(shell, 1, out path) == false) return XMLSReturn.Wait;
 			string progress = null;
 			if(node.ContainsAttribute(2)){
 				if(node.TryGetAttribute(shell, 2, out progress) == false) return XMLSReturn.Wait;
 				progress = shell.Environ.GetAbsoluteWebPath(progress);
-				progress = progress + "&address=" + System.Web.HttpUtility.UrlEncode(request);
+				progress = progress + "&address=" + System.Web.HttpUtility.UrlEncode(url);
 				progress = progress + "&file=" + System.Web.HttpUtility.UrlEncode(shell.Environ.GetAbsoluteFilePath(path));
 			}
 			try{
-				XMLSWebRequest.Download(request, shell.Environ.GetAbsoluteFilePath(path), progress);
+				XMLSWebRequest.Download(url, shell.Environ.GetAbsoluteFilePath(path), progress);
 			}catch(Exception ex){
 				return shell.ThrowError(node, WELVINIA.XMLSError.Internal, ex.Message);
 			}
@@ -530,7 +530,6 @@ namespace XMLSTag{
 			lock(DownloadList){
 				foreach(DictionaryEntry item in DownloadList){
 					WebClientEx wc = item.Value as WebClientEx;
-					string address = item.Value.ToString();
 					wc.CancelAsync();
 				}
 				DownloadList.Clear();
@@ -542,10 +541,10 @@ namespace XMLSTag{
 
 		public static void Download(string address, string fileName, string statusProgress){
 			if(!DownloadList.ContainsKey(address)) {
-				System.Net.WebClient wc = new WebClientEx();
-				((WebClientEx)wc).Address = address;
-				((WebClientEx)wc).FileName = fileName;
-				((WebClientEx)wc).Progress = statusProgress;
+				WebClientEx wc = new WebClientEx();
+				wc.Address = address;
+				wc.FileName = fileName;
+				wc.Progress = statusProgress;
 				wc.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(DownloadFileCompleted);
 				wc.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(DownloadProgressChanged);
 				System.Uri url = new System.Uri(address);
@@ -555,7 +554,7 @@ namespace XMLSTag{
 			}
 
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusText, (int)XMLSTagWindowCommand.StatusNavigate, address, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.DownloadIcon, address, "");
 			}
 			
 		}
@@ -566,7 +565,7 @@ namespace XMLSTag{
 				double totalBytes = double.Parse(e.TotalBytesToReceive.ToString()) / 1024 / 1024;
 				double percentage = double.Parse(e.BytesReceived.ToString()) / e.TotalBytesToReceive * 100;
 				string msg = string.Format("{0,4:G2}Mb/{1,4:G2}Mb {2,4:G2}%", bytesIn, totalBytes, percentage);
-	            XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusProgress, 
+	            XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateTask, 
 	            	((WebClientEx)sender).Address, msg);
 			}
         }
@@ -584,7 +583,7 @@ namespace XMLSTag{
 		        XMLSTask.Add("task", xmlPath);
 		     }
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, 
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, 
 					((WebClientEx)sender).Address);
 			}
 		}
@@ -624,7 +623,7 @@ namespace XMLSTag{
 		public string Get(string url, Encoding encoding){
 			_url = url;
 			if((XMLSGlobal.AppCommand != null)){
-				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.SetStatusText, (int)XMLSTagWindowCommand.StatusNavigate, url, "");
+				XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.AddTask, (int)XMLSTagWindowCommand.DownloadIcon, url, "");
 			}
 			try{
 				System.Net.HttpWebRequest req = System.Net.WebRequest.Create(url) as System.Net.HttpWebRequest;
@@ -647,7 +646,7 @@ namespace XMLSTag{
 				throw;
 			}finally{
 				if((XMLSGlobal.AppCommand != null)){
-					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, url);
+					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, url);
 				}
 			}
 		}
@@ -689,7 +688,7 @@ namespace XMLSTag{
 				throw;
 			}finally{
 				if((XMLSGlobal.AppCommand != null)){
-					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.UpdateStatusText, url);
+					XMLSGlobal.AppCommand.Invoke((int)XMLSCoreCommand.RemoveTask, url);
 				}
 			}
 		}
