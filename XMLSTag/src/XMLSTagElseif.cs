@@ -26,10 +26,10 @@ namespace XMLSTag
                     return XMLSTagElseifMethod.LessEqual(shell, node);
 
                 case 5:
-                    return XMLSTagElseifMethod.Gerater(shell, node);
+                    return XMLSTagElseifMethod.Greater(shell, node);
 
                 case 6:
-                    return XMLSTagElseifMethod.GeraterEqual(shell, node);
+                    return XMLSTagElseifMethod.GreaterEqual(shell, node);
 
             }
 

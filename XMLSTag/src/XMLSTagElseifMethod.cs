@@ -200,7 +200,7 @@ namespace XMLSTag
 			return XMLSReturn.Normal;
 		}
 		
-		public static XMLSReturn Gerater( XMLSShell shell , XMLSNode node )
+		public static XMLSReturn Greater( XMLSShell shell , XMLSNode node )
 		{
 			object source;
 			if( node.TryGetAttribute( shell , 0 , out source ) == false )
@@ -240,7 +240,7 @@ namespace XMLSTag
 			return XMLSReturn.Normal;
 		}
 		
-		public static XMLSReturn GeraterEqual( XMLSShell shell , XMLSNode node )
+		public static XMLSReturn GreaterEqual( XMLSShell shell , XMLSNode node )
 		{
 			
 			object source;
