@@ -135,18 +135,18 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn DataPager(XMLSShell shell, XMLSNode node)
         {
-            String Table, CountField, Filter, PageHomeValue, PageVarName;
+            String Table, Columns, Filter, Order, PageVarName;
             Int32 PageSize, Page, CountPageList;
             Object CtrlFormat;
             String DbCode = "";
 
             if (!node.TryGetAttribute(shell, 0, out Table))
                 return XMLSReturn.ERROR;
-            if (!node.TryGetAttribute(shell, 1, out CountField))
+            if (!node.TryGetAttribute(shell, 1, out Columns))
                 return XMLSReturn.ERROR;
             if (!node.TryGetAttribute(shell, 2, out Filter))
                 return XMLSReturn.ERROR;
-            if (!node.TryGetAttribute(shell, 3, out PageHomeValue))
+            if (!node.TryGetAttribute(shell, 3, out Order))
                 return XMLSReturn.ERROR;
             if (!node.TryGetAttribute(shell, 4, out PageSize))
                 return XMLSReturn.ERROR;
@@ -194,7 +194,7 @@ namespace XMLSTag
             DataTable dt;
             try
             {
-                dt = Db.DataSet(XMLSSql.CreatePage(Table, CountField, SqlPart.ToString(), PageHomeValue, CountRecord, PageSize, Page)).Tables[0];
+                dt = Db.DataSet(XMLSSql.CreatePage(Table, Columns, SqlPart.ToString(), Order, CountRecord, PageSize, Page)).Tables[0];
             }
             catch (Exception e)
             {
