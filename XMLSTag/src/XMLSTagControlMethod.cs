@@ -894,10 +894,10 @@ namespace XMLSTag
                         break;
                 }
             }
-            Int32 p = 100;
+            Int32 Quality = 100;
             if (node.ContainsAttribute(5))
             {
-                if (!node.TryGetAttribute(shell, 5, out p))
+                if (!node.TryGetAttribute(shell, 5, out Quality))
                     return XMLSReturn.ERROR;
             }
             FileSource = shell.Environ.GetAbsoluteFilePath(FileSource);
@@ -906,7 +906,7 @@ namespace XMLSTag
             try
             {
                 XMLSImage image = new XMLSImage();
-                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, (long)p);
+                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, (long)Quality);
             }
             catch (Exception ex)
             {
