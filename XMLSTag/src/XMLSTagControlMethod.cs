@@ -829,11 +829,11 @@ namespace XMLSTag
                 if ("1" == WatermarkType)
                 {
                     Words = shell.Environ.GetAbsoluteFilePath(Words);
-                    flag = image.DrawImage(FileSource, FileTarget, Words, (float)Transparency, position, (long)JpegQuality);
+                    flag = image.DrawImage(FileSource, FileTarget, Words, (float)Transparency, position, JpegQuality);
                 }
                 else if ("0" == WatermarkType)
                 {
-                    flag = image.DrawWords(FileSource, FileTarget, Words, (float)Transparency, position, (long)JpegQuality);
+                    flag = image.DrawWords(FileSource, FileTarget, Words, (float)Transparency, position, JpegQuality);
                 }
                 if (!flag)
                     return shell.ThrowError(node, XMLSError.IMAGE, "error");
@@ -906,7 +906,7 @@ namespace XMLSTag
             try
             {
                 XMLSImage image = new XMLSImage();
-                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, (long)Quality);
+                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, Quality);
             }
             catch (Exception ex)
             {
