@@ -579,16 +579,16 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn GetFileUrl(XMLSShell shell, XMLSNode node)
         {
-            String StringValue;
-            if (!node.TryGetAttribute(shell, 0, out StringValue))
+            String BaseUrl;
+            if (!node.TryGetAttribute(shell, 0, out BaseUrl))
                 return XMLSReturn.ERROR;
-            String StringValue2;
-            if (!node.TryGetAttribute(shell, 1, out StringValue2))
+            String Url;
+            if (!node.TryGetAttribute(shell, 1, out Url))
                 return XMLSReturn.ERROR;
             try
             {
-                Uri root = new Uri(StringValue);
-                Uri file = new Uri(root, StringValue2);
+                Uri root = new Uri(BaseUrl);
+                Uri file = new Uri(root, Url);
                 node.SetReturnValue(shell, file.ToString());
             }
             catch
