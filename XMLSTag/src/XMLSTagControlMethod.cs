@@ -472,7 +472,7 @@ namespace XMLSTag
                 msg.BodyEncoding = Encoding.GetEncoding(mailEncoding);
             }
 
-            msg.IsBodyHtml = (mailHtml == "1") ? (true) : (false);
+            msg.IsBodyHtml = mailHtml == "1";
             try
             {
                 client.Send(msg);
