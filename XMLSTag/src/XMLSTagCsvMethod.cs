@@ -233,12 +233,12 @@ namespace XMLSTag
 			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
 			
 			int startRow = 1;
-			int tableRow = -1;
-			int tableCol = 1;
-			int columnsRow = -1;
+			int maxRow = -1;
+			int startCol = 1;
+			int maxCol = -1;
 																
-			string columnsTable;
-			if(!node.TryGetAttribute(shell, 0, out columnsTable))
+			string columns;
+			if(!node.TryGetAttribute(shell, 0, out columns))
 			{
 				return XMLSReturn.KO;
 			}
@@ -253,7 +253,7 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(2))
 			{
-				if(!node.TryGetAttribute(shell, 2, out tableRow))
+				if(!node.TryGetAttribute(shell, 2, out maxRow))
 				{
 					return XMLSReturn.KO;
 				}
@@ -261,7 +261,7 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(3))
 			{
-				if(!node.TryGetAttribute(shell, 3, out tableCol))
+				if(!node.TryGetAttribute(shell, 3, out startCol))
 				{
 					return XMLSReturn.KO;
 				}
@@ -269,14 +269,14 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(4))
 			{
-				if(!node.TryGetAttribute(shell, 4, out columnsRow))
+				if(!node.TryGetAttribute(shell, 4, out maxCol))
 				{
 					return XMLSReturn.KO;
 				}
 			}			
 									
 			node.SetReturnValue(shell,
-								value.GetDataTable(columnsTable, startRow, tableRow, tableCol, columnsRow));
+								value.GetDataTable(columns, startRow, maxRow, startCol, maxCol));
 			
 			return XMLSReturn.OK;
 		}
