@@ -306,37 +306,37 @@ namespace XMLSTag
         /// <summary>
         /// 取得一個資料分頁集。
         /// <para>p0 : 資料庫表格。:字串型別。</para>
-        /// <para>p1 : 主鍵。:字串型別。</para>
+        /// <para>p1 : 欄位。:字串型別。</para>
         /// <para>p2 : 包含字串。:字串型別。</para>
         /// <para>p3 : 排序字串。:字串型別。</para>
-        /// <para>p4 : 第幾頁。:正整數型別。</para>
+        /// <para>p4 : 資料總筆數。:正整數型別。</para>
         /// <para>p5 : 一頁幾筆資料。:正整數型別。</para>
-        /// <para>p6 : 頁碼範圍。:正整數型別。</para>
+        /// <para>p6 : 第幾頁。:正整數型別。</para>
         /// <para>p7 : 資料庫標籤名稱，選擇性。</para>
         /// </summary>
         public static XMLSReturn Select( XMLSShell shell, XMLSNode node )
         {
             //取得屬性參數 p0... 檢查參數
 
-            string tableName, id, cmdText, sort;
+            string tableName, columns, cmdText, sort;
 
-            int page, pageSize, range;
+            int count, pageSize, page;
 
             string tagName = "";
 
             if( !node.TryGetAttribute( shell, 0, out tableName ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 1, out id ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 1, out columns ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 2, out cmdText ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 3, out sort ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 4, out page ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 4, out count ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 5, out pageSize ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 6, out range ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 6, out page ) ) return XMLSReturn.SyntaxError;
 
             if( node.ContainsAttribute( 7 ) && !node.TryGetAttribute( shell, 7, out tagName ) ) return XMLSReturn.SyntaxError;
 
@@ -360,7 +360,7 @@ namespace XMLSTag
 
             try
             {
-                node.SetReturnValue( shell, db.DataSet( XMLSSql.CreatePage( tableName, id, where.ToString(), sort, page, pageSize, range ) ).Tables[0] );
+                node.SetReturnValue( shell, db.DataSet( XMLSSql.CreatePage( tableName, columns, where.ToString(), sort, count, pageSize, page ) ).Tables[0] );
             }
             catch( Exception ex )
             {
