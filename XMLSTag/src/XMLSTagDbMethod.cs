@@ -433,7 +433,7 @@ namespace XMLSTag
         {
             //取得屬性參數 p0... 檢查參數
 
-            object v;
+            object data;
 
             string tagName = "";
 
@@ -447,27 +447,27 @@ namespace XMLSTag
 
             //取出欄位
 
-            if( !node.TryGetAttribute( shell, 1, out v ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 1, out data ) ) return XMLSReturn.SyntaxError;
 
-            Hashtable column = v as Hashtable;
+            Hashtable column = data as Hashtable;
 
             if( column == null || column.Count == 0 ) return shell.ThrowError( node, XMLSError.ArgumentType, 1 );
 
             //取出欄位過濾器
 
-            if( !node.TryGetAttribute( shell, 2, out v ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 2, out data ) ) return XMLSReturn.SyntaxError;
 
             XMLSCore.XMLSTest test;
 
-            if( v is XMLSCore.XMLSTest )
+            if( data is XMLSCore.XMLSTest )
             {
-                test = (XMLSCore.XMLSTest)v;
+                test = (XMLSCore.XMLSTest)data;
             }
             else
             {
                 test = new XMLSCore.XMLSTest( shell, node );
 
-                if( !test.TryParse( Convert.ToString( v ) ) ) return XMLSReturn.SyntaxError;
+                if( !test.TryParse( Convert.ToString( data ) ) ) return XMLSReturn.SyntaxError;
             }
 
             test.DbType = db.DbType;
