@@ -83,11 +83,11 @@ namespace XMLSTag
 		 */
 		public static XMLSReturn ReadText( XMLSShell shell , XMLSNode node )
 		{
-			string url;
-			if( !node.TryGetAttribute( shell , 0 , out url ) )
+			string path;
+			if( !node.TryGetAttribute( shell , 0 , out path ) )
 				return XMLSReturn.Failure;
 			
-			url = shell.Environ.GetAbsoluteFilePath( url );
+			path = shell.Environ.GetAbsoluteFilePath( path );
 			
 			try
 			{
@@ -97,11 +97,11 @@ namespace XMLSTag
 					if( !node.TryGetAttribute( shell , 1 , out encoding ) )
 						return XMLSReturn.Failure;
 					
-					node.SetReturnValue( shell , XMLSHelper.ReadTextFile( url , encoding ) );
+					node.SetReturnValue( shell , XMLSHelper.ReadTextFile( path , encoding ) );
 				}
 				else
 				{
-					StreamReader sr = File.OpenText( url );
+					StreamReader sr = File.OpenText( path );
 					string str = sr.ReadToEnd();
 					sr.Close();
 					node.SetReturnValue( shell , str );
