@@ -206,7 +206,7 @@ namespace XMLSTag
 			if( !node.TryGetAttribute( shell , 0 , out path ) )
 				return XMLSReturn.Failure;
 			
-			int recursive = Convert.ToInt32( false );
+			int recursive = 0;
 			if( node.ContainsAttribute( 1 ) )
 			{
 				if( !node.TryGetAttribute( shell , 1 , out recursive ) )
