@@ -12,13 +12,13 @@ namespace XMLSTag
             string server;                              // ftp server 地址
             string user;                                // ftp server 帐户
             string password;                            // ftp server 密碼
-            string root;                                // local 预设主目录
+            string remotePath;                          // ftp server 预设主目录
             if (!node.TryGetAttribute(shell, 0, out server)) { return XMLSReturn.Error; }
             if (!node.TryGetAttribute(shell, 1, out user)) { return XMLSReturn.Error; }
             if (!node.TryGetAttribute(shell, 2, out password)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 3, out root)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 3, out remotePath)) { return XMLSReturn.Error; }
 
-            node.SetReturnValue(shell, new XMLSFtp(server, user, password, root));
+            node.SetReturnValue(shell, new XMLSFtp(server, user, password, remotePath));
 
             return XMLSReturn.Normal;
         }
