@@ -304,15 +304,15 @@ namespace XMLSTag
 
             string dirName;
             if (!node.TryGetAttribute(shell, 0, out dirName)) { return XMLSReturn.Error; }
-            int create = 0;
+            int isRoot = 0;
             if (node.ContainsAttribute(1))
             {
-                if (!node.TryGetAttribute(shell, 1, out create)) { return XMLSReturn.Error; }
+                if (!node.TryGetAttribute(shell, 1, out isRoot)) { return XMLSReturn.Error; }
             }
 
             try
             {
-                ftp.GotoDirectory(dirName, Convert.ToBoolean(create));
+                ftp.GotoDirectory(dirName, Convert.ToBoolean(isRoot));
             }
             catch (Exception ex)
             {
