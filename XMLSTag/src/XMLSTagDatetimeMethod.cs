@@ -363,8 +363,7 @@ namespace XMLSTag {
 			if (!node.TryGetAttribute(shell, 0, out dt1)) return XMLSReturn.Failed;
 			DateTime dt2;
 			if (!node.TryGetAttribute(shell, 1, out dt2)) return XMLSReturn.Failed;
-			var dt3 = dt1 - dt2;
-			node.SetReturnValue(shell, dt3);
+			node.SetReturnValue(shell, dt1 - dt2);
 			return XMLSReturn.OK;
 		}
 
