@@ -10,7 +10,7 @@ namespace XMLSTag
 	{
 		public static XMLSReturn Parse(XMLSShell shell, XMLSNode node)
 		{
-			return 0;			
+			return XMLSReturn.Normal;			
 		}
 
 		public static int[] GetMethodCode(string name)

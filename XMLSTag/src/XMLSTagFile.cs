@@ -81,7 +81,7 @@ namespace XMLSTag
 					break;
 			}
 			
-			return 0;
+			return XMLSReturn.Normal;
 		}
 		
 		public static int[] GetMethodCode(string name)
