@@ -17,7 +17,7 @@ namespace XMLSTag
 
                 case 1://get
                 case 14://getNumber
-                case 15://getDatatime                    
+                case 15://getDatetime                    
                     return XMLSTagArrayMethod.Get(shell, node);
 
                 case 2:
