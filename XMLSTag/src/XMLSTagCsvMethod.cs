@@ -23,16 +23,16 @@ namespace XMLSTag
 		public static XMLSReturn Load(XMLSShell shell, XMLSNode node)
 		{				
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 										
 			
 			string path;
@@ -62,16 +62,16 @@ namespace XMLSTag
 		public static XMLSReturn Save(XMLSShell shell, XMLSNode node)
 		{				
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 										
 			
 			string path;
@@ -100,16 +100,16 @@ namespace XMLSTag
 		public static XMLSReturn GetAt(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 												
 			
 			string str;
@@ -142,16 +142,16 @@ namespace XMLSTag
 		public static XMLSReturn SetAt(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 												
 			
 			string str;
@@ -187,16 +187,16 @@ namespace XMLSTag
 		public static XMLSReturn AddTable(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 																
 			object table;
 			if(!node.TryGetAttribute(shell, 0, out table))
@@ -221,16 +221,16 @@ namespace XMLSTag
 		public static XMLSReturn GetTable(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 			
 			int startRow = 1;
 			int maxRow = -1;
@@ -284,16 +284,16 @@ namespace XMLSTag
 		public static XMLSReturn RowCount(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.RowCount);
@@ -304,16 +304,16 @@ namespace XMLSTag
 		public static XMLSReturn ColCount(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.ColCount);
@@ -324,16 +324,16 @@ namespace XMLSTag
 		public static XMLSReturn ToString(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.ToString());
@@ -344,16 +344,16 @@ namespace XMLSTag
 		public static XMLSReturn AddArray(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 			
 			object array;
 			if(!node.TryGetAttribute(shell, 0, out array))
