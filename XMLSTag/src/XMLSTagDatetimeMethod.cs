@@ -23,15 +23,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Ticks(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Ticks);
-			else if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).Ticks);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Ticks);
+			else if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).Ticks);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Ticks);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -41,13 +41,13 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Year(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Year);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Year);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Year);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -57,13 +57,13 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Month(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Month);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Month);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Month);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -73,15 +73,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Day(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).TotalDays);
-			else if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Day);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).TotalDays);
+			else if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Day);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Day);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -91,15 +91,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Hour(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).TotalHours);
-			else if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Hour);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).TotalHours);
+			else if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Hour);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Hour);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -109,15 +109,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Minute(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).TotalMinutes);
-			else if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Minute);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).TotalMinutes);
+			else if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Minute);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Minute);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -127,15 +127,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Second(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).TotalSeconds);
-			else if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Second);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).TotalSeconds);
+			else if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Second);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Second);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -145,15 +145,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn Millisecond(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.TimeSpan)
-				node.SetReturnValue(shell, ((TimeSpan)z).TotalMilliseconds);
-			else if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).Millisecond);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.TimeSpan)
+				node.SetReturnValue(shell, ((TimeSpan)value).TotalMilliseconds);
+			else if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).Millisecond);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.Millisecond);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -165,13 +165,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddYears(XMLSShell shell, XMLSNode node) {
 			int years;
 			if (!node.TryGetAttribute(shell, 0, out years)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddYears(years));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddYears(years));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddYears(years));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -183,13 +183,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddMonths(XMLSShell shell, XMLSNode node) {
 			int months;
 			if (!node.TryGetAttribute(shell, 0, out months)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddMonths(months));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddMonths(months));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddMonths(months));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -201,13 +201,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddDays(XMLSShell shell, XMLSNode node) {
 			int days;
 			if (!node.TryGetAttribute(shell, 0, out days)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddDays(days));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddDays(days));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddDays(days));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -219,13 +219,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddHours(XMLSShell shell, XMLSNode node) {
 			int hours;
 			if (!node.TryGetAttribute(shell, 0, out hours)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddHours(hours));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddHours(hours));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddHours(hours));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -237,13 +237,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddMinutes(XMLSShell shell, XMLSNode node) {
 			int minutes;
 			if (!node.TryGetAttribute(shell, 0, out minutes)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddMinutes(minutes));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddMinutes(minutes));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddMinutes(minutes));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -255,13 +255,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddSeconds(XMLSShell shell, XMLSNode node) {
 			int seconds;
 			if (!node.TryGetAttribute(shell, 0, out seconds)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddSeconds(seconds));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddSeconds(seconds));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddSeconds(seconds));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -273,13 +273,13 @@ namespace XMLSTag {
 		public static XMLSReturn AddMilliseconds(XMLSShell shell, XMLSNode node) {
 			int msec;
 			if (!node.TryGetAttribute(shell, 0, out msec)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).AddMilliseconds(msec));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).AddMilliseconds(msec));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.AddMilliseconds(msec));
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -290,13 +290,13 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn DayOfWeek(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, (int)((DateTime)z).DayOfWeek);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, (int)((DateTime)value).DayOfWeek);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, (int)dt.DayOfWeek);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -306,13 +306,13 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn DayOfYear(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).DayOfYear);
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).DayOfYear);
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.DayOfYear);
 				} catch {
 					return shell.ThrowRef(node, XMLSError.ConversionFailed);
@@ -324,13 +324,13 @@ namespace XMLSTag {
 		public static XMLSReturn ToString(XMLSShell shell, XMLSNode node) {
 			string format;
 			if (!node.TryGetAttribute(shell, 0, out format)) return XMLSReturn.Failed;
-			object z;
-			if (!node.TryGetRef(shell, out z)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).ToString(format));
+			object value;
+			if (!node.TryGetRef(shell, out value)) return XMLSReturn.Failed;
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).ToString(format));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.ToString(format));
 				}
 				catch {
@@ -341,15 +341,15 @@ namespace XMLSTag {
 		}
 
 		public static XMLSReturn ConvertToString(XMLSShell shell, XMLSNode node) {
-			object z;
-			if (!node.TryGetAttribute(shell, 0, out z)) return XMLSReturn.Failed;
+			object value;
+			if (!node.TryGetAttribute(shell, 0, out value)) return XMLSReturn.Failed;
 			string format;
 			if (!node.TryGetAttribute(shell, 1, out format)) return XMLSReturn.Failed;
-			if (z is System.DateTime)
-				node.SetReturnValue(shell, ((DateTime)z).ToString(format));
+			if (value is System.DateTime)
+				node.SetReturnValue(shell, ((DateTime)value).ToString(format));
 			else {
 				try {
-					var dt = Convert.ToDateTime(z);
+					var dt = Convert.ToDateTime(value);
 					node.SetReturnValue(shell, dt.ToString(format));
 				} catch {
 					return shell.ThrowError(node, XMLSError.ConversionFailed, 0);
