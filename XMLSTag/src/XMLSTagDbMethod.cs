@@ -24,15 +24,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -72,15 +72,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -120,15 +120,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -168,15 +168,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -216,15 +216,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -264,15 +264,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -322,7 +322,7 @@ namespace XMLSTag
 
             int count, pageSize, page;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out tableName ) ) return XMLSReturn.SyntaxError;
 
@@ -338,11 +338,11 @@ namespace XMLSTag
 
             if( !node.TryGetAttribute( shell, 6, out page ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 7 ) && !node.TryGetAttribute( shell, 7, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 7 ) && !node.TryGetAttribute( shell, 7, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 7 );
 
@@ -383,17 +383,17 @@ namespace XMLSTag
 
             string tableName, cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out tableName ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 1, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 3 );
 
@@ -435,13 +435,13 @@ namespace XMLSTag
 
             object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 3 );
 
@@ -543,13 +543,13 @@ namespace XMLSTag
 
             object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 4 );
 
@@ -656,13 +656,13 @@ namespace XMLSTag
 
             object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 4 );
 
@@ -768,13 +768,13 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
