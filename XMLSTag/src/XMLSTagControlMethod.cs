@@ -138,7 +138,7 @@ namespace XMLSTag
             String Table, Columns, Filter, Order, PageVarName;
             Int32 PageSize, Page, CountPageList;
             Object CtrlFormat;
-            String DbCode = "";
+            String ConnectName = "";
 
             if (!node.TryGetAttribute(shell, 0, out Table))
                 return XMLSReturn.ERROR;
@@ -177,10 +177,10 @@ namespace XMLSTag
 
             if (node.ContainsAttribute(11))
             {
-                if (!node.TryGetAttribute(shell, 11, out DbCode))
+                if (!node.TryGetAttribute(shell, 11, out ConnectName))
                     return XMLSReturn.ERROR;
             }
-            XMLSIDb Db = shell.Environ.GetDb(DbCode);
+            XMLSIDb Db = shell.Environ.GetDb(ConnectName);
             if (Db == null)
                 return shell.ThrowError(node, XMLSError.DB, 11);
             StringBuilder SqlPart = new StringBuilder();
@@ -322,7 +322,7 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn DataList(XMLSShell shell, XMLSNode node)
         {
-            String DbCode = "";
+            String ConnectName = "";
             String Sql;
             if (!node.TryGetAttribute(shell, 0, out Sql))
                 return XMLSReturn.ERROR;
@@ -348,11 +348,11 @@ namespace XMLSTag
             }
             if (node.ContainsAttribute(5))//指定数据库连接字符
             {
-                if (!node.TryGetAttribute(shell, 5, out DbCode))
+                if (!node.TryGetAttribute(shell, 5, out ConnectName))
                     return XMLSReturn.ERROR;
             }
             //获取指定连接属性
-            XMLSIDb Db = shell.Environ.GetDb(DbCode);
+            XMLSIDb Db = shell.Environ.GetDb(ConnectName);
             if (Db == null)
                 return shell.ThrowError(node, XMLSError.DB, 4);
             StringBuilder SqlPart = new StringBuilder();
