@@ -237,10 +237,10 @@ namespace XMLSTag
 			if (!node.TryGetAttribute(shell, 0, out path)) return XMLSReturn.Error;
 			string htmlText;
 			if (!node.TryGetAttribute(shell, 1, out htmlText)) return XMLSReturn.Error;
-			int nCopy = 0;
-			if (node.ContainsAttribute(2) && !node.TryGetAttribute(shell, 2, out nCopy)) return XMLSReturn.Error;
+			int mode = 0;
+			if (node.ContainsAttribute(2) && !node.TryGetAttribute(shell, 2, out mode)) return XMLSReturn.Error;
 			XMLSHtmlFormat format = new XMLSHtmlFormat(
-				shell.Environ, path, htmlText, nCopy);
+				shell.Environ, path, htmlText, mode);
 			StringBuilder evalBuffer = new StringBuilder(300);
 			XMLSReturn ret = format.Parse(shell, node, evalBuffer);
 			if (ret != XMLSReturn.Success)
