@@ -212,7 +212,7 @@ namespace XMLSTag
             Int32 PagePrev = Page - 1 < 1 ? 1 : Page - 1;
             String Querystring = "";
             Hashtable hash = new Hashtable();
-            Hashtable hash2 = new Hashtable();
+            Hashtable result = new Hashtable();
             System.Collections.Specialized.NameValueCollection query = shell.Environ.QueryString;
             Querystring = shell.Environ.ROOT + "?xmls=" + shell.Environ.FILE + "&";
             for (int i = 0; i < query.Count; i++)
@@ -240,9 +240,9 @@ namespace XMLSTag
             hash["pages"] = PageEnd;
             hash["count"] = CountRecord;
 
-            hash2["count"] = CountRecord;
-            hash2["page"] = Page;
-            hash2["pages"] = PageEnd;
+            result["count"] = CountRecord;
+            result["page"] = Page;
+            result["pages"] = PageEnd;
 
 
             StringBuilder PageList = new StringBuilder(300);
@@ -270,7 +270,7 @@ namespace XMLSTag
                     return r;
                 }
             }
-            hash2["list"] = PageList.ToString();
+            result["list"] = PageList.ToString();
 
             if (node.ContainsAttribute(8))
             {
@@ -310,9 +310,9 @@ namespace XMLSTag
             StrFormat.SetIndex("ctrl");//分页控制
             StringBuilder CtrlStr = new StringBuilder(300);
             StrFormat.Parse(shell, node, hash, CtrlStr);
-            hash2["ctrl"] = CtrlStr.ToString();
+            result["ctrl"] = CtrlStr.ToString();
 
-            node.SetReturnValue(shell, hash2);
+            node.SetReturnValue(shell, result);
             return XMLSReturn.NORMAL;
         }
 
