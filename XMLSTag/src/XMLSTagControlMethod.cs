@@ -135,18 +135,18 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn DataPager(XMLSShell shell, XMLSNode node)
         {
-            String Table, CountField, Filter, PageHomeValue, PageVarName;
+            String Table, Columns, Filter, Order, PageVarName;
             Int32 PageSize, Page, CountPageList;
             Object CtrlFormat;
-            String DbCode = "";
+            String ConnectName = "";
 
             if (!node.TryGetAttribute(shell, 0, out Table))
                 return XMLSReturn.ERROR;
-            if (!node.TryGetAttribute(shell, 1, out CountField))
+            if (!node.TryGetAttribute(shell, 1, out Columns))
                 return XMLSReturn.ERROR;
             if (!node.TryGetAttribute(shell, 2, out Filter))
                 return XMLSReturn.ERROR;
-            if (!node.TryGetAttribute(shell, 3, out PageHomeValue))
+            if (!node.TryGetAttribute(shell, 3, out Order))
                 return XMLSReturn.ERROR;
             if (!node.TryGetAttribute(shell, 4, out PageSize))
                 return XMLSReturn.ERROR;
@@ -177,10 +177,10 @@ namespace XMLSTag
 
             if (node.ContainsAttribute(11))
             {
-                if (!node.TryGetAttribute(shell, 11, out DbCode))
+                if (!node.TryGetAttribute(shell, 11, out ConnectName))
                     return XMLSReturn.ERROR;
             }
-            XMLSIDb Db = shell.Environ.GetDb(DbCode);
+            XMLSIDb Db = shell.Environ.GetDb(ConnectName);
             if (Db == null)
                 return shell.ThrowError(node, XMLSError.DB, 11);
             StringBuilder SqlPart = new StringBuilder();
@@ -194,7 +194,7 @@ namespace XMLSTag
             DataTable dt;
             try
             {
-                dt = Db.DataSet(XMLSSql.CreatePage(Table, CountField, SqlPart.ToString(), PageHomeValue, CountRecord, PageSize, Page)).Tables[0];
+                dt = Db.DataSet(XMLSSql.CreatePage(Table, Columns, SqlPart.ToString(), Order, CountRecord, PageSize, Page)).Tables[0];
             }
             catch (Exception e)
             {
@@ -212,7 +212,7 @@ namespace XMLSTag
             Int32 PagePrev = Page - 1 < 1 ? 1 : Page - 1;
             String Querystring = "";
             Hashtable hash = new Hashtable();
-            Hashtable hash2 = new Hashtable();
+            Hashtable result = new Hashtable();
             System.Collections.Specialized.NameValueCollection query = shell.Environ.QueryString;
             Querystring = shell.Environ.ROOT + "?xmls=" + shell.Environ.FILE + "&";
             for (int i = 0; i < query.Count; i++)
@@ -240,9 +240,9 @@ namespace XMLSTag
             hash["pages"] = PageEnd;
             hash["count"] = CountRecord;
 
-            hash2["count"] = CountRecord;
-            hash2["page"] = Page;
-            hash2["pages"] = PageEnd;
+            result["count"] = CountRecord;
+            result["page"] = Page;
+            result["pages"] = PageEnd;
 
 
             StringBuilder PageList = new StringBuilder(300);
@@ -270,7 +270,7 @@ namespace XMLSTag
                     return r;
                 }
             }
-            hash2["list"] = PageList.ToString();
+            result["list"] = PageList.ToString();
 
             if (node.ContainsAttribute(8))
             {
@@ -310,9 +310,9 @@ namespace XMLSTag
             StrFormat.SetIndex("ctrl");//分页控制
             StringBuilder CtrlStr = new StringBuilder(300);
             StrFormat.Parse(shell, node, hash, CtrlStr);
-            hash2["ctrl"] = CtrlStr.ToString();
+            result["ctrl"] = CtrlStr.ToString();
 
-            node.SetReturnValue(shell, hash2);
+            node.SetReturnValue(shell, result);
             return XMLSReturn.NORMAL;
         }
 
@@ -322,7 +322,7 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn DataList(XMLSShell shell, XMLSNode node)
         {
-            String DbCode = "";
+            String ConnectName = "";
             String Sql;
             if (!node.TryGetAttribute(shell, 0, out Sql))
                 return XMLSReturn.ERROR;
@@ -348,11 +348,11 @@ namespace XMLSTag
             }
             if (node.ContainsAttribute(5))//指定数据库连接字符
             {
-                if (!node.TryGetAttribute(shell, 5, out DbCode))
+                if (!node.TryGetAttribute(shell, 5, out ConnectName))
                     return XMLSReturn.ERROR;
             }
             //获取指定连接属性
-            XMLSIDb Db = shell.Environ.GetDb(DbCode);
+            XMLSIDb Db = shell.Environ.GetDb(ConnectName);
             if (Db == null)
                 return shell.ThrowError(node, XMLSError.DB, 4);
             StringBuilder SqlPart = new StringBuilder();
@@ -472,7 +472,7 @@ namespace XMLSTag
                 msg.BodyEncoding = Encoding.GetEncoding(mailEncoding);
             }
 
-            msg.IsBodyHtml = (mailHtml == "1") ? (true) : (false);
+            msg.IsBodyHtml = mailHtml == "1";
             try
             {
                 client.Send(msg);
@@ -579,16 +579,16 @@ namespace XMLSTag
         /// </summary>
         public static XMLSReturn GetFileUrl(XMLSShell shell, XMLSNode node)
         {
-            String StringValue;
-            if (!node.TryGetAttribute(shell, 0, out StringValue))
+            String BaseUrl;
+            if (!node.TryGetAttribute(shell, 0, out BaseUrl))
                 return XMLSReturn.ERROR;
-            String StringValue2;
-            if (!node.TryGetAttribute(shell, 1, out StringValue2))
+            String Url;
+            if (!node.TryGetAttribute(shell, 1, out Url))
                 return XMLSReturn.ERROR;
             try
             {
-                Uri root = new Uri(StringValue);
-                Uri file = new Uri(root, StringValue2);
+                Uri root = new Uri(BaseUrl);
+                Uri file = new Uri(root, Url);
                 node.SetReturnValue(shell, file.ToString());
             }
             catch
@@ -829,11 +829,11 @@ namespace XMLSTag
                 if ("1" == WatermarkType)
                 {
                     Words = shell.Environ.GetAbsoluteFilePath(Words);
-                    flag = image.DrawImage(FileSource, FileTarget, Words, (float)Transparency, position, (long)JpegQuality);
+                    flag = image.DrawImage(FileSource, FileTarget, Words, (float)Transparency, position, JpegQuality);
                 }
                 else if ("0" == WatermarkType)
                 {
-                    flag = image.DrawWords(FileSource, FileTarget, Words, (float)Transparency, position, (long)JpegQuality);
+                    flag = image.DrawWords(FileSource, FileTarget, Words, (float)Transparency, position, JpegQuality);
                 }
                 if (!flag)
                     return shell.ThrowError(node, XMLSError.IMAGE, "error");
@@ -894,10 +894,10 @@ namespace XMLSTag
                         break;
                 }
             }
-            Int32 p = 100;
+            Int32 Quality = 100;
             if (node.ContainsAttribute(5))
             {
-                if (!node.TryGetAttribute(shell, 5, out p))
+                if (!node.TryGetAttribute(shell, 5, out Quality))
                     return XMLSReturn.ERROR;
             }
             FileSource = shell.Environ.GetAbsoluteFilePath(FileSource);
@@ -906,7 +906,7 @@ namespace XMLSTag
             try
             {
                 XMLSImage image = new XMLSImage();
-                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, (long)p);
+                image.Thumbnail(FileSource, FileTarget, Width, Height, Mode, Quality);
             }
             catch (Exception ex)
             {

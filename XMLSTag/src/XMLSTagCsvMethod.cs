@@ -23,16 +23,16 @@ namespace XMLSTag
 		public static XMLSReturn Load(XMLSShell shell, XMLSNode node)
 		{				
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 										
 			
 			string path;
@@ -62,16 +62,16 @@ namespace XMLSTag
 		public static XMLSReturn Save(XMLSShell shell, XMLSNode node)
 		{				
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 										
 			
 			string path;
@@ -100,16 +100,16 @@ namespace XMLSTag
 		public static XMLSReturn GetAt(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 												
 			
 			string str;
@@ -142,16 +142,16 @@ namespace XMLSTag
 		public static XMLSReturn SetAt(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 												
 			
 			string str;
@@ -187,16 +187,16 @@ namespace XMLSTag
 		public static XMLSReturn AddTable(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 																
 			object table;
 			if(!node.TryGetAttribute(shell, 0, out table))
@@ -221,24 +221,24 @@ namespace XMLSTag
 		public static XMLSReturn GetTable(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 			
 			int startRow = 1;
-			int tableRow = -1;
-			int tableCol = 1;
-			int columnsRow = -1;
+			int maxRow = -1;
+			int startCol = 1;
+			int maxCol = -1;
 																
-			string columnsTable;
-			if(!node.TryGetAttribute(shell, 0, out columnsTable))
+			string columns;
+			if(!node.TryGetAttribute(shell, 0, out columns))
 			{
 				return XMLSReturn.KO;
 			}
@@ -253,7 +253,7 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(2))
 			{
-				if(!node.TryGetAttribute(shell, 2, out tableRow))
+				if(!node.TryGetAttribute(shell, 2, out maxRow))
 				{
 					return XMLSReturn.KO;
 				}
@@ -261,7 +261,7 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(3))
 			{
-				if(!node.TryGetAttribute(shell, 3, out tableCol))
+				if(!node.TryGetAttribute(shell, 3, out startCol))
 				{
 					return XMLSReturn.KO;
 				}
@@ -269,14 +269,14 @@ namespace XMLSTag
 			
 			if(node.ContainsAttribute(4))
 			{
-				if(!node.TryGetAttribute(shell, 4, out columnsRow))
+				if(!node.TryGetAttribute(shell, 4, out maxCol))
 				{
 					return XMLSReturn.KO;
 				}
 			}			
 									
 			node.SetReturnValue(shell,
-								value.GetDataTable(columnsTable, startRow, tableRow, tableCol, columnsRow));
+								value.GetDataTable(columns, startRow, maxRow, startCol, maxCol));
 			
 			return XMLSReturn.OK;
 		}
@@ -284,16 +284,16 @@ namespace XMLSTag
 		public static XMLSReturn RowCount(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.RowCount);
@@ -304,16 +304,16 @@ namespace XMLSTag
 		public static XMLSReturn ColCount(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.ColCount);
@@ -324,16 +324,16 @@ namespace XMLSTag
 		public static XMLSReturn ToString(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 															
 			node.SetReturnValue(shell,
 								value.ToString());
@@ -344,16 +344,16 @@ namespace XMLSTag
 		public static XMLSReturn AddArray(XMLSShell shell, XMLSNode node)
 		{						
 			//Set var
-			object tamp;
-			if(!node.TryGetRef(shell, out tamp))
+			object obj;
+			if(!node.TryGetRef(shell, out obj))
 			{
 				return XMLSReturn.KO;
 			}
-			if(!(tamp is WELVINIA.XMLSCsv))
+			if(!(obj is WELVINIA.XMLSCsv))
 			{
 				return shell.ThrowRef(node, XMLSError.VarConflict);
 			}
-			WELVINIA.XMLSCsv value = tamp as WELVINIA.XMLSCsv;
+			WELVINIA.XMLSCsv value = obj as WELVINIA.XMLSCsv;
 			
 			object array;
 			if(!node.TryGetAttribute(shell, 0, out array))

@@ -24,15 +24,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -72,15 +72,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -120,15 +120,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -168,15 +168,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -216,15 +216,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -264,15 +264,15 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
@@ -306,43 +306,43 @@ namespace XMLSTag
         /// <summary>
         /// 取得一個資料分頁集。
         /// <para>p0 : 資料庫表格。:字串型別。</para>
-        /// <para>p1 : 主鍵。:字串型別。</para>
+        /// <para>p1 : 欄位。:字串型別。</para>
         /// <para>p2 : 包含字串。:字串型別。</para>
         /// <para>p3 : 排序字串。:字串型別。</para>
-        /// <para>p4 : 第幾頁。:正整數型別。</para>
+        /// <para>p4 : 資料總筆數。:正整數型別。</para>
         /// <para>p5 : 一頁幾筆資料。:正整數型別。</para>
-        /// <para>p6 : 頁碼範圍。:正整數型別。</para>
+        /// <para>p6 : 第幾頁。:正整數型別。</para>
         /// <para>p7 : 資料庫標籤名稱，選擇性。</para>
         /// </summary>
         public static XMLSReturn Select( XMLSShell shell, XMLSNode node )
         {
             //取得屬性參數 p0... 檢查參數
 
-            string tableName, id, cmdText, sort;
+            string tableName, columns, cmdText, sort;
 
-            int page, pageSize, range;
+            int count, pageSize, page;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out tableName ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 1, out id ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 1, out columns ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 2, out cmdText ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 3, out sort ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 4, out page ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 4, out count ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 5, out pageSize ) ) return XMLSReturn.SyntaxError;
 
-            if( !node.TryGetAttribute( shell, 6, out range ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 6, out page ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 7 ) && !node.TryGetAttribute( shell, 7, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 7 ) && !node.TryGetAttribute( shell, 7, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 7 );
 
@@ -360,7 +360,7 @@ namespace XMLSTag
 
             try
             {
-                node.SetReturnValue( shell, db.DataSet( XMLSSql.CreatePage( tableName, id, where.ToString(), sort, page, pageSize, range ) ).Tables[0] );
+                node.SetReturnValue( shell, db.DataSet( XMLSSql.CreatePage( tableName, columns, where.ToString(), sort, count, pageSize, page ) ).Tables[0] );
             }
             catch( Exception ex )
             {
@@ -383,17 +383,17 @@ namespace XMLSTag
 
             string tableName, cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
             if( !node.TryGetAttribute( shell, 0, out tableName ) ) return XMLSReturn.SyntaxError;
 
             if( !node.TryGetAttribute( shell, 1, out cmdText ) ) return XMLSReturn.SyntaxError;
 
-            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 3 );
 
@@ -433,41 +433,41 @@ namespace XMLSTag
         {
             //取得屬性參數 p0... 檢查參數
 
-            object v;
+            object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 3 ) && !node.TryGetAttribute( shell, 3, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 3 );
 
             //取出欄位
 
-            if( !node.TryGetAttribute( shell, 1, out v ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 1, out data ) ) return XMLSReturn.SyntaxError;
 
-            Hashtable column = v as Hashtable;
+            Hashtable column = data as Hashtable;
 
             if( column == null || column.Count == 0 ) return shell.ThrowError( node, XMLSError.ArgumentType, 1 );
 
             //取出欄位過濾器
 
-            if( !node.TryGetAttribute( shell, 2, out v ) ) return XMLSReturn.SyntaxError;
+            if( !node.TryGetAttribute( shell, 2, out data ) ) return XMLSReturn.SyntaxError;
 
             XMLSCore.XMLSTest test;
 
-            if( v is XMLSCore.XMLSTest )
+            if( data is XMLSCore.XMLSTest )
             {
-                test = (XMLSCore.XMLSTest)v;
+                test = (XMLSCore.XMLSTest)data;
             }
             else
             {
                 test = new XMLSCore.XMLSTest( shell, node );
 
-                if( !test.TryParse( Convert.ToString( v ) ) ) return XMLSReturn.SyntaxError;
+                if( !test.TryParse( Convert.ToString( data ) ) ) return XMLSReturn.SyntaxError;
             }
 
             test.DbType = db.DbType;
@@ -543,13 +543,13 @@ namespace XMLSTag
 
             object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 4 );
 
@@ -656,13 +656,13 @@ namespace XMLSTag
 
             object data;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 4 ) && !node.TryGetAttribute( shell, 4, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 4 );
 
@@ -768,13 +768,13 @@ namespace XMLSTag
 
             string cmdText;
 
-            string tagName = "";
+            string connectName = "";
 
-            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out tagName ) ) return XMLSReturn.SyntaxError;
+            if( node.ContainsAttribute( 1 ) && !node.TryGetAttribute( shell, 1, out connectName ) ) return XMLSReturn.SyntaxError;
 
             //取得資料庫存取物件
 
-            XMLSDb.XMLSIDb db = shell.Environ.GetDb( tagName );
+            XMLSDb.XMLSIDb db = shell.Environ.GetDb( connectName );
 
             if( db == null ) return shell.ThrowError( node, XMLSError.Method, 1 );
 
