@@ -24,7 +24,7 @@ namespace WELVINIA
             fixed (char* pChar = text)
             {
                 char* pStart = pChar;
-                char* pEnd = pStart + (text.Length - 0);
+                char* pEnd = pStart + text.Length;
                 XMLSFormatValue tvalue;
                 int startPos = 0;
                 char* p;
@@ -34,16 +34,16 @@ namespace WELVINIA
                     if (*pStart == '\\')
                     {
                         tvalue = new XMLSFormatValue();
-                        tvalue.Value = (text.Substring(startPos, (int)(pStart - pChar) - startPos) + ((char)(*((short*)(pStart + 2/sizeof(char)))))).ToString();
+                        tvalue.Value = (text.Substring(startPos, (int)(pStart - pChar) - startPos) + ((char)(*((short*)(pStart + 1))))).ToString();
                         tvalue.Type = XMLSFormatType.Value;
                         _ParseValues.Add(tvalue);
 
                         startPos = (int)(pStart - pChar) + 2;
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                     }
                     else if (*pStart == '{')
                     {
-                        if (*(pStart + 2 / sizeof(char)) == '=')
+                        if (*(pStart + 1) == '=')
                         {
                             if (pStart - pChar != 0)
                             {
@@ -52,11 +52,11 @@ namespace WELVINIA
                                 tvalue.Type = XMLSFormatType.Value;
                                 _ParseValues.Add(tvalue);
                             }
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     string instanceName = null;
                                     if (p - pStart > 0)
@@ -76,22 +76,22 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
-                        else if (*(pStart + 2 / sizeof(char)) == '*')
+                        else if (*(pStart + 1) == '*')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(startPos, (int)(pStart - pChar) - startPos);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -101,22 +101,22 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
-                        else if (*(pStart + 2 / sizeof(char)) == '@')
+                        else if (*(pStart + 1) == '@')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(startPos, (int)(pStart - pChar) - startPos);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -126,22 +126,22 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
-                        else if (*(pStart + 2 / sizeof(char)) == '#')
+                        else if (*(pStart + 1) == '#')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(startPos, (int)(pStart - pChar) - startPos);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4 / sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -151,12 +151,12 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
                     }
-                    pStart += (2 / sizeof(char));
+                    pStart += 1;
                 } while (pStart < pEnd);
 
                 tvalue = new XMLSFormatValue();
@@ -185,7 +185,7 @@ namespace WELVINIA
             fixed (char* pChar = text)
             {
                 char* pStart = pChar;
-                char* pEnd = pStart + (text.Length - 0);
+                char* pEnd = pStart + text.Length;
                 char* p;
                 bool bFind = false;
                 idx = 0;
@@ -202,18 +202,18 @@ namespace WELVINIA
                     }
                     else if (*pStart == '{')
                     {
-                        if (*(pStart + (2 / sizeof(char))) == '*')
+                        if (*(pStart + 1) == '*')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(idx, (int)(pStart - pChar) - idx);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -223,22 +223,22 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
-                        else if (*(pStart + (2 / sizeof(char))) == '@')
+                        else if (*(pStart + 1) == '@')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(idx, (int)(pStart - pChar) - idx);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -247,22 +247,22 @@ namespace WELVINIA
                                     idx = (int)(p - pChar) + 1;
                                     break;
                                 }
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
-                        else if (*(pStart + (2 / sizeof(char))) == '#')
+                        else if (*(pStart + 1) == '#')
                         {
                             tvalue = new XMLSFormatValue();
                             tvalue.Value = text.Substring(idx, (int)(pStart - pChar) - idx);
                             tvalue.Type = XMLSFormatType.Value;
                             _ParseValues.Add(tvalue);
 
-                            pStart += 4/sizeof(char);
+                            pStart += 2;
                             p = pStart;
                             while (p < pEnd)
                             {
-                                if ((*p == '}') && (*(p - 2 / sizeof(char)) != '\\'))
+                                if ((*p == '}') && (*(p - 1) != '\\'))
                                 {
                                     tvalue = new XMLSFormatValue();
                                     tvalue.Value = text.Substring((int)(pStart - pChar), (int)(p - pStart));
@@ -272,7 +272,7 @@ namespace WELVINIA
                                     break;
                                 }
 
-                                p += 2/sizeof(char);
+                                p += 1;
                             }
                             pStart = p;
                         }
@@ -331,7 +331,7 @@ namespace WELVINIA
                         }
                     }
 
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                     if (pStart >= pEnd)
                     {
                         break;
@@ -351,29 +351,29 @@ namespace WELVINIA
             {
                 return (0);
             }
-            pStart += 2/sizeof(char);
+            pStart += 1;
             if (*pStart == 'h')
             {
-                if (pStart + 10/sizeof(char) > pEnd)
+                if (pStart + 5 > pEnd)
                 {
                     return (0);
                 }
-                pStart += 2/sizeof(char);
+                pStart += 1;
                 if (*pStart == 'r')
                 {
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                     if (*pStart == 'e')
                     {
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                         if (*pStart == 'f')
                         {
-                            pStart += 2/sizeof(char);
+                            pStart += 1;
                             if (*pStart == '=')
                             {
-                                pStart += 2/sizeof(char);
+                                pStart += 1;
                                 if (*pStart == '"')
                                 {
-                                    pStart += 2/sizeof(char);
+                                    pStart += 1;
                                     if (*pStart != '{')
                                     {
                                         return (7);
@@ -386,23 +386,23 @@ namespace WELVINIA
             }
             else if (*pStart == 's')
             {
-                if (pStart + 8/sizeof(char) > pEnd)
+                if (pStart + 4 > pEnd)
                 {
                     return (0);
                 }
-                pStart += 2/sizeof(char);
+                pStart += 1;
                 if (*pStart == 'r')
                 {
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                     if (*pStart == 'c')
                     {
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                         if (*pStart == '=')
                         {
-                            pStart += 2/sizeof(char);
+                            pStart += 1;
                             if (*pStart == '"')
                             {
-                                pStart += 2/sizeof(char);
+                                pStart += 1;
                                 if (*pStart != '{')
                                 {
                                     return (6);
@@ -414,44 +414,44 @@ namespace WELVINIA
             }
             else if (*pStart == 'b')
             {
-                if (pStart + 22/sizeof(char) > pEnd)
+                if (pStart + 11 > pEnd)
                 {
                     return (0);
                 }
-                pStart += 2/sizeof(char);
+                pStart += 1;
                 if (*pStart == 'a')
                 {
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                     if (*pStart == 'c')
                     {
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                         if (*pStart == 'k')
                         {
-                            pStart += 2/sizeof(char);
+                            pStart += 1;
                             if (*pStart == 'g')
                             {
-                                pStart += 2/sizeof(char);
+                                pStart += 1;
                                 if (*pStart == 'r')
                                 {
-                                    pStart += 2/sizeof(char);
+                                    pStart += 1;
                                     if (*pStart == 'o')
                                     {
-                                        pStart += 2/sizeof(char);
+                                        pStart += 1;
                                         if (*pStart == 'u')
                                         {
-                                            pStart += 2/sizeof(char);
+                                            pStart += 1;
                                             if (*pStart == 'n')
                                             {
-                                                pStart += 2/sizeof(char);
+                                                pStart += 1;
                                                 if (*pStart == 'd')
                                                 {
-                                                    pStart += 2/sizeof(char);
+                                                    pStart += 1;
                                                     if (*pStart == '=')
                                                     {
-                                                        pStart += 2/sizeof(char);
+                                                        pStart += 1;
                                                         if (*pStart == '"')
                                                         {
-                                                            pStart += 2/sizeof(char);
+                                                            pStart += 1;
                                                             if (*pStart != '{')
                                                             {
                                                                 return (13);
@@ -499,34 +499,34 @@ namespace WELVINIA
                 }
                 else if (*pStart == '.')
                 {
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                     if (pStart < pEnd && *pStart == '.')
                     {
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                         if (pStart < pEnd && *pStart == '/')
                         {
                             nCx++;
-                            while (pStart + 6/sizeof(char) < pEnd)
+                            while (pStart + 3 < pEnd)
                             {
-                                if (*(pStart + 2 / sizeof(char)) != '.')
+                                if (*(pStart + 1) != '.')
                                 {
                                     break;
                                 }
-                                else if (*(pStart + 4 / sizeof(char)) != '.')
+                                else if (*(pStart + 2) != '.')
                                 {
                                     break;
                                 }
-                                if (*(pStart + 6 / sizeof(char)) != '/')
+                                if (*(pStart + 3) != '/')
                                 {
                                     break;
                                 }
                                 nCx++;
-                                pStart += 6/sizeof(char);
+                                pStart += 3;
                             }
                         }
                     }
                 }
-                pStart += 2/sizeof(char);
+                pStart += 1;
             }
             return (4);
         }
@@ -680,14 +680,14 @@ namespace WELVINIA
             fixed (char* r = resultChars)
             {
                 char* p = pValue;
-                char* end = p + (value.Length - 0);
+                char* end = p + value.Length;
                 char* q = r;
 
                 while (p < end)
                 {
                     if (*p == '\\')
                     {
-                        p += 2/sizeof(char);
+                        p += 1;
                         *q = *p;
                         len -= 1;
                     }
@@ -695,8 +695,8 @@ namespace WELVINIA
                     {
                         *q = *p;
                     }
-                    q += 2/sizeof(char);
-                    p += 2/sizeof(char);
+                    q += 1;
+                    p += 1;
                 }
             }
             return new string(resultChars, 0, len);
@@ -720,16 +720,16 @@ namespace WELVINIA
             fixed (char* r = resultChars)
             {
                 char* p = pValue;
-                char* end = p + (value.Length - 0);
+                char* end = p + value.Length;
                 char* q = r;
 
                 while (p < end)
                 {
-                    if ((*p == '\\') && ((p + 2 / sizeof(char)) < end))
+                    if ((*p == '\\') && ((p + 1) < end))
                     {
-                        if (*(p + 2 / sizeof(char)) == '}')
+                        if (*(p + 1) == '}')
                         {
-                            p += 2/sizeof(char);
+                            p += 1;
                             *q = *p;
                             len -= 1;
                         }
@@ -743,8 +743,8 @@ namespace WELVINIA
                         *q = *p;
                     }
 
-                    p += 2/sizeof(char);
-                    q += 2/sizeof(char);
+                    p += 1;
+                    q += 1;
                 }
             }
             return new string(resultChars, 0, len);
@@ -767,7 +767,7 @@ namespace WELVINIA
             fixed (char* r = resultChars)
             {
                 char* p = pValue;
-                char* end = p + (value.Length - 0);
+                char* end = p + value.Length;
                 char* q = r;
 
                 while (p < end)
@@ -775,15 +775,15 @@ namespace WELVINIA
                     if (*p == '\\' || *p == '}' || *p == '{')
                     {
                         *q = '\\';
-                        q += 2/sizeof(char);
+                        q += 1;
                         *q = *p;
                     }
                     else
                     {
                         *q = *p;
                     }
-                    q += 2/sizeof(char);
-                    p += 2/sizeof(char);
+                    q += 1;
+                    p += 1;
                 }                
 
                 return new string(resultChars, 0, (int)(q - r));
@@ -807,7 +807,7 @@ namespace WELVINIA
             fixed (char* r = resultChars)
             {
                 char* p = pValue;
-                char* end = p + (value.Length - 0);
+                char* end = p + value.Length;
                 char* q = r;
 
                 while (p < end)
@@ -815,15 +815,15 @@ namespace WELVINIA
                     if (*p == '}')
                     {
                         *q = '\\';
-                        q += 2/sizeof(char);
+                        q += 1;
                         *q = *p;
                     }
                     else
                     {
                         *q = *p;
                     }
-                    q += 2/sizeof(char);
-                    p += 2/sizeof(char);
+                    q += 1;
+                    p += 1;
                 }
 
                 return new string(resultChars, 0, (int)(q - r));
@@ -872,24 +872,24 @@ namespace WELVINIA
             fixed (char* pChar = function)
             {
                 char* pStart = pChar;
-                char* pEnd = pStart + (function.Length - 0);
+                char* pEnd = pStart + function.Length;
                 while (pStart < pEnd)
                 {
                     if (*pStart == '(')
                     {
                         Method = new string(pChar, preIndex, (int)(pStart - pChar) - preIndex);
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                         preIndex = (int)(pStart - pChar);
                         break;
                     }
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                 }
 
                 while (pStart < pEnd)
                 {
                     if (*pStart == '\\')
                     {
-                        pStart += 2/sizeof(char);
+                        pStart += 1;
                     }
                     else if (*pStart == ',' || *pStart == ')')
                     {
@@ -902,7 +902,7 @@ namespace WELVINIA
                         preIndex = (int)(pStart - pChar) + 1;
                         parameterLength++;
                     }
-                    pStart += 2/sizeof(char);
+                    pStart += 1;
                 }
             }
             Length = parameterLength + 1;
