@@ -34,7 +34,7 @@ namespace WELVINIA
                     if (*pStart == '\\')
                     {
                         tvalue = new XMLSFormatValue();
-                        tvalue.Value = (text.Substring(startPos, (int)(pStart - pChar) - startPos) + ((char)(*((short*)(pStart + 1))))).ToString();
+                        tvalue.Value = text.Substring(startPos, (int)(pStart - pChar) - startPos) + *(pStart + 1);
                         tvalue.Type = XMLSFormatType.Value;
                         _ParseValues.Add(tvalue);
 
