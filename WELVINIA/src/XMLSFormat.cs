@@ -10,14 +10,14 @@ namespace WELVINIA
 {
     public class XMLSFormat
     {
-        readonly List<XMLSFormatObejct> FormatList = new List<XMLSFormatObejct>();
+        readonly List<XMLSFormatObject> FormatList = new List<XMLSFormatObject>();
         List<XMLSFormatValue> _ParseValues;
         public XMLSFormatProcess Process;
 
         public unsafe XMLSFormat(string text)
         {
             _ParseValues = new List<XMLSFormatValue>();
-            XMLSFormatObejct parseObject = new XMLSFormatObejct();
+            XMLSFormatObject parseObject = new XMLSFormatObject();
             parseObject.Value = _ParseValues;
             FormatList.Add(parseObject);
 
@@ -67,7 +67,7 @@ namespace WELVINIA
                                     if ((pStart - p) != 2)
                                     {
                                         _ParseValues = new List<XMLSFormatValue>();
-                                        parseObject = new XMLSFormatObejct();
+                                        parseObject = new XMLSFormatObject();
                                         parseObject.Name = instanceName;
                                         parseObject.Value = _ParseValues;
                                         FormatList.Add(parseObject);

@@ -16,7 +16,7 @@ namespace WELVINIA
     /// <summary>
     /// 格式化实例体：{=Name} 之后的片段列表
     /// </summary>
-    public class XMLSFormatObejct
+    public class XMLSFormatObject
     {
         public string Name;
         public List<XMLSFormatValue> Value;

@@ -13,13 +13,13 @@ namespace XMLSCore
     public class XMLSTextFormat
     {
         private List<XMLSFormatValue> _ParseValues;
-        private List<WELVINIA.XMLSFormatObejct> FormatList = new List<WELVINIA.XMLSFormatObejct>();
+        private List<WELVINIA.XMLSFormatObject> FormatList = new List<WELVINIA.XMLSFormatObject>();
 
         public XMLSTextFormat(string text)
         {
             _ParseValues = new List<XMLSFormatValue>();
 
-            XMLSFormatObejct FormatObjct = new XMLSFormatObejct();
+            XMLSFormatObject FormatObjct = new XMLSFormatObject();
             FormatObjct.Value = _ParseValues;
             FormatList.Add(FormatObjct);
 
@@ -79,7 +79,7 @@ namespace XMLSCore
                                         {
                                             _ParseValues = new List<XMLSFormatValue>();
 
-                                            FormatObjct = new XMLSFormatObejct();
+                                            FormatObjct = new XMLSFormatObject();
                                             FormatObjct.Name = indexName;
                                             FormatObjct.Value = _ParseValues;
                                             FormatList.Add(FormatObjct);
