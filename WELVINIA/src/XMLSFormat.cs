@@ -187,7 +187,7 @@ namespace WELVINIA
                 char* pStart = pChar;
                 char* pEnd = pStart + text.Length;
                 char* p;
-                bool bFind = false;
+                bool isHtmlNode = false;
                 idx = 0;
 
                 int pathLength;
@@ -198,7 +198,7 @@ namespace WELVINIA
                 {
                     if (*pStart == '<')
                     {
-                        bFind = true;
+                        isHtmlNode = true;
                     }
                     else if (*pStart == '{')
                     {
@@ -277,11 +277,11 @@ namespace WELVINIA
                             pStart = p;
                         }
                     }
-                    else if (bFind)
+                    else if (isHtmlNode)
                     {
                         if (*pStart == '>')
                         {
-                            bFind = false;
+                            isHtmlNode = false;
                         }
                         else
                         {
