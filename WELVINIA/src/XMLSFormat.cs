@@ -913,7 +913,7 @@ namespace WELVINIA
             int width;
             string strInstance;
             int nWidth;
-            string fInstace;
+            string fInstance;
             DateTime dateTime;
             string hString;
             switch (Method)
@@ -940,22 +940,22 @@ namespace WELVINIA
                     }                    
                 case "leftw":                                        
                     nWidth = 0;
-                    fInstace = Convert.ToString(value);
+                    fInstance = Convert.ToString(value);
                     if (int.TryParse(Parameter[1], out nWidth))
                     {
-                        nWidth = XMLSHelper.GetCharWidth(ref fInstace, nWidth);
+                        nWidth = XMLSHelper.GetCharWidth(ref fInstance, nWidth);
 
-                        if (nWidth > fInstace.Length)
+                        if (nWidth > fInstance.Length)
                         {
-                            return fInstace;
+                            return fInstance;
                         }
                         else if (Parameter.Length > 2)
                         {
-                            return fInstace.Substring(0, nWidth) + Parameter[2];
+                            return fInstance.Substring(0, nWidth) + Parameter[2];
                         }
                         else
                         {
-                            return fInstace.Substring(0, nWidth);
+                            return fInstance.Substring(0, nWidth);
                         }
                     }
                     break;
