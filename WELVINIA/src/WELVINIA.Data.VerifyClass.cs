@@ -181,7 +181,7 @@ namespace WELVINIA
                 if (testValue.Length > 1)
             {
                     key = testValue[0];
-                    field.Type = field.Type = GetDataType(testValue[1]);
+                    field.Type = GetDataType(testValue[1]);
             }
             else
             {
