@@ -144,8 +144,7 @@ namespace WELVINIA
             //查询子结尾
             sql.Append(") as tab1 order by ");
             //反过来
-            var strO = order; //排序字段
-            foreach (var field in strO.Split(',')) //遍历每个字段
+            foreach (var field in order.Split(',')) //遍历每个字段
             {
                 var fieldLow = field.ToLower().Trim();
                 if (fieldLow.EndsWith(" desc")) //正序排列
