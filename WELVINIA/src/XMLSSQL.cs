@@ -114,12 +114,12 @@ namespace WELVINIA
         }
 
         public static string CreatePage(string table, string columns, string condition, string order,
-            int totleNumber, int pageSize, int startIndex)
+            int totalNumber, int pageSize, int startIndex)
         {
-            int pageCount = (totleNumber - 1) / pageSize + 1; //不足一页按1页计算
+            int pageCount = (totalNumber - 1) / pageSize + 1; //不足一页按1页计算
             int SelectNumber = pageSize; //每页选取记录数
-            if (pageCount == startIndex && totleNumber % pageSize > 0)
-                SelectNumber = totleNumber % pageSize; //最后一页自动调整记录数
+            if (pageCount == startIndex && totalNumber % pageSize > 0)
+                SelectNumber = totalNumber % pageSize; //最后一页自动调整记录数
             int bgPosition = startIndex * pageSize; //反序后的起始记录数
             if (condition == string.Empty)
                 condition = "1<2";
