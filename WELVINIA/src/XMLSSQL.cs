@@ -9,10 +9,10 @@ namespace WELVINIA
     {
         public static string CreateInsert(string table, Hashtable data, XMLSVerify verify)
         {
-            StringBuilder sqlVal = new StringBuilder();
+            StringBuilder sql = new StringBuilder();
             StringBuilder sqlKey = new StringBuilder();
-            StringBuilder sqlS = new StringBuilder();
-            sqlVal.Append("insert into " + table + "(");
+            StringBuilder sqlValues = new StringBuilder();
+            sql.Append("insert into " + table + "(");
             foreach (DictionaryEntry h in data)
             {
                 sqlKey.Append("[" + h.Key + "],");
@@ -20,7 +20,7 @@ namespace WELVINIA
                 string val = Convert.ToString(h.Value);
                 if (verify.Test(h.Key.ToString(), ref val))
                 {
-                    sqlS.AppendFormat("{0},", verify.GetDbValue(h.Key.ToString(), val));
+                    sqlValues.AppendFormat("{0},", verify.GetDbValue(h.Key.ToString(), val));
                 }
                 else
                 {
@@ -28,12 +28,12 @@ namespace WELVINIA
                 }
             }
             sqlKey.Length = sqlKey.Length - 1;
-            sqlS.Length = sqlS.Length - 1;
-            sqlVal.Append(sqlKey);
-            sqlVal.Append(") values(");
-            sqlVal.Append(sqlS);
-            sqlVal.Append(");");
-            return sqlVal.ToString();
+            sqlValues.Length = sqlValues.Length - 1;
+            sql.Append(sqlKey);
+            sql.Append(") values(");
+            sql.Append(sqlValues);
+            sql.Append(");");
+            return sql.ToString();
         }
 
         public static string CreateUpdate(string table, string id, Hashtable data, XMLSVerify verify)
