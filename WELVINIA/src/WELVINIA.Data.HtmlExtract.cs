@@ -249,9 +249,7 @@ namespace WELVINIA
         /// <returns></returns>
         public static XMLSHtmlTagPath[] GetTagPath(string value)
         {
-            string valueSetter = value;
-
-            string[] tags = valueSetter.Split('/');
+            string[] tags = value.Split('/');
 
             XMLSHtmlTagPath[] path = new XMLSHtmlTagPath[tags.Length];
 
