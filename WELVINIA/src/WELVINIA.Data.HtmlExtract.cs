@@ -256,19 +256,19 @@ namespace WELVINIA
             for (int i = 0; i < tags.Length; i++)
             {
                 string tag = tags[i];
-                string[] left = tag.Split('.');
+                string[] parts = tag.Split('.');
 
                 XMLSHtmlTagPath nextPath = new XMLSHtmlTagPath();
-                nextPath.TagName = left[0];
+                nextPath.TagName = parts[0];
 
-                if (left.Length > 1)
+                if (parts.Length > 1)
                 {
-                    string[] value2 = left[1].Split('=');
+                    string[] nameValue = parts[1].Split('=');
 
                     XMLSHtmlTagAttribute attrib = new XMLSHtmlTagAttribute();
 
-                    attrib.Name = value2[0];
-                    attrib.Value = value2[1];
+                    attrib.Name = nameValue[0];
+                    attrib.Value = nameValue[1];
 
                     nextPath.TagAttribute = attrib;
                 }
