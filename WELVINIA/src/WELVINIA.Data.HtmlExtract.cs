@@ -917,7 +917,7 @@ namespace WELVINIA
 
             skip = skip + "|";
 
-            List<string> arrist = new List<string>();
+            List<string> openTags = new List<string>();
 
             char[] newHtml = new char[html.Length];
 
@@ -972,11 +972,11 @@ namespace WELVINIA
                                 //结束标记
                                 if (endtag)
                                 {
-                                    if (arrist.Count > 0)
+                                    if (openTags.Count > 0)
                                     {
-                                        if (arrist[arrist.Count - 1] == tagName)
+                                        if (openTags[openTags.Count - 1] == tagName)
                                         {
-                                            arrist.RemoveAt(arrist.Count - 1);
+                                            openTags.RemoveAt(openTags.Count - 1);
                                         }
                                     }
                                 }
@@ -989,13 +989,13 @@ namespace WELVINIA
 
                                     if (recursive == true)
                                     {
-                                        arrist.Add(tagName);
+                                        openTags.Add(tagName);
                                     }
                                     else
                                     {
-                                        if (arrist.Count == 0)
+                                        if (openTags.Count == 0)
                                         {
-                                            arrist.Add(tagName);
+                                            openTags.Add(tagName);
                                         }
                                     }
                                 }
@@ -1005,7 +1005,7 @@ namespace WELVINIA
                         #endregion
                     }
 
-                    if (arrist.Count == 0)
+                    if (openTags.Count == 0)
                     {
                         *pSetter = *pStart;
 
