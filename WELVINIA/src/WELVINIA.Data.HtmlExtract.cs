@@ -1089,41 +1089,41 @@ namespace WELVINIA
                 char* pHtml = pStart;
                 char* pEnd = pStart + html.Length;
 
-                char* pBankStart, pBankEnd;
+                char* pInnerStart, pInnerEnd;
 
                 string topTag = null;
                 string endTag = null;
 
-                pBankStart = pHtml;
+                pInnerStart = pHtml;
 
                 do
                 {
-                    if (*pBankStart == '<')
+                    if (*pInnerStart == '<')
                     {
-                        topTag = GetTagName(pBankStart, pEnd);
-                        pBankStart = pBankStart + FindChar(pBankStart, pEnd, '>') + 1;
+                        topTag = GetTagName(pInnerStart, pEnd);
+                        pInnerStart = pInnerStart + FindChar(pInnerStart, pEnd, '>') + 1;
                         break;
                     }
-                    pBankStart = pBankStart + 1;
-                } while (pBankStart < pEnd);
+                    pInnerStart = pInnerStart + 1;
+                } while (pInnerStart < pEnd);
 
-                pBankEnd = pEnd;
+                pInnerEnd = pEnd;
 
                 do
                 {
-                    if (*pBankEnd == '<')
+                    if (*pInnerEnd == '<')
                     {
-                        endTag = GetTagName(pBankEnd, pEnd);
+                        endTag = GetTagName(pInnerEnd, pEnd);
                         break;
                     }
-                    pBankEnd = pBankEnd - 1;
-                } while (pBankEnd > pStart);
+                    pInnerEnd = pInnerEnd - 1;
+                } while (pInnerEnd > pStart);
 
-                if (pBankEnd - pBankStart > 0)
+                if (pInnerEnd - pInnerStart > 0)
                 {
                     if (topTag == endTag)
                     {
-                        innerHtml = new string(pBankStart, 0, System.Convert.ToInt32(pBankEnd - pBankStart));
+                        innerHtml = new string(pInnerStart, 0, System.Convert.ToInt32(pInnerEnd - pInnerStart));
                         return true;
                     }
                 }
