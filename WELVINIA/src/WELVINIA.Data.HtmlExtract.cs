@@ -1042,12 +1042,12 @@ namespace WELVINIA
 
             string[] paths = path.Split('|');
 
-            string label = html;
+            string blockHtml = html;
             for (int i = 0; i < paths.Length; i++)
             {
                 try
                 {
-                    ArrayList block = GetBlock(label, tags);
+                    ArrayList block = GetBlock(blockHtml, tags);
                     if (block != null)
                     {
                         int pos = System.Convert.ToInt32(paths[i]);
@@ -1055,12 +1055,12 @@ namespace WELVINIA
                         {
                             if (i == paths.Length - 1)
                             {
-                                TrimTag(block[pos].ToString(), out label);
-                                return label;
+                                TrimTag(block[pos].ToString(), out blockHtml);
+                                return blockHtml;
                             }
                             else
                             {
-                                TrimTag(block[pos].ToString(), out label);
+                                TrimTag(block[pos].ToString(), out blockHtml);
                                 continue;
                             }
                         }
