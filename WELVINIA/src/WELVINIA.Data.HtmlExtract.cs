@@ -249,28 +249,26 @@ namespace WELVINIA
         /// <returns></returns>
         public static XMLSHtmlTagPath[] GetTagPath(string value)
         {
-            string valueSetter = value;
-
-            string[] tags = valueSetter.Split('/');
+            string[] tags = value.Split('/');
 
             XMLSHtmlTagPath[] path = new XMLSHtmlTagPath[tags.Length];
 
             for (int i = 0; i < tags.Length; i++)
             {
                 string tag = tags[i];
-                string[] left = tag.Split('.');
+                string[] parts = tag.Split('.');
 
                 XMLSHtmlTagPath nextPath = new XMLSHtmlTagPath();
-                nextPath.TagName = left[0];
+                nextPath.TagName = parts[0];
 
-                if (left.Length > 1)
+                if (parts.Length > 1)
                 {
-                    string[] value2 = left[1].Split('=');
+                    string[] nameValue = parts[1].Split('=');
 
                     XMLSHtmlTagAttribute attrib = new XMLSHtmlTagAttribute();
 
-                    attrib.Name = value2[0];
-                    attrib.Value = value2[1];
+                    attrib.Name = nameValue[0];
+                    attrib.Value = nameValue[1];
 
                     nextPath.TagAttribute = attrib;
                 }
@@ -919,7 +917,7 @@ namespace WELVINIA
 
             skip = skip + "|";
 
-            List<string> arrist = new List<string>();
+            List<string> openTags = new List<string>();
 
             char[] newHtml = new char[html.Length];
 
@@ -974,11 +972,11 @@ namespace WELVINIA
                                 //结束标记
                                 if (endtag)
                                 {
-                                    if (arrist.Count > 0)
+                                    if (openTags.Count > 0)
                                     {
-                                        if (arrist[arrist.Count - 1] == tagName)
+                                        if (openTags[openTags.Count - 1] == tagName)
                                         {
-                                            arrist.RemoveAt(arrist.Count - 1);
+                                            openTags.RemoveAt(openTags.Count - 1);
                                         }
                                     }
                                 }
@@ -991,13 +989,13 @@ namespace WELVINIA
 
                                     if (recursive == true)
                                     {
-                                        arrist.Add(tagName);
+                                        openTags.Add(tagName);
                                     }
                                     else
                                     {
-                                        if (arrist.Count == 0)
+                                        if (openTags.Count == 0)
                                         {
-                                            arrist.Add(tagName);
+                                            openTags.Add(tagName);
                                         }
                                     }
                                 }
@@ -1007,7 +1005,7 @@ namespace WELVINIA
                         #endregion
                     }
 
-                    if (arrist.Count == 0)
+                    if (openTags.Count == 0)
                     {
                         *pSetter = *pStart;
 
@@ -1044,12 +1042,12 @@ namespace WELVINIA
 
             string[] paths = path.Split('|');
 
-            string label = html;
+            string blockHtml = html;
             for (int i = 0; i < paths.Length; i++)
             {
                 try
                 {
-                    ArrayList block = GetBlock(label, tags);
+                    ArrayList block = GetBlock(blockHtml, tags);
                     if (block != null)
                     {
                         int pos = System.Convert.ToInt32(paths[i]);
@@ -1057,12 +1055,12 @@ namespace WELVINIA
                         {
                             if (i == paths.Length - 1)
                             {
-                                TrimTag(block[pos].ToString(), out label);
-                                return label;
+                                TrimTag(block[pos].ToString(), out blockHtml);
+                                return blockHtml;
                             }
                             else
                             {
-                                TrimTag(block[pos].ToString(), out label);
+                                TrimTag(block[pos].ToString(), out blockHtml);
                                 continue;
                             }
                         }
@@ -1091,41 +1089,41 @@ namespace WELVINIA
                 char* pHtml = pStart;
                 char* pEnd = pStart + html.Length;
 
-                char* pBankStart, pBankEnd;
+                char* pInnerStart, pInnerEnd;
 
                 string topTag = null;
                 string endTag = null;
 
-                pBankStart = pHtml;
+                pInnerStart = pHtml;
 
                 do
                 {
-                    if (*pBankStart == '<')
+                    if (*pInnerStart == '<')
                     {
-                        topTag = GetTagName(pBankStart, pEnd);
-                        pBankStart = pBankStart + FindChar(pBankStart, pEnd, '>') + 1;
+                        topTag = GetTagName(pInnerStart, pEnd);
+                        pInnerStart = pInnerStart + FindChar(pInnerStart, pEnd, '>') + 1;
                         break;
                     }
-                    pBankStart = pBankStart + 1;
-                } while (pBankStart < pEnd);
+                    pInnerStart = pInnerStart + 1;
+                } while (pInnerStart < pEnd);
 
-                pBankEnd = pEnd;
+                pInnerEnd = pEnd;
 
                 do
                 {
-                    if (*pBankEnd == '<')
+                    if (*pInnerEnd == '<')
                     {
-                        endTag = GetTagName(pBankEnd, pEnd);
+                        endTag = GetTagName(pInnerEnd, pEnd);
                         break;
                     }
-                    pBankEnd = pBankEnd - 1;
-                } while (pBankEnd > pStart);
+                    pInnerEnd = pInnerEnd - 1;
+                } while (pInnerEnd > pStart);
 
-                if (pBankEnd - pBankStart > 0)
+                if (pInnerEnd - pInnerStart > 0)
                 {
                     if (topTag == endTag)
                     {
-                        innerHtml = new string(pBankStart, 0, System.Convert.ToInt32(pBankEnd - pBankStart));
+                        innerHtml = new string(pInnerStart, 0, System.Convert.ToInt32(pInnerEnd - pInnerStart));
                         return true;
                     }
                 }

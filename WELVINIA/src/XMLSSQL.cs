@@ -9,10 +9,10 @@ namespace WELVINIA
     {
         public static string CreateInsert(string table, Hashtable data, XMLSVerify verify)
         {
-            StringBuilder sqlVal = new StringBuilder();
+            StringBuilder sql = new StringBuilder();
             StringBuilder sqlKey = new StringBuilder();
-            StringBuilder sqlS = new StringBuilder();
-            sqlVal.Append("insert into " + table + "(");
+            StringBuilder sqlValues = new StringBuilder();
+            sql.Append("insert into " + table + "(");
             foreach (DictionaryEntry h in data)
             {
                 sqlKey.Append("[" + h.Key + "],");
@@ -20,7 +20,7 @@ namespace WELVINIA
                 string val = Convert.ToString(h.Value);
                 if (verify.Test(h.Key.ToString(), ref val))
                 {
-                    sqlS.AppendFormat("{0},", verify.GetDbValue(h.Key.ToString(), val));
+                    sqlValues.AppendFormat("{0},", verify.GetDbValue(h.Key.ToString(), val));
                 }
                 else
                 {
@@ -28,12 +28,12 @@ namespace WELVINIA
                 }
             }
             sqlKey.Length = sqlKey.Length - 1;
-            sqlS.Length = sqlS.Length - 1;
-            sqlVal.Append(sqlKey);
-            sqlVal.Append(") values(");
-            sqlVal.Append(sqlS);
-            sqlVal.Append(");");
-            return sqlVal.ToString();
+            sqlValues.Length = sqlValues.Length - 1;
+            sql.Append(sqlKey);
+            sql.Append(") values(");
+            sql.Append(sqlValues);
+            sql.Append(");");
+            return sql.ToString();
         }
 
         public static string CreateUpdate(string table, string id, Hashtable data, XMLSVerify verify)
@@ -114,12 +114,12 @@ namespace WELVINIA
         }
 
         public static string CreatePage(string table, string columns, string condition, string order,
-            int totleNumber, int pageSize, int startIndex)
+            int totalNumber, int pageSize, int startIndex)
         {
-            int pageCount = (totleNumber - 1) / pageSize + 1; //不足一页按1页计算
+            int pageCount = (totalNumber - 1) / pageSize + 1; //不足一页按1页计算
             int SelectNumber = pageSize; //每页选取记录数
-            if (pageCount == startIndex && totleNumber % pageSize > 0)
-                SelectNumber = totleNumber % pageSize; //最后一页自动调整记录数
+            if (pageCount == startIndex && totalNumber % pageSize > 0)
+                SelectNumber = totalNumber % pageSize; //最后一页自动调整记录数
             int bgPosition = startIndex * pageSize; //反序后的起始记录数
             if (condition == string.Empty)
                 condition = "1<2";
@@ -144,8 +144,7 @@ namespace WELVINIA
             //查询子结尾
             sql.Append(") as tab1 order by ");
             //反过来
-            var strO = order; //排序字段
-            foreach (var field in strO.Split(',')) //遍历每个字段
+            foreach (var field in order.Split(',')) //遍历每个字段
             {
                 var fieldLow = field.ToLower().Trim();
                 if (fieldLow.EndsWith(" desc")) //正序排列
