@@ -214,9 +214,9 @@ namespace XMLSCore
                 // On a cache hit the tree is reused, but Method belongs to this environment and is
                 // rebuilt from the root's children. The assignments below write into the shared
                 // cached nodes.
-                for (int I = 0; I < root.Chlidren.Count; I++)
+                for (int I = 0; I < root.Children.Count; I++)
                 {
-                    XMLSNode NODE = root.Chlidren[I];
+                    XMLSNode NODE = root.Children[I];
                     XMLSFunction func = new XMLSFunction();
                     func.Node = NODE;
                     if (NODE.Value != null)
@@ -263,10 +263,10 @@ namespace XMLSCore
                 // path.
                 root = new XMLSNode();
                 root.NodeType = XMLSNodeType.Html;
-                root.Chlidren = new List<XMLSNode>();
+                root.Children = new List<XMLSNode>();
                 root.Value = this.FILE;
                 XMLSNode NODE = new XMLSNode(root);
-                root.Chlidren.Add(NODE);
+                root.Children.Add(NODE);
                 NODE.Ref = "main";
                 NODE.TagCode = FunctionCode.Code;
                 NODE.MethodCode = MethodCode.None;
@@ -275,10 +275,10 @@ namespace XMLSCore
                 func.Sub = false;
                 func.Parameters = null;
 
-                NODE.Chlidren = new List<XMLSNode>();
+                NODE.Children = new List<XMLSNode>();
                 XMLSNode NODE2 = new XMLSNode(NODE);
                 NODE2.Attribute = new List<XMLSNode>();
-                NODE.Chlidren.Add(NODE2);
+                NODE.Children.Add(NODE2);
                 NODE2.TagCode = HtmlCode.Layout;
                 NODE2.MethodCode = MethodCode.Layout;
                 XMLSNode ATTRIBUTE = new XMLSNode(NODE2);
@@ -302,7 +302,7 @@ namespace XMLSCore
             else
             {
                 // The cached tree always has the "main" node as its first child, as built above.
-                XMLSNode NODE = root.Chlidren[0];
+                XMLSNode NODE = root.Children[0];
                 XMLSFunction func = new XMLSFunction();
                 func.Node = NODE;
                 NODE.TagCode = FunctionCode.Code;

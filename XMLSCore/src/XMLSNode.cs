@@ -16,7 +16,7 @@ namespace XMLSCore {
         public string Value;
         public object Instance;
         public List<XMLSNode> Attribute;
-        public List<XMLSNode> Chlidren;
+        public List<XMLSNode> Children;
         public XMLSNode Parent;
         public XMLSNode() {
         }

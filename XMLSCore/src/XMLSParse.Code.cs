@@ -20,18 +20,18 @@ namespace XMLSCore
         public bool Parse(XMLSNode root)
         {
             this.Index = 0;
-            if (root.Chlidren == null)
+            if (root.Children == null)
             {
-                root.Chlidren = new List<XMLSNode>();
+                root.Children = new List<XMLSNode>();
             }
             if (!this.ParseBody(root, null, true))
             {
                 root.Position = this.ErrorPos;
                 return false;
             }
-            for (int i = 0; i < root.Chlidren.Count; i++)
+            for (int i = 0; i < root.Children.Count; i++)
             {
-                XMLSNode node = root.Chlidren[i];
+                XMLSNode node = root.Children[i];
                 XMLSFunction func = new XMLSFunction();
                 func.Node = node;
                 if (node.Value != null)
@@ -517,11 +517,11 @@ namespace XMLSCore
                 return false;
             }
             this.Index = semi + 1;
-            if (parent.Chlidren == null)
+            if (parent.Children == null)
             {
-                parent.Chlidren = new List<XMLSNode>();
+                parent.Children = new List<XMLSNode>();
             }
-            parent.Chlidren.Add(node);
+            parent.Children.Add(node);
             return true;
         }
 
@@ -681,8 +681,8 @@ namespace XMLSCore
                         node.Value = parameters;
                     }
                 }
-                parent.Chlidren.Add(node);
-                node.Chlidren = new List<XMLSNode>();
+                parent.Children.Add(node);
+                node.Children = new List<XMLSNode>();
                 if (close)
                 {
                     return true;
@@ -785,11 +785,11 @@ namespace XMLSCore
             {
                 node.Attribute = attribute;
             }
-            if (parent.Chlidren == null)
+            if (parent.Children == null)
             {
-                parent.Chlidren = new List<XMLSNode>();
+                parent.Children = new List<XMLSNode>();
             }
-            parent.Chlidren.Add(node);
+            parent.Children.Add(node);
             if (close)
             {
                 return true;

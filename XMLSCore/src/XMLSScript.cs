@@ -16,16 +16,16 @@ namespace XMLSCore
         public virtual XMLSReturn Parse(XMLSShell shell, XMLSNode node)
         {
             XMLSReturn ini = XMLSReturn.None;
-            List<XMLSNode> chlidren = node.Chlidren;
-            if (chlidren == null)
+            List<XMLSNode> children = node.Children;
+            if (children == null)
             {
                 return ini;
             }
-            for (int i = 0; i < chlidren.Count; i++)
+            for (int i = 0; i < children.Count; i++)
             {
-                if (ini != XMLSReturn.Thunder || chlidren[i].NodeType != XMLSNodeType.XMLSElement)
+                if (ini != XMLSReturn.Thunder || children[i].NodeType != XMLSNodeType.XMLSElement)
                 {
-                    ini = Process(shell, chlidren[i]);
+                    ini = Process(shell, children[i]);
                     if (ini != XMLSReturn.Thunder && ini != XMLSReturn.None)
                     {
                         if (ini != XMLSReturn.Try)

@@ -255,7 +255,7 @@ namespace XMLSTag
                     shell.SetVarObject(IdxVarName, 280, i);
                 if (RecordVarName != null)//单记录的DataRow对象
                     shell.SetVarObject(RecordVarName, 340, dt.Rows[i]);
-                if (node.Chlidren != null)//在分表中插入自身子节点
+                if (node.Children != null)//在分表中插入自身子节点
                     r = shell.Script.Parse(shell, node);
                 if (r == XMLSReturn.BREAK)
                     break;
@@ -386,7 +386,7 @@ namespace XMLSTag
                     shell.SetVarObject(IdxVarName, 280, i);
                 if (RecordVarName != null)//单记录的DataRow对象
                     shell.SetVarObject(RecordVarName, 340, dt.Rows[i]);
-                if (node.Chlidren != null)//在分表中插入自身子节点
+                if (node.Children != null)//在分表中插入自身子节点
                     r = shell.Script.Parse(shell, node);
                 if (r == XMLSReturn.BREAK)
                     break;

@@ -22,7 +22,7 @@ namespace XMLSTag
             if (!node.TryGetAttribute(shell, 0, out value))
                 return XMLSReturn.Error;
 
-            List<XMLSNode> children = node.Chlidren;
+            List<XMLSNode> children = node.Children;
 
             if (children == null)
                 return XMLSReturn.OK;

@@ -206,7 +206,7 @@ namespace XMLSTag
                     shell.SetVarObject(var, 340, table.Rows[cur]);
                 }
 
-                if (node.Chlidren != null)
+                if (node.Children != null)
                 {
                     ret = shell.Script.Parse(shell, node);
                 }
@@ -259,7 +259,7 @@ namespace XMLSTag
             StringBuilder buf = new StringBuilder();
             for (int cur = 0, max = table.Rows.Count; cur < max; cur++)
             {
-                if(node.Chlidren != null)
+                if(node.Children != null)
                 {
 
                     if (pos != null)

@@ -383,7 +383,7 @@ namespace Welneza.Tests.Tags
         public void XmlcFormMarkup()
         {
             XMLSShell sh = Run(@"<xmlc value=""&lt;form/&gt;""/>");
-            XMLSNode node = sh.Environ.Method["main"].Node.Chlidren[0];
+            XMLSNode node = sh.Environ.Method["main"].Node.Children[0];
             MethodInfo read = typeof(XMLSTagXmlc).Assembly.GetType("XMLSTag.XMLSTagXmlcMethod").GetMethod("ReadFormXml", BindingFlags.NonPublic | BindingFlags.Static);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<form><p>a &lt;b&gt;<br/><a href='x.html'>Go &amp; <b>see</b></a></p></form>");
