@@ -15,26 +15,26 @@ namespace XMLSCore
 
         public virtual XMLSReturn Parse(XMLSShell shell, XMLSNode node)
         {
-            XMLSReturn ini = XMLSReturn.None;
+            XMLSReturn result = XMLSReturn.None;
             List<XMLSNode> children = node.Children;
             if (children == null)
             {
-                return ini;
+                return result;
             }
             for (int i = 0; i < children.Count; i++)
             {
-                if (ini != XMLSReturn.Thunder || children[i].NodeType != XMLSNodeType.XMLSElement)
+                if (result != XMLSReturn.Thunder || children[i].NodeType != XMLSNodeType.XMLSElement)
                 {
-                    ini = Process(shell, children[i]);
-                    if (ini != XMLSReturn.Thunder && ini != XMLSReturn.None)
+                    result = Process(shell, children[i]);
+                    if (result != XMLSReturn.Thunder && result != XMLSReturn.None)
                     {
-                        if (ini != XMLSReturn.Try)
+                        if (result != XMLSReturn.Try)
                         {
-                            return ini;
+                            return result;
                         }
                         if (!shell.Try)
                         {
-                            return ini;
+                            return result;
                         }
                     }
                 }
