@@ -1,7 +1,7 @@
 /*
  * Codes the core gives its own nodes and the tags it names: a function node (never dispatched),
  * the page layout statement LoadHtml builds (content.html), the variable types that
- * GetContentObejct indexes, and the method codes the var and format tags dispatch on.
+ * GetContentObject indexes, and the method codes the var and format tags dispatch on.
  */
 namespace XMLSCore
 {

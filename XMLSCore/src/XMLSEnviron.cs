@@ -396,7 +396,7 @@ namespace XMLSCore
         /// </summary>
         public void SetContentObject(string key, int type, object obj)
         {
-            // Wraps the object with its type code, which GetContentObejct uses to decide how a
+            // Wraps the object with its type code, which GetContentObject uses to decide how a
             // bracketed key indexes it.
             XMLSVar var = new XMLSVar();
             var.Value = obj;
@@ -407,7 +407,7 @@ namespace XMLSCore
         /// <summary>
         /// 得到内容
         /// </summary>
-        public object GetContentObejct(string key)
+        public object GetContentObject(string key)
         {
             XMLSVar var;
             // A key of the form name[arg] indexes into variable name. For "row[id]", pos is 3,

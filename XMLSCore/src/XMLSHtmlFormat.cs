@@ -648,7 +648,7 @@ namespace XMLSCore
                         XMLSTest local;
                         if (pos > 0)
                         {
-                            pth = Convert.ToString(shell.Environ.GetContentObejct(value.Value.Substring(0, pos)));
+                            pth = Convert.ToString(shell.Environ.GetContentObject(value.Value.Substring(0, pos)));
                             typ = value.Value.Substring(pos + 1);
                             local = new XMLSTest(shell, node);
                             if (!local.TryParse(typ))
@@ -661,7 +661,7 @@ namespace XMLSCore
                             }
                         }
                         else
-                        { pth = Convert.ToString(shell.Environ.GetContentObejct(value.Value)); }
+                        { pth = Convert.ToString(shell.Environ.GetContentObject(value.Value)); }
 
                         buffer.Append(pth);
                         break;
@@ -684,7 +684,7 @@ namespace XMLSCore
                                 XMLSInterior interior = new XMLSInterior(value.Value);
                                 if (interior.InstanceName == null)
                                 { break; }
-                                buffer.Append(interior.Parse(shell.Environ.GetContentObejct(interior.InstanceName)));
+                                buffer.Append(interior.Parse(shell.Environ.GetContentObject(interior.InstanceName)));
                                 break;
                         }
                         break;
