@@ -53,22 +53,22 @@ namespace XMLSCore
         /// Created on the first request for the default connection and then reused for the lifetime
         /// of this environment.
         /// </summary>
-        private XMLSIDb _DefautDb = null;
+        private XMLSIDb _DefaultDb = null;
 
-         public XMLSIDb GetDb(string connentName)
+         public XMLSIDb GetDb(string connectionName)
 		{
             // An empty name and "default" share the cached instance, while any other name asks the
             // factory again on each call. If the factory returns null, the field stays null and
             // the next call tries again.
-            if (connentName == string.Empty || connentName == "default") {
-                if (this._DefautDb != null) {
-                    return this._DefautDb;
+            if (connectionName == string.Empty || connectionName == "default") {
+                if (this._DefaultDb != null) {
+                    return this._DefaultDb;
                 }
 
-                this._DefautDb = XMLSDbFactory.GetDb(this.ROOT, "default");
-                return this._DefautDb;
+                this._DefaultDb = XMLSDbFactory.GetDb(this.ROOT, "default");
+                return this._DefaultDb;
             }
-            return XMLSDbFactory.GetDb(this.ROOT, connentName);
+            return XMLSDbFactory.GetDb(this.ROOT, connectionName);
 		}
 
         /// <summary>
