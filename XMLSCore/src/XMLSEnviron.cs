@@ -323,8 +323,8 @@ namespace XMLSCore
             // A null message is dropped, and nothing is written when no "log" connection is found
             // for the site root.
             if (message == null) return;
-            XMLSIDb XMLSDb = XMLSDbFactory.GetDb(XMLSHelper.GetRoot(), "log");
-            if (XMLSDb != null)
+            XMLSIDb db = XMLSDbFactory.GetDb(XMLSHelper.GetRoot(), "log");
+            if (db != null)
             {
                 // Messages are cut to 65535 characters before being stored.
                 if (message.Length > 65535)
@@ -333,7 +333,7 @@ namespace XMLSCore
                 }
                 // Single quotes are doubled so the message stays inside its SQL string literal;
                 // the int log type is concatenated as is.
-                XMLSDb.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
+                db.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
             }
         }
 
@@ -345,14 +345,14 @@ namespace XMLSCore
         {
             if (message == null) return;
             // Same as WriteLog but uses this environment's ROOT instead of XMLSHelper.GetRoot().
-            XMLSIDb XMLSDb = XMLSDbFactory.GetDb(this.ROOT, "log");
-            if (XMLSDb != null)
+            XMLSIDb db = XMLSDbFactory.GetDb(this.ROOT, "log");
+            if (db != null)
             {
                 if (message.Length > 65535)
                 {
                     message = message.Substring(0, 65535);
                 }
-                XMLSDb.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
+                db.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
             }
         }
 
