@@ -645,19 +645,19 @@ namespace XMLSCore
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_VALUE:
                         pos = value.Value.IndexOf("#");
-                        XMLSTest local;
+                        XMLSTest test;
                         if (pos > 0)
                         {
                             pth = Convert.ToString(shell.Environ.GetContentObject(value.Value.Substring(0, pos)));
                             typ = value.Value.Substring(pos + 1);
-                            local = new XMLSTest(shell, node);
-                            if (!local.TryParse(typ))
+                            test = new XMLSTest(shell, node);
+                            if (!test.TryParse(typ))
                             {
                                 return shell.ThrowError(node, XMLSError.ERROR_E10100, "");
                             }
-                            if (!local.Test(ref pth))
+                            if (!test.Test(ref pth))
                             {
-                                return local.ThrowWarn();
+                                return test.ThrowWarn();
                             }
                         }
                         else
@@ -708,70 +708,70 @@ namespace XMLSCore
                         else
                         { model = (XMLSNode)value.Instance; }
 
-                        XMLSReturn local3 = shell.Script.Process(shell, model);
-                        if (local3 != XMLSReturn.Normal)
+                        XMLSReturn templateResult = shell.Script.Process(shell, model);
+                        if (templateResult != XMLSReturn.Normal)
                         {
-                            return local3;
+                            return templateResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_METHOD:
-                        XMLSNode node2;
+                        XMLSNode methodNode;
 						if (value.Instance == null)
 						{
-							XMLSParse method = new XMLSParse(shell.Script, shell.Environ, value.Value);
-							node2 = new XMLSNode(this.FileNode);
-							if (method.ParseMethod(node2))
+							XMLSParse parse = new XMLSParse(shell.Script, shell.Environ, value.Value);
+							methodNode = new XMLSNode(this.FileNode);
+							if (parse.ParseMethod(methodNode))
 							{
-								value.Instance = node2;
+								value.Instance = methodNode;
 							}
 							else
 							{
-								return shell.ThrowError(node2, XMLSError.ERROR_E10080, string.Concat(value.Value, " >> ", method.ErrorDescription));
+								return shell.ThrowError(methodNode, XMLSError.ERROR_E10080, string.Concat(value.Value, " >> ", parse.ErrorDescription));
 							}
 						}
 						else
 						{
-							node2 = (XMLSNode)value.Instance;
+							methodNode = (XMLSNode)value.Instance;
 						}
-                        XMLSReturn local4 = shell.Script.Process(shell, node2);
-                        if (local4 != XMLSReturn.Normal)
+                        XMLSReturn methodResult = shell.Script.Process(shell, methodNode);
+                        if (methodResult != XMLSReturn.Normal)
                         {
-                            return local4;
+                            return methodResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_XML:
-                        XMLSNode modelnode;
+                        XMLSNode xmlNode;
                         if (value.Instance == null)
                         {
-                            modelnode = new XMLSNode(FileNode);
+                            xmlNode = new XMLSNode(FileNode);
                             XmlDocument doc = new XmlDocument();
                             doc.XmlResolver = null;
                             try
                             {
                                 doc.LoadXml(value.Value);
-                                modelnode.Instance = doc.DocumentElement;
+                                xmlNode.Instance = doc.DocumentElement;
                             }
-                            catch (Exception e1)
+                            catch (Exception ex)
                             {
                                 return shell.ThrowError(
-                                    modelnode,
+                                    xmlNode,
                                     XMLSError.ERROR_E10040,
-                                    e1.Message
+                                    ex.Message
                                     );
                             }
-                            modelnode.TagCode = XMLSKeyword.KEY_XML;
-                            modelnode.MethodCode = 0;
-                            value.Instance = modelnode;
+                            xmlNode.TagCode = XMLSKeyword.KEY_XML;
+                            xmlNode.MethodCode = 0;
+                            value.Instance = xmlNode;
                         }
                         else
-                        { modelnode = (XMLSNode)value.Instance; }
+                        { xmlNode = (XMLSNode)value.Instance; }
 
-                        XMLSReturn localxml = shell.Script.Process(shell, modelnode);
-                        if (localxml != XMLSReturn.Normal)
+                        XMLSReturn xmlResult = shell.Script.Process(shell, xmlNode);
+                        if (xmlResult != XMLSReturn.Normal)
                         {
-                            return localxml;
+                            return xmlResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;
