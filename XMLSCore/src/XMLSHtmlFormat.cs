@@ -52,7 +52,7 @@ namespace XMLSCore
                         else if (*p == '{')
                         {
                             // {*} 数据
-                            if (*(ushort*)(p + 1) == '*')
+                            if (*(p + 1) == '*')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -65,7 +65,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -78,7 +78,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {@} 模板
-                            else if (*(ushort*)(p + 1) == '@')
+                            else if (*(p + 1) == '@')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -91,7 +91,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -104,7 +104,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {#} 递归
-                            else if (*(ushort*)(p + 1) == '#')
+                            else if (*(p + 1) == '#')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -117,7 +117,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -130,7 +130,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {$} 资源
-                            else if (*(ushort*)(p + 1) == '$')
+                            else if (*(p + 1) == '$')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -142,7 +142,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -155,7 +155,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {!} Xml节点
-                            else if (*(ushort*)(p + 1) == '!')
+                            else if (*(p + 1) == '!')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -168,7 +168,7 @@ namespace XMLSCore
 
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -181,7 +181,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {%} 私有数据
-                            else if (*(ushort*)(p + 1) == '%')
+                            else if (*(p + 1) == '%')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -192,7 +192,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -205,7 +205,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {?} 其它代码
-                            else if (*(ushort*)(p + 1) == '?')
+                            else if (*(p + 1) == '?')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -218,7 +218,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -553,7 +553,7 @@ namespace XMLSCore
                                 nCx++;
                                 for (; pStart + 3 < pEnd; pStart += 1)
                                 {
-                                    if (*(ushort*)(pStart + 1) != '.' || *(ushort*)(pStart + 2) != '.' || *(ushort*)(pStart + 3) != '/')
+                                    if (*(pStart + 1) != '.' || *(pStart + 2) != '.' || *(pStart + 3) != '/')
                                     {
                                         break;
                                     }
