@@ -87,12 +87,12 @@ namespace XMLSCore
                                 _attribute.ReturnTagCode = 410;
                             }
                             char* chrPtr2 = chrPtr1;
-                            bool flag1 = false;
+                            bool escaped = false;
                             for (; chrPtr2 < chrPtrEnd; chrPtr2++)
                             {
                                 if (*chrPtr2 == '\\')
                                 {
-                                    flag1 = true;
+                                    escaped = true;
                                     chrPtr2++;
                                 }
                                 else
@@ -109,7 +109,7 @@ namespace XMLSCore
                                             {
                                                 _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                             }
-                                            if (flag1)
+                                            if (escaped)
                                             {
                                                 _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
                                             }
@@ -127,7 +127,7 @@ namespace XMLSCore
                                         {
                                             _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                         }
-                                        if (flag1)
+                                        if (escaped)
                                         {
                                             _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
                                         }
@@ -150,11 +150,11 @@ namespace XMLSCore
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            XMLSNode xMLSNode = new XMLSNode(parent);
-                            parent.Attribute.Add(xMLSNode);
+                            XMLSNode refNode = new XMLSNode(parent);
+                            parent.Attribute.Add(refNode);
                             this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
-                            xMLSNode.Position = this.Index;
-                            if (this.ParseRef(xMLSNode, false))
+                            refNode.Position = this.Index;
+                            if (this.ParseRef(refNode, false))
                             {
                                 if (chrPtr[this.Index] != ',')
                                 {
@@ -180,11 +180,11 @@ namespace XMLSCore
                         {
                             parent.Attribute = new List<XMLSNode>();
                         }
-                        XMLSNode xMLSNode1 = new XMLSNode(parent);
-                        parent.Attribute.Add(xMLSNode1);
+                        XMLSNode methodNode = new XMLSNode(parent);
+                        parent.Attribute.Add(methodNode);
                         this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
-                        xMLSNode1.Position = this.Index;
-                        if (this.ParseMethod(xMLSNode1, false))
+                        methodNode.Position = this.Index;
+                        if (this.ParseMethod(methodNode, false))
                         {
                             if (chrPtr[this.Index] != ',')
                             {
@@ -253,55 +253,55 @@ namespace XMLSCore
                     }
                     else if (*chrPtr1 != '@')
                     {
-                        XMLSNode xMLSNode = parent;
+                        XMLSNode valueNode = parent;
                         if (parent.NodeType != XMLSNodeType.XMLSMethod)
                         {
                             if (parent.Attribute == null)
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            xMLSNode = new XMLSNode(parent)
+                            valueNode = new XMLSNode(parent)
                             {
                                 Position = this.Index,
                                 TagCode = 260,
                                 MethodCode = 0
                             };
-                            parent.Attribute.Add(xMLSNode);
+                            parent.Attribute.Add(valueNode);
                         }
                         else
                         {
-                            xMLSNode.TagCode = 260;
-                            xMLSNode.MethodCode = 0;
+                            valueNode.TagCode = 260;
+                            valueNode.MethodCode = 0;
                         }
                         if (*chrPtr1 == '!')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSStringVar;
-                            xMLSNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSStringVar;
+                            valueNode.ReturnTagCode = 270;
                         }
                         else if (*chrPtr1 == '#')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSGuidVar;
-                            xMLSNode.ReturnTagCode = 360;
+                            valueNode.NodeType = XMLSNodeType.XMLSGuidVar;
+                            valueNode.ReturnTagCode = 360;
                         }
                         else if (*chrPtr1 == '%')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSNumberVar;
-                            xMLSNode.ReturnTagCode = 280;
+                            valueNode.NodeType = XMLSNodeType.XMLSNumberVar;
+                            valueNode.ReturnTagCode = 280;
                         }
                         else if (*chrPtr1 == '^')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSBoolVar;
-                            xMLSNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSBoolVar;
+                            valueNode.ReturnTagCode = 270;
                         }
                         else if (*chrPtr1 != '~')
                         {
-                            xMLSNode.ReturnTagCode = 270;
-                            xMLSNode.NodeType = XMLSNodeType.XMLSString;
+                            valueNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSString;
                         }
                         else
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSObjVar;
-                            xMLSNode.ReturnTagCode = 410;
+                            valueNode.NodeType = XMLSNodeType.XMLSObjVar;
+                            valueNode.ReturnTagCode = 410;
                         }
                         char* chrPtr2 = chrPtr1;
                         while (chrPtr2 < chrPtrEnd)
@@ -314,13 +314,13 @@ namespace XMLSCore
                             {
                                 if (chrPtr2 + 1 >= chrPtrEnd)
                                 {
-                                    if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                    if (XMLSNodeType.XMLSString == valueNode.NodeType)
                                     {
-                                        xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                        valueNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
                                     }
                                     else
                                     {
-                                        xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                        valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                     }
                                     this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
                                     flag = true;
@@ -334,13 +334,13 @@ namespace XMLSCore
                                     }
                                     else
                                     {
-                                        if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                        if (XMLSNodeType.XMLSString == valueNode.NodeType)
                                         {
-                                            xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                            valueNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
                                         }
                                         else
                                         {
-                                            xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                            valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                         }
                                         this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
                                         flag = true;
@@ -369,12 +369,12 @@ namespace XMLSCore
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            XMLSNode xMLSNode1 = new XMLSNode(parent)
+                            XMLSNode refNode = new XMLSNode(parent)
                             {
                                 Position = this.Index
                             };
-                            parent.Attribute.Add(xMLSNode1);
-                            if (!this.ParseRef(xMLSNode1, false))
+                            parent.Attribute.Add(refNode);
+                            if (!this.ParseRef(refNode, false))
                             {
                                 return false;
                             }
