@@ -36,7 +36,6 @@ namespace XMLSCore
 
         public unsafe bool ParseParameter(XMLSNode parent)
         {
-            bool flag;
             fixed (char* chrPtr = this.Content)
             {
                 char* chrPtrEnd = chrPtr + this.End;
@@ -132,8 +131,7 @@ namespace XMLSCore
                                             _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
                                         }
                                         this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                        flag = true;
-                                        return flag;
+                                        return true;
                                     }
                                 }
                             }
@@ -158,7 +156,6 @@ namespace XMLSCore
                             {
                                 if (chrPtr[this.Index] != ',')
                                 {
-                                    flag = true;
                                     break;
                                 }
                                 else
@@ -169,8 +166,7 @@ namespace XMLSCore
                             }
                             else
                             {
-                                flag = false;
-                                return flag;
+                                return false;
                             }
                         }
                     }
@@ -188,7 +184,6 @@ namespace XMLSCore
                         {
                             if (chrPtr[this.Index] != ',')
                             {
-                                flag = true;
                                 break;
                             }
                             else
@@ -199,15 +194,13 @@ namespace XMLSCore
                         }
                         else
                         {
-                            flag = false;
-                            return flag;
+                            return false;
                         }
                     }
                     chrPtr1++;
                 }
-                flag = true;
             }
-            return flag;
+            return true;
         }
 
         /// <summary>
@@ -217,7 +210,6 @@ namespace XMLSCore
         /// <returns>注意会增加属性节点到父节点</returns>
         public unsafe bool ParseAssignment(XMLSNode parent)
         {
-            bool flag;
             fixed (char* chrPtr = this.Content)
             {
                 char* chrPtrEnd = chrPtr + this.End;
@@ -323,8 +315,7 @@ namespace XMLSCore
                                         valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                     }
                                     this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                    flag = true;
-                                    return flag;
+                                    return true;
                                 }
                                 else
                                 {
@@ -343,8 +334,7 @@ namespace XMLSCore
                                             valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                         }
                                         this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                        flag = true;
-                                        return flag;
+                                        return true;
                                     }
                                 }
                             }
@@ -382,9 +372,8 @@ namespace XMLSCore
                         return true;
                     }
                 }
-                flag = true;
             }
-            return flag;
+            return true;
         }
     }
 }
