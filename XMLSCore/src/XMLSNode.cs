@@ -214,7 +214,7 @@ namespace XMLSCore {
                                 shell.ThrowError(this, XMLSError.Operate, ex.Message);
                                 return false;
                             }
-                            node.TagCode = 90;
+                            node.TagCode = XMLSKeyword.KEY_XML;
                             node.MethodCode = 0;
                         }
                         if (shell.Script.Process(shell, node) == XMLSReturn.Normal) {
@@ -325,7 +325,7 @@ namespace XMLSCore {
                                 shell.ThrowError(this, XMLSError.Operate, ex.Message);
                                 return false;
                             }
-                            node.TagCode = 90;
+                            node.TagCode = XMLSKeyword.KEY_XML;
                             node.MethodCode = 0;
                         }
                         if (shell.Script.Process(shell, node) == XMLSReturn.Normal) {
