@@ -19,9 +19,9 @@ namespace XMLSCore
         {
             _ParseValues = new List<XMLSFormatValue>();
 
-            XMLSFormatObejct FormatObjct = new XMLSFormatObejct();
-            FormatObjct.Value = _ParseValues;
-            FormatList.Add(FormatObjct);
+            XMLSFormatObejct formatObject = new XMLSFormatObejct();
+            formatObject.Value = _ParseValues;
+            FormatList.Add(formatObject);
 
             if (text == null)
             {
@@ -79,10 +79,10 @@ namespace XMLSCore
                                         {
                                             _ParseValues = new List<XMLSFormatValue>();
 
-                                            FormatObjct = new XMLSFormatObejct();
-                                            FormatObjct.Name = indexName;
-                                            FormatObjct.Value = _ParseValues;
-                                            FormatList.Add(FormatObjct);
+                                            formatObject = new XMLSFormatObejct();
+                                            formatObject.Name = indexName;
+                                            formatObject.Value = _ParseValues;
+                                            FormatList.Add(formatObject);
                                         }
                                         else
                                         {
