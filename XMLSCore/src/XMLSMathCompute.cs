@@ -23,9 +23,9 @@ namespace XMLSCore
             GrammerAnalyzer analyzer = new GrammerAnalyzer(Value);
             analyzer.Analyze();
             Token[] tokenList = analyzer.TokenList;
-            SyntaxAnalyzer analyzer2 = new SyntaxAnalyzer(tokenList);
-            analyzer2.Analyze();
-            Calculator calculator = new Calculator(analyzer2.SyntaxTree);
+            SyntaxAnalyzer syntaxAnalyzer = new SyntaxAnalyzer(tokenList);
+            syntaxAnalyzer.Analyze();
+            Calculator calculator = new Calculator(syntaxAnalyzer.SyntaxTree);
             return calculator.Calc();
         }
     }
