@@ -690,7 +690,7 @@ namespace XMLSCore
                 return this.ParseBody(node, tag, false);
             }
 
-            string[] parameters2 = null;
+            string[] parameterNames = null;
             if (tagCode < 0)
             {
                 // a method of a variable, bound when it runs
@@ -713,7 +713,7 @@ namespace XMLSCore
                     return false;
                 }
                 this.Index = after;
-                parameters2 = this.Script.GetParameters(node.TagCode, node.MethodCode);
+                parameterNames = this.Script.GetParameters(node.TagCode, node.MethodCode);
                 if (tagCode == this.Script.GetTagCode("elseif") || tagCode == this.Script.GetTagCode("else"))
                 {
                     node.NodeType = XMLSNodeType.XMLSElement;
@@ -722,10 +722,10 @@ namespace XMLSCore
 
             List<XMLSNode> attribute = new List<XMLSNode>();
             // "?" in a parameter list takes the rest of the arguments, in document order
-            int rest = parameters2 == null ? -1 : Array.IndexOf(parameters2, "?");
+            int rest = parameterNames == null ? -1 : Array.IndexOf(parameterNames, "?");
             for (int i = 0; i < names.Count; i++)
             {
-                int index = parameters2 == null ? -1 : Array.IndexOf(parameters2, names[i]);
+                int index = parameterNames == null ? -1 : Array.IndexOf(parameterNames, names[i]);
                 if (index < 0)
                 {
                     if (names[i] == "ref")
@@ -739,7 +739,7 @@ namespace XMLSCore
                         continue;
                     }
                     // a method with no parameter list yet (a plug-in loaded when it runs) takes value by position
-                    if (names[i] == "value" && tagCode >= 0 && (parameters2 != null || method.Length == 0))
+                    if (names[i] == "value" && tagCode >= 0 && (parameterNames != null || method.Length == 0))
                     {
                         node.Value = values[i];
                         continue;
@@ -748,7 +748,7 @@ namespace XMLSCore
                     {
                         index = Math.Max(rest, attribute.Count);
                     }
-                    else if (parameters2 != null)
+                    else if (parameterNames != null)
                     {
                         this.Index = positions[i];
                         return this.Fail("unknown attribute '" + names[i] + "' of " + tag + (method.Length > 0 ? "." + method : string.Empty));
@@ -778,7 +778,7 @@ namespace XMLSCore
                 if (attribute[i] == null)
                 {
                     this.Index = start;
-                    return this.Fail("attribute '" + parameters2[i] + "' missing before the ones given");
+                    return this.Fail("attribute '" + parameterNames[i] + "' missing before the ones given");
                 }
             }
             if (attribute.Count > 0)
