@@ -631,10 +631,10 @@ namespace XMLSCore
             string format = this.GetResourceString("debug");
             if (format != null)
             {
-                XMLSFormat XMLSFormat = new XMLSFormat(format);
+                XMLSFormat template = new XMLSFormat(format);
                 Hashtable hash = new Hashtable();
                 hash["content"] = error;
-                this.Buffer.Append(XMLSFormat.Parse(hash));
+                this.Buffer.Append(template.Parse(hash));
             }
             else
             {
@@ -655,12 +655,12 @@ namespace XMLSCore
                 // Dynamic mode fills the "warn" template with file, content and title; any other
                 // mode writes the title text and message plainly.
                 string format = this.GetResourceString("warn");
-                XMLSFormat XMLSFormat = new XMLSFormat(format);
+                XMLSFormat template = new XMLSFormat(format);
                 Hashtable hash = new Hashtable();
                 hash["file"] = this.FILE;
                 hash["content"] = error;
                 hash["title"] = this.GetResourceString(errorCode.ToString().ToLower());
-                this.Buffer.Append(XMLSFormat.Parse(hash));
+                this.Buffer.Append(template.Parse(hash));
             }
             else
             {
