@@ -43,7 +43,7 @@ namespace XMLSCore
                         if (*p == '\\' && p + 1 < pEnd)
                         {
                             Value = new XMLSFormatValue();
-                            Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret) + (char)(*(p + 1));
+                            Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret) + *(p + 1);
                             Value.Type = XMLSFormatType.Text;
                             _ParseValues.Add(Value);
 
