@@ -18,9 +18,9 @@ namespace XMLSCore {
         public void SetVar(string key, XMLSVar objVar) {
             _Var[key] = objVar;
         }
-        public void SetVarObject(string key, int returnCode, object obj) {
+        public void SetVarObject(string key, int type, object obj) {
             XMLSVar tmp = new XMLSVar();
-            tmp.Type = returnCode;
+            tmp.Type = type;
             tmp.Value = obj;
             _Var[key] = tmp;
         }
