@@ -632,7 +632,7 @@ namespace XMLSCore
             FileNode.Parent = node;
 
             int pos;
-            string pth, typ;
+            string text, rules;
             WELVINIA.XMLSFormatValue value;
             int i;
             for (i = 0; i < this._ParseValues.Count; i++)
@@ -648,22 +648,22 @@ namespace XMLSCore
                         XMLSTest test;
                         if (pos > 0)
                         {
-                            pth = Convert.ToString(shell.Environ.GetContentObject(value.Value.Substring(0, pos)));
-                            typ = value.Value.Substring(pos + 1);
+                            text = Convert.ToString(shell.Environ.GetContentObject(value.Value.Substring(0, pos)));
+                            rules = value.Value.Substring(pos + 1);
                             test = new XMLSTest(shell, node);
-                            if (!test.TryParse(typ))
+                            if (!test.TryParse(rules))
                             {
                                 return shell.ThrowError(node, XMLSError.ERROR_E10100, "");
                             }
-                            if (!test.Test(ref pth))
+                            if (!test.Test(ref text))
                             {
                                 return test.ThrowWarn();
                             }
                         }
                         else
-                        { pth = Convert.ToString(shell.Environ.GetContentObject(value.Value)); }
+                        { text = Convert.ToString(shell.Environ.GetContentObject(value.Value)); }
 
-                        buffer.Append(pth);
+                        buffer.Append(text);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_INCLUDE:
                         switch (value.Value)
