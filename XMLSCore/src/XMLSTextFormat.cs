@@ -329,9 +329,9 @@ namespace XMLSCore
             return false;
         }
 
-        public XMLSReturn Parse(XMLSShell shell, XMLSNode node, DataRow map, StringBuilder buffer)
+        public XMLSReturn Parse(XMLSShell shell, XMLSNode node, DataRow row, StringBuilder buffer)
         {
-            DataColumnCollection cols = map.Table.Columns;
+            DataColumnCollection cols = row.Table.Columns;
 
             XMLSFormatValue Value;
             XMLSInterior ClassInterior;
@@ -361,7 +361,7 @@ namespace XMLSCore
 
                         try
                         {
-                            buffer.Append(map[Value.Value]);
+                            buffer.Append(row[Value.Value]);
                         }
                         catch
                         {
@@ -395,7 +395,7 @@ namespace XMLSCore
                         {
                             try
                             {
-                                buffer.Append(ClassInterior.Parse(map[ClassInterior.InstanceName]));
+                                buffer.Append(ClassInterior.Parse(row[ClassInterior.InstanceName]));
                             }
                             catch
                             {
