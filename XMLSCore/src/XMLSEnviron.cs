@@ -53,22 +53,22 @@ namespace XMLSCore
         /// Created on the first request for the default connection and then reused for the lifetime
         /// of this environment.
         /// </summary>
-        private XMLSIDb _DefautDb = null;
+        private XMLSIDb _DefaultDb = null;
 
-         public XMLSIDb GetDb(string connentName)
+         public XMLSIDb GetDb(string connectionName)
 		{
             // An empty name and "default" share the cached instance, while any other name asks the
             // factory again on each call. If the factory returns null, the field stays null and
             // the next call tries again.
-            if (connentName == string.Empty || connentName == "default") {
-                if (this._DefautDb != null) {
-                    return this._DefautDb;
+            if (connectionName == string.Empty || connectionName == "default") {
+                if (this._DefaultDb != null) {
+                    return this._DefaultDb;
                 }
 
-                this._DefautDb = XMLSDbFactory.GetDb(this.ROOT, "default");
-                return this._DefautDb;
+                this._DefaultDb = XMLSDbFactory.GetDb(this.ROOT, "default");
+                return this._DefaultDb;
             }
-            return XMLSDbFactory.GetDb(this.ROOT, connentName);
+            return XMLSDbFactory.GetDb(this.ROOT, connectionName);
 		}
 
         /// <summary>
@@ -214,9 +214,9 @@ namespace XMLSCore
                 // On a cache hit the tree is reused, but Method belongs to this environment and is
                 // rebuilt from the root's children. The assignments below write into the shared
                 // cached nodes.
-                for (int I = 0; I < root.Chlidren.Count; I++)
+                for (int I = 0; I < root.Children.Count; I++)
                 {
-                    XMLSNode NODE = root.Chlidren[I];
+                    XMLSNode NODE = root.Children[I];
                     XMLSFunction func = new XMLSFunction();
                     func.Node = NODE;
                     if (NODE.Value != null)
@@ -263,10 +263,10 @@ namespace XMLSCore
                 // path.
                 root = new XMLSNode();
                 root.NodeType = XMLSNodeType.Html;
-                root.Chlidren = new List<XMLSNode>();
+                root.Children = new List<XMLSNode>();
                 root.Value = this.FILE;
                 XMLSNode NODE = new XMLSNode(root);
-                root.Chlidren.Add(NODE);
+                root.Children.Add(NODE);
                 NODE.Ref = "main";
                 NODE.TagCode = FunctionCode.Code;
                 NODE.MethodCode = MethodCode.None;
@@ -275,10 +275,10 @@ namespace XMLSCore
                 func.Sub = false;
                 func.Parameters = null;
 
-                NODE.Chlidren = new List<XMLSNode>();
+                NODE.Children = new List<XMLSNode>();
                 XMLSNode NODE2 = new XMLSNode(NODE);
                 NODE2.Attribute = new List<XMLSNode>();
-                NODE.Chlidren.Add(NODE2);
+                NODE.Children.Add(NODE2);
                 NODE2.TagCode = HtmlCode.Layout;
                 NODE2.MethodCode = MethodCode.Layout;
                 XMLSNode ATTRIBUTE = new XMLSNode(NODE2);
@@ -302,7 +302,7 @@ namespace XMLSCore
             else
             {
                 // The cached tree always has the "main" node as its first child, as built above.
-                XMLSNode NODE = root.Chlidren[0];
+                XMLSNode NODE = root.Children[0];
                 XMLSFunction func = new XMLSFunction();
                 func.Node = NODE;
                 NODE.TagCode = FunctionCode.Code;
@@ -323,8 +323,8 @@ namespace XMLSCore
             // A null message is dropped, and nothing is written when no "log" connection is found
             // for the site root.
             if (message == null) return;
-            XMLSIDb XMLSDb = XMLSDbFactory.GetDb(XMLSHelper.GetRoot(), "log");
-            if (XMLSDb != null)
+            XMLSIDb db = XMLSDbFactory.GetDb(XMLSHelper.GetRoot(), "log");
+            if (db != null)
             {
                 // Messages are cut to 65535 characters before being stored.
                 if (message.Length > 65535)
@@ -333,7 +333,7 @@ namespace XMLSCore
                 }
                 // Single quotes are doubled so the message stays inside its SQL string literal;
                 // the int log type is concatenated as is.
-                XMLSDb.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
+                db.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
             }
         }
 
@@ -345,14 +345,14 @@ namespace XMLSCore
         {
             if (message == null) return;
             // Same as WriteLog but uses this environment's ROOT instead of XMLSHelper.GetRoot().
-            XMLSIDb XMLSDb = XMLSDbFactory.GetDb(this.ROOT, "log");
-            if (XMLSDb != null)
+            XMLSIDb db = XMLSDbFactory.GetDb(this.ROOT, "log");
+            if (db != null)
             {
                 if (message.Length > 65535)
                 {
                     message = message.Substring(0, 65535);
                 }
-                XMLSDb.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
+                db.ExecuteNonQuery("insert into xmlsLog(LogType,Message) values(" + logType + ",'" + message.Replace("'", "''") + "')");
             }
         }
 
@@ -396,7 +396,7 @@ namespace XMLSCore
         /// </summary>
         public void SetContentObject(string key, int type, object obj)
         {
-            // Wraps the object with its type code, which GetContentObejct uses to decide how a
+            // Wraps the object with its type code, which GetContentObject uses to decide how a
             // bracketed key indexes it.
             XMLSVar var = new XMLSVar();
             var.Value = obj;
@@ -407,7 +407,7 @@ namespace XMLSCore
         /// <summary>
         /// 得到内容
         /// </summary>
-        public object GetContentObejct(string key)
+        public object GetContentObject(string key)
         {
             XMLSVar var;
             // A key of the form name[arg] indexes into variable name. For "row[id]", pos is 3,
@@ -631,10 +631,10 @@ namespace XMLSCore
             string format = this.GetResourceString("debug");
             if (format != null)
             {
-                XMLSFormat XMLSFormat = new XMLSFormat(format);
+                XMLSFormat template = new XMLSFormat(format);
                 Hashtable hash = new Hashtable();
                 hash["content"] = error;
-                this.Buffer.Append(XMLSFormat.Parse(hash));
+                this.Buffer.Append(template.Parse(hash));
             }
             else
             {
@@ -655,12 +655,12 @@ namespace XMLSCore
                 // Dynamic mode fills the "warn" template with file, content and title; any other
                 // mode writes the title text and message plainly.
                 string format = this.GetResourceString("warn");
-                XMLSFormat XMLSFormat = new XMLSFormat(format);
+                XMLSFormat template = new XMLSFormat(format);
                 Hashtable hash = new Hashtable();
                 hash["file"] = this.FILE;
                 hash["content"] = error;
                 hash["title"] = this.GetResourceString(errorCode.ToString().ToLower());
-                this.Buffer.Append(XMLSFormat.Parse(hash));
+                this.Buffer.Append(template.Parse(hash));
             }
             else
             {

@@ -52,7 +52,7 @@ namespace XMLSCore
                         else if (*p == '{')
                         {
                             // {*} 数据
-                            if (*(ushort*)(p + 1) == '*')
+                            if (*(p + 1) == '*')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -65,7 +65,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -78,7 +78,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {@} 模板
-                            else if (*(ushort*)(p + 1) == '@')
+                            else if (*(p + 1) == '@')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -91,7 +91,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -104,7 +104,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {#} 递归
-                            else if (*(ushort*)(p + 1) == '#')
+                            else if (*(p + 1) == '#')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -117,7 +117,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -130,7 +130,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {$} 资源
-                            else if (*(ushort*)(p + 1) == '$')
+                            else if (*(p + 1) == '$')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -142,7 +142,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -155,7 +155,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {!} Xml节点
-                            else if (*(ushort*)(p + 1) == '!')
+                            else if (*(p + 1) == '!')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -168,7 +168,7 @@ namespace XMLSCore
 
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -181,7 +181,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {%} 私有数据
-                            else if (*(ushort*)(p + 1) == '%')
+                            else if (*(p + 1) == '%')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -192,7 +192,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -205,7 +205,7 @@ namespace XMLSCore
                                 p = pF;
                             }
                             // {?} 其它代码
-                            else if (*(ushort*)(p + 1) == '?')
+                            else if (*(p + 1) == '?')
                             {
                                 value = new XMLSFormatValue();
                                 value.Value = text.Substring(start, System.Convert.ToInt32(p - pS) - start);
@@ -218,7 +218,7 @@ namespace XMLSCore
                                 pF = p;
                                 for (; pF < pE; pF += 1)
                                 {
-                                    if (*pF == '}' && *(ushort*)(pF - 1) != '\\')
+                                    if (*pF == '}' && *(pF - 1) != '\\')
                                     {
                                         value = new XMLSFormatValue();
                                         value.Value = XMLSFormat.DecodeTagChar(text.Substring(System.Convert.ToInt32(p - pS), System.Convert.ToInt32(pF - p)));
@@ -553,7 +553,7 @@ namespace XMLSCore
                                 nCx++;
                                 for (; pStart + 3 < pEnd; pStart += 1)
                                 {
-                                    if (*(ushort*)(pStart + 1) != '.' || *(ushort*)(pStart + 2) != '.' || *(ushort*)(pStart + 3) != '/')
+                                    if (*(pStart + 1) != '.' || *(pStart + 2) != '.' || *(pStart + 3) != '/')
                                     {
                                         break;
                                     }
@@ -632,7 +632,7 @@ namespace XMLSCore
             FileNode.Parent = node;
 
             int pos;
-            string pth, typ;
+            string text, rules;
             WELVINIA.XMLSFormatValue value;
             int i;
             for (i = 0; i < this._ParseValues.Count; i++)
@@ -645,25 +645,25 @@ namespace XMLSCore
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_VALUE:
                         pos = value.Value.IndexOf("#");
-                        XMLSTest local;
+                        XMLSTest test;
                         if (pos > 0)
                         {
-                            pth = Convert.ToString(shell.Environ.GetContentObejct(value.Value.Substring(0, pos)));
-                            typ = value.Value.Substring(pos + 1);
-                            local = new XMLSTest(shell, node);
-                            if (!local.TryParse(typ))
+                            text = Convert.ToString(shell.Environ.GetContentObject(value.Value.Substring(0, pos)));
+                            rules = value.Value.Substring(pos + 1);
+                            test = new XMLSTest(shell, node);
+                            if (!test.TryParse(rules))
                             {
                                 return shell.ThrowError(node, XMLSError.ERROR_E10100, "");
                             }
-                            if (!local.Test(ref pth))
+                            if (!test.Test(ref text))
                             {
-                                return local.ThrowWarn();
+                                return test.ThrowWarn();
                             }
                         }
                         else
-                        { pth = Convert.ToString(shell.Environ.GetContentObejct(value.Value)); }
+                        { text = Convert.ToString(shell.Environ.GetContentObject(value.Value)); }
 
-                        buffer.Append(pth);
+                        buffer.Append(text);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_INCLUDE:
                         switch (value.Value)
@@ -684,7 +684,7 @@ namespace XMLSCore
                                 XMLSInterior interior = new XMLSInterior(value.Value);
                                 if (interior.InstanceName == null)
                                 { break; }
-                                buffer.Append(interior.Parse(shell.Environ.GetContentObejct(interior.InstanceName)));
+                                buffer.Append(interior.Parse(shell.Environ.GetContentObject(interior.InstanceName)));
                                 break;
                         }
                         break;
@@ -708,70 +708,70 @@ namespace XMLSCore
                         else
                         { model = (XMLSNode)value.Instance; }
 
-                        XMLSReturn local3 = shell.Script.Process(shell, model);
-                        if (local3 != XMLSReturn.Normal)
+                        XMLSReturn templateResult = shell.Script.Process(shell, model);
+                        if (templateResult != XMLSReturn.Normal)
                         {
-                            return local3;
+                            return templateResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_METHOD:
-                        XMLSNode node2;
+                        XMLSNode methodNode;
 						if (value.Instance == null)
 						{
-							XMLSParse method = new XMLSParse(shell.Script, shell.Environ, value.Value);
-							node2 = new XMLSNode(this.FileNode);
-							if (method.ParseMethod(node2))
+							XMLSParse parse = new XMLSParse(shell.Script, shell.Environ, value.Value);
+							methodNode = new XMLSNode(this.FileNode);
+							if (parse.ParseMethod(methodNode))
 							{
-								value.Instance = node2;
+								value.Instance = methodNode;
 							}
 							else
 							{
-								return shell.ThrowError(node2, XMLSError.ERROR_E10080, string.Concat(value.Value, " >> ", method.ErrorDescription));
+								return shell.ThrowError(methodNode, XMLSError.ERROR_E10080, string.Concat(value.Value, " >> ", parse.ErrorDescription));
 							}
 						}
 						else
 						{
-							node2 = (XMLSNode)value.Instance;
+							methodNode = (XMLSNode)value.Instance;
 						}
-                        XMLSReturn local4 = shell.Script.Process(shell, node2);
-                        if (local4 != XMLSReturn.Normal)
+                        XMLSReturn methodResult = shell.Script.Process(shell, methodNode);
+                        if (methodResult != XMLSReturn.Normal)
                         {
-                            return local4;
+                            return methodResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;
                     case WELVINIA.XMLSFormatType.XML_FORMAT_XML:
-                        XMLSNode modelnode;
+                        XMLSNode xmlNode;
                         if (value.Instance == null)
                         {
-                            modelnode = new XMLSNode(FileNode);
+                            xmlNode = new XMLSNode(FileNode);
                             XmlDocument doc = new XmlDocument();
                             doc.XmlResolver = null;
                             try
                             {
                                 doc.LoadXml(value.Value);
-                                modelnode.Instance = doc.DocumentElement;
+                                xmlNode.Instance = doc.DocumentElement;
                             }
-                            catch (Exception e1)
+                            catch (Exception ex)
                             {
                                 return shell.ThrowError(
-                                    modelnode,
+                                    xmlNode,
                                     XMLSError.ERROR_E10040,
-                                    e1.Message
+                                    ex.Message
                                     );
                             }
-                            modelnode.TagCode = XMLSKeyword.KEY_XML;
-                            modelnode.MethodCode = 0;
-                            value.Instance = modelnode;
+                            xmlNode.TagCode = XMLSKeyword.KEY_XML;
+                            xmlNode.MethodCode = 0;
+                            value.Instance = xmlNode;
                         }
                         else
-                        { modelnode = (XMLSNode)value.Instance; }
+                        { xmlNode = (XMLSNode)value.Instance; }
 
-                        XMLSReturn localxml = shell.Script.Process(shell, modelnode);
-                        if (localxml != XMLSReturn.Normal)
+                        XMLSReturn xmlResult = shell.Script.Process(shell, xmlNode);
+                        if (xmlResult != XMLSReturn.Normal)
                         {
-                            return localxml;
+                            return xmlResult;
                         }
                         buffer.Append(shell.Return.Value);
                         break;

@@ -20,18 +20,18 @@ namespace XMLSCore
         public bool Parse(XMLSNode root)
         {
             this.Index = 0;
-            if (root.Chlidren == null)
+            if (root.Children == null)
             {
-                root.Chlidren = new List<XMLSNode>();
+                root.Children = new List<XMLSNode>();
             }
             if (!this.ParseBody(root, null, true))
             {
                 root.Position = this.ErrorPos;
                 return false;
             }
-            for (int i = 0; i < root.Chlidren.Count; i++)
+            for (int i = 0; i < root.Children.Count; i++)
             {
-                XMLSNode node = root.Chlidren[i];
+                XMLSNode node = root.Children[i];
                 XMLSFunction func = new XMLSFunction();
                 func.Node = node;
                 if (node.Value != null)
@@ -517,11 +517,11 @@ namespace XMLSCore
                 return false;
             }
             this.Index = semi + 1;
-            if (parent.Chlidren == null)
+            if (parent.Children == null)
             {
-                parent.Chlidren = new List<XMLSNode>();
+                parent.Children = new List<XMLSNode>();
             }
-            parent.Chlidren.Add(node);
+            parent.Children.Add(node);
             return true;
         }
 
@@ -681,8 +681,8 @@ namespace XMLSCore
                         node.Value = parameters;
                     }
                 }
-                parent.Chlidren.Add(node);
-                node.Chlidren = new List<XMLSNode>();
+                parent.Children.Add(node);
+                node.Children = new List<XMLSNode>();
                 if (close)
                 {
                     return true;
@@ -690,7 +690,7 @@ namespace XMLSCore
                 return this.ParseBody(node, tag, false);
             }
 
-            string[] parameters2 = null;
+            string[] parameterNames = null;
             if (tagCode < 0)
             {
                 // a method of a variable, bound when it runs
@@ -713,7 +713,7 @@ namespace XMLSCore
                     return false;
                 }
                 this.Index = after;
-                parameters2 = this.Script.GetParameters(node.TagCode, node.MethodCode);
+                parameterNames = this.Script.GetParameters(node.TagCode, node.MethodCode);
                 if (tagCode == this.Script.GetTagCode("elseif") || tagCode == this.Script.GetTagCode("else"))
                 {
                     node.NodeType = XMLSNodeType.XMLSElement;
@@ -722,10 +722,10 @@ namespace XMLSCore
 
             List<XMLSNode> attribute = new List<XMLSNode>();
             // "?" in a parameter list takes the rest of the arguments, in document order
-            int rest = parameters2 == null ? -1 : Array.IndexOf(parameters2, "?");
+            int rest = parameterNames == null ? -1 : Array.IndexOf(parameterNames, "?");
             for (int i = 0; i < names.Count; i++)
             {
-                int index = parameters2 == null ? -1 : Array.IndexOf(parameters2, names[i]);
+                int index = parameterNames == null ? -1 : Array.IndexOf(parameterNames, names[i]);
                 if (index < 0)
                 {
                     if (names[i] == "ref")
@@ -739,7 +739,7 @@ namespace XMLSCore
                         continue;
                     }
                     // a method with no parameter list yet (a plug-in loaded when it runs) takes value by position
-                    if (names[i] == "value" && tagCode >= 0 && (parameters2 != null || method.Length == 0))
+                    if (names[i] == "value" && tagCode >= 0 && (parameterNames != null || method.Length == 0))
                     {
                         node.Value = values[i];
                         continue;
@@ -748,7 +748,7 @@ namespace XMLSCore
                     {
                         index = Math.Max(rest, attribute.Count);
                     }
-                    else if (parameters2 != null)
+                    else if (parameterNames != null)
                     {
                         this.Index = positions[i];
                         return this.Fail("unknown attribute '" + names[i] + "' of " + tag + (method.Length > 0 ? "." + method : string.Empty));
@@ -778,18 +778,18 @@ namespace XMLSCore
                 if (attribute[i] == null)
                 {
                     this.Index = start;
-                    return this.Fail("attribute '" + parameters2[i] + "' missing before the ones given");
+                    return this.Fail("attribute '" + parameterNames[i] + "' missing before the ones given");
                 }
             }
             if (attribute.Count > 0)
             {
                 node.Attribute = attribute;
             }
-            if (parent.Chlidren == null)
+            if (parent.Children == null)
             {
-                parent.Chlidren = new List<XMLSNode>();
+                parent.Children = new List<XMLSNode>();
             }
-            parent.Chlidren.Add(node);
+            parent.Children.Add(node);
             if (close)
             {
                 return true;

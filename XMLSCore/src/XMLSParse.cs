@@ -36,7 +36,6 @@ namespace XMLSCore
 
         public unsafe bool ParseParameter(XMLSNode parent)
         {
-            bool flag;
             fixed (char* chrPtr = this.Content)
             {
                 char* chrPtrEnd = chrPtr + this.End;
@@ -87,12 +86,12 @@ namespace XMLSCore
                                 _attribute.ReturnTagCode = 410;
                             }
                             char* chrPtr2 = chrPtr1;
-                            bool flag1 = false;
+                            bool escaped = false;
                             for (; chrPtr2 < chrPtrEnd; chrPtr2++)
                             {
                                 if (*chrPtr2 == '\\')
                                 {
-                                    flag1 = true;
+                                    escaped = true;
                                     chrPtr2++;
                                 }
                                 else
@@ -109,7 +108,7 @@ namespace XMLSCore
                                             {
                                                 _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                             }
-                                            if (flag1)
+                                            if (escaped)
                                             {
                                                 _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
                                             }
@@ -127,13 +126,12 @@ namespace XMLSCore
                                         {
                                             _attribute.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                         }
-                                        if (flag1)
+                                        if (escaped)
                                         {
                                             _attribute.Value = XMLSFormat.DecodeChar(_attribute.Value);
                                         }
                                         this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                        flag = true;
-                                        return flag;
+                                        return true;
                                     }
                                 }
                             }
@@ -150,15 +148,14 @@ namespace XMLSCore
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            XMLSNode xMLSNode = new XMLSNode(parent);
-                            parent.Attribute.Add(xMLSNode);
+                            XMLSNode refNode = new XMLSNode(parent);
+                            parent.Attribute.Add(refNode);
                             this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
-                            xMLSNode.Position = this.Index;
-                            if (this.ParseRef(xMLSNode, false))
+                            refNode.Position = this.Index;
+                            if (this.ParseRef(refNode, false))
                             {
                                 if (chrPtr[this.Index] != ',')
                                 {
-                                    flag = true;
                                     break;
                                 }
                                 else
@@ -169,8 +166,7 @@ namespace XMLSCore
                             }
                             else
                             {
-                                flag = false;
-                                return flag;
+                                return false;
                             }
                         }
                     }
@@ -180,15 +176,14 @@ namespace XMLSCore
                         {
                             parent.Attribute = new List<XMLSNode>();
                         }
-                        XMLSNode xMLSNode1 = new XMLSNode(parent);
-                        parent.Attribute.Add(xMLSNode1);
+                        XMLSNode methodNode = new XMLSNode(parent);
+                        parent.Attribute.Add(methodNode);
                         this.Index = Convert.ToInt32(chrPtr1 - chrPtr) + 1;
-                        xMLSNode1.Position = this.Index;
-                        if (this.ParseMethod(xMLSNode1, false))
+                        methodNode.Position = this.Index;
+                        if (this.ParseMethod(methodNode, false))
                         {
                             if (chrPtr[this.Index] != ',')
                             {
-                                flag = true;
                                 break;
                             }
                             else
@@ -199,15 +194,13 @@ namespace XMLSCore
                         }
                         else
                         {
-                            flag = false;
-                            return flag;
+                            return false;
                         }
                     }
                     chrPtr1++;
                 }
-                flag = true;
             }
-            return flag;
+            return true;
         }
 
         /// <summary>
@@ -217,7 +210,6 @@ namespace XMLSCore
         /// <returns>注意会增加属性节点到父节点</returns>
         public unsafe bool ParseAssignment(XMLSNode parent)
         {
-            bool flag;
             fixed (char* chrPtr = this.Content)
             {
                 char* chrPtrEnd = chrPtr + this.End;
@@ -253,55 +245,55 @@ namespace XMLSCore
                     }
                     else if (*chrPtr1 != '@')
                     {
-                        XMLSNode xMLSNode = parent;
+                        XMLSNode valueNode = parent;
                         if (parent.NodeType != XMLSNodeType.XMLSMethod)
                         {
                             if (parent.Attribute == null)
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            xMLSNode = new XMLSNode(parent)
+                            valueNode = new XMLSNode(parent)
                             {
                                 Position = this.Index,
                                 TagCode = 260,
                                 MethodCode = 0
                             };
-                            parent.Attribute.Add(xMLSNode);
+                            parent.Attribute.Add(valueNode);
                         }
                         else
                         {
-                            xMLSNode.TagCode = 260;
-                            xMLSNode.MethodCode = 0;
+                            valueNode.TagCode = 260;
+                            valueNode.MethodCode = 0;
                         }
                         if (*chrPtr1 == '!')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSStringVar;
-                            xMLSNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSStringVar;
+                            valueNode.ReturnTagCode = 270;
                         }
                         else if (*chrPtr1 == '#')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSGuidVar;
-                            xMLSNode.ReturnTagCode = 360;
+                            valueNode.NodeType = XMLSNodeType.XMLSGuidVar;
+                            valueNode.ReturnTagCode = 360;
                         }
                         else if (*chrPtr1 == '%')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSNumberVar;
-                            xMLSNode.ReturnTagCode = 280;
+                            valueNode.NodeType = XMLSNodeType.XMLSNumberVar;
+                            valueNode.ReturnTagCode = 280;
                         }
                         else if (*chrPtr1 == '^')
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSBoolVar;
-                            xMLSNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSBoolVar;
+                            valueNode.ReturnTagCode = 270;
                         }
                         else if (*chrPtr1 != '~')
                         {
-                            xMLSNode.ReturnTagCode = 270;
-                            xMLSNode.NodeType = XMLSNodeType.XMLSString;
+                            valueNode.ReturnTagCode = 270;
+                            valueNode.NodeType = XMLSNodeType.XMLSString;
                         }
                         else
                         {
-                            xMLSNode.NodeType = XMLSNodeType.XMLSObjVar;
-                            xMLSNode.ReturnTagCode = 410;
+                            valueNode.NodeType = XMLSNodeType.XMLSObjVar;
+                            valueNode.ReturnTagCode = 410;
                         }
                         char* chrPtr2 = chrPtr1;
                         while (chrPtr2 < chrPtrEnd)
@@ -314,17 +306,16 @@ namespace XMLSCore
                             {
                                 if (chrPtr2 + 1 >= chrPtrEnd)
                                 {
-                                    if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                    if (XMLSNodeType.XMLSString == valueNode.NodeType)
                                     {
-                                        xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                        valueNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
                                     }
                                     else
                                     {
-                                        xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                        valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                     }
                                     this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                    flag = true;
-                                    return flag;
+                                    return true;
                                 }
                                 else
                                 {
@@ -334,17 +325,16 @@ namespace XMLSCore
                                     }
                                     else
                                     {
-                                        if (XMLSNodeType.XMLSString == xMLSNode.NodeType)
+                                        if (XMLSNodeType.XMLSString == valueNode.NodeType)
                                         {
-                                            xMLSNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
+                                            valueNode.Value = new string(chrPtr1, 0, Convert.ToInt32(chrPtr2 - chrPtr1));
                                         }
                                         else
                                         {
-                                            xMLSNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
+                                            valueNode.Value = new string(chrPtr1, 1, Convert.ToInt32(chrPtr2 - chrPtr1) - 1);
                                         }
                                         this.Index = Convert.ToInt32(chrPtr2 - chrPtr);
-                                        flag = true;
-                                        return flag;
+                                        return true;
                                     }
                                 }
                             }
@@ -369,12 +359,12 @@ namespace XMLSCore
                             {
                                 parent.Attribute = new List<XMLSNode>();
                             }
-                            XMLSNode xMLSNode1 = new XMLSNode(parent)
+                            XMLSNode refNode = new XMLSNode(parent)
                             {
                                 Position = this.Index
                             };
-                            parent.Attribute.Add(xMLSNode1);
-                            if (!this.ParseRef(xMLSNode1, false))
+                            parent.Attribute.Add(refNode);
+                            if (!this.ParseRef(refNode, false))
                             {
                                 return false;
                             }
@@ -382,9 +372,8 @@ namespace XMLSCore
                         return true;
                     }
                 }
-                flag = true;
             }
-            return flag;
+            return true;
         }
     }
 }

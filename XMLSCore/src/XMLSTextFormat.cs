@@ -19,9 +19,9 @@ namespace XMLSCore
         {
             _ParseValues = new List<XMLSFormatValue>();
 
-            XMLSFormatObject FormatObjct = new XMLSFormatObject();
-            FormatObjct.Value = _ParseValues;
-            FormatList.Add(FormatObjct);
+            XMLSFormatObject formatObject = new XMLSFormatObject();
+            formatObject.Value = _ParseValues;
+            FormatList.Add(formatObject);
 
             if (text == null)
             {
@@ -43,7 +43,7 @@ namespace XMLSCore
                         if (*p == '\\' && p + 1 < pEnd)
                         {
                             Value = new XMLSFormatValue();
-                            Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret) + (char)(*(p + 1));
+                            Value.Value = text.Substring(lastTextCaret, Convert.ToInt32(p - pText) - lastTextCaret) + *(p + 1);
                             Value.Type = XMLSFormatType.Text;
                             _ParseValues.Add(Value);
 
@@ -79,10 +79,10 @@ namespace XMLSCore
                                         {
                                             _ParseValues = new List<XMLSFormatValue>();
 
-                                            FormatObjct = new XMLSFormatObject();
-                                            FormatObjct.Name = indexName;
-                                            FormatObjct.Value = _ParseValues;
-                                            FormatList.Add(FormatObjct);
+                                            formatObject = new XMLSFormatObject();
+                                            formatObject.Name = indexName;
+                                            formatObject.Value = _ParseValues;
+                                            FormatList.Add(formatObject);
                                         }
                                         else
                                         {
@@ -329,9 +329,9 @@ namespace XMLSCore
             return false;
         }
 
-        public XMLSReturn Parse(XMLSShell shell, XMLSNode node, DataRow map, StringBuilder buffer)
+        public XMLSReturn Parse(XMLSShell shell, XMLSNode node, DataRow row, StringBuilder buffer)
         {
-            DataColumnCollection cols = map.Table.Columns;
+            DataColumnCollection cols = row.Table.Columns;
 
             XMLSFormatValue Value;
             XMLSInterior ClassInterior;
@@ -361,7 +361,7 @@ namespace XMLSCore
 
                         try
                         {
-                            buffer.Append(map[Value.Value]);
+                            buffer.Append(row[Value.Value]);
                         }
                         catch
                         {
@@ -395,7 +395,7 @@ namespace XMLSCore
                         {
                             try
                             {
-                                buffer.Append(ClassInterior.Parse(map[ClassInterior.InstanceName]));
+                                buffer.Append(ClassInterior.Parse(row[ClassInterior.InstanceName]));
                             }
                             catch
                             {
