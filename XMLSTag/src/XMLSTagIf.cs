@@ -20,9 +20,9 @@ namespace XMLSTag
                 case 4:
                     return XMLSTagIfMethod.LessEqual(shell, node);
                 case 5:
-                    return XMLSTagIfMethod.Gerater(shell, node);
+                    return XMLSTagIfMethod.Greater(shell, node);
                 case 6:
-                    return XMLSTagIfMethod.GeraterEqual(shell,node);
+                    return XMLSTagIfMethod.GreaterEqual(shell,node);
                 default: return XMLSReturn.Normal;
             }
         }

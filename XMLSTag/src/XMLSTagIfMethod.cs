@@ -224,7 +224,7 @@ namespace XMLSTag
             return XMLSReturn.OK;
         }
 
-        public static XMLSReturn Gerater(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn Greater(XMLSShell shell, XMLSNode node)
         {
             object obj1, obj2;
             if (!node.TryGetAttribute(shell, 0, out obj1))
@@ -267,7 +267,7 @@ namespace XMLSTag
             return XMLSReturn.OK;
         }
 
-        public static XMLSReturn GeraterEqual(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn GreaterEqual(XMLSShell shell, XMLSNode node)
         {
             object obj1, obj2;
             if (!node.TryGetAttribute(shell, 0, out obj1))

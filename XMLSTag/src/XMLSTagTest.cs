@@ -23,8 +23,8 @@ namespace XMLSTag
                 case 8: return XMLSTagTestMethod.NotEqual(shell, node);
                 case 9: return XMLSTagTestMethod.Less(shell, node);
                 case 10: return XMLSTagTestMethod.LessEqual(shell, node);
-                case 11: return XMLSTagTestMethod.Gerater(shell, node);
-                case 12: return XMLSTagTestMethod.GeraterEqual(shell, node);
+                case 11: return XMLSTagTestMethod.Greater(shell, node);
+                case 12: return XMLSTagTestMethod.GreaterEqual(shell, node);
                 case 13: return XMLSTagTestMethod.Select(shell, node);
                 case 14: return XMLSTagTestMethod.Verify(shell, node);
                 case 15: return XMLSTagTestMethod.GetErrorMessage(shell, node);

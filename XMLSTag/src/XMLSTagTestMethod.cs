@@ -342,7 +342,7 @@ namespace XMLSTag {
 
 //--------------------------
 
-		public static XMLSReturn Gerater(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn Greater(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
 			object Value;
 			if( !node.TryGetAttribute(shell , 0 , out Value) ){
@@ -522,7 +522,7 @@ namespace XMLSTag {
 		}
 
 
-		public static XMLSReturn GeraterEqual(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn GreaterEqual(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
 			object Value;
 			if( !node.TryGetAttribute(shell , 0 , out Value) ){

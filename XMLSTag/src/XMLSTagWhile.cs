@@ -13,8 +13,8 @@ namespace XMLSTag
                 case 2: return XMLSTagWhileMethod.NotEqual(shell, node);
                 case 3: return XMLSTagWhileMethod.Less(shell, node);
                 case 4: return XMLSTagWhileMethod.LessEqual(shell, node);
-                case 5: return XMLSTagWhileMethod.Gerater(shell, node);
-                case 6: return XMLSTagWhileMethod.GeraterEqual(shell, node);
+                case 5: return XMLSTagWhileMethod.Greater(shell, node);
+                case 6: return XMLSTagWhileMethod.GreaterEqual(shell, node);
             }
 
             return XMLSReturn.OK;

@@ -194,7 +194,7 @@ namespace XMLSTag {
 
 //------------------------------
 
-		public static XMLSReturn Gerater(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn Greater(XMLSShell shell , XMLSNode node){
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
@@ -240,7 +240,7 @@ namespace XMLSTag {
 		}
 
 
-		public static XMLSReturn GeraterEqual(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn GreaterEqual(XMLSShell shell , XMLSNode node){
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
