@@ -7,7 +7,7 @@ namespace XMLSTag
 {
     public class XMLSTagReturn
     {
-        // Return-code constants (the tag code of a method's result) read by 007's tags.
+        // Return-code constants (the tag code of a method's result) read by the window tags (XMLSTagWin).
         public const int None = -1;
         public const int Unknown = 260;
         public const int String = 270;
