@@ -106,7 +106,7 @@ namespace XMLSTag
             {
                 XMLSTest test = new XMLSTest(shell, node);
 
-                if (!((XMLSVerify)test).TryParse(node.Value))
+                if (!test.TryParse(node.Value))
                     return test.ThrowError();
 
                 node.SetReturnValue(shell, test);
@@ -645,7 +645,7 @@ namespace XMLSTag
                 text = node.Value;
 
             XMLSTest test = new XMLSTest(shell, node);
-            if (!((XMLSVerify)test).TryParse(text))
+            if (!test.TryParse(text))
                 return XMLSReturn.ParameterNotEnough;
 
             node.SetReturnValue(shell, test);
