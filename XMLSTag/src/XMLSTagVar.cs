@@ -119,7 +119,7 @@ namespace XMLSTag
             }
             else
                 node.SetReturnValue(shell, node.Value);
-            return 0;
+            return XMLSReturn.Normal;
         }
         public static int[] GetMethodCode(string name)
         {
@@ -158,7 +158,7 @@ namespace XMLSTag
                 case (int)XMLSTextFormatMethod.SetIndexId:
                     return XMLSTagFormatMethod.SetIndexById(shell, node);
             }
-            return 0;
+            return XMLSReturn.Normal;
         }
         public static int[] GetMethodCode(string name)
         {
