@@ -16,15 +16,15 @@ namespace XMLSTag
 		public static XMLSReturn IsMatch(XMLSShell shell, XMLSNode node)
 		{
 			string value;
-			if(node.TryGetAttribute(shell, 0b00, out value) == false)
+			if(node.TryGetAttribute(shell, 0, out value) == false)
 				return XMLSReturn.ErrorIgnore;
 			string pattern;
-			if(node.TryGetAttribute(shell, 0b01, out pattern) == false)
+			if(node.TryGetAttribute(shell, 1, out pattern) == false)
 				return XMLSReturn.ErrorIgnore;
-			if(node.ContainsAttribute(0b10))
+			if(node.ContainsAttribute(2))
 			{
 				string options;
-				if(node.TryGetAttribute(shell, 0b10, out options) == false)
+				if(node.TryGetAttribute(shell, 2, out options) == false)
 					return XMLSReturn.ErrorIgnore;
 				node.SetReturnValue(shell, Convert.ToInt32(Regex.IsMatch(value, pattern, GetRegexOptions(options))));
 			}
@@ -40,15 +40,15 @@ namespace XMLSTag
 		public static XMLSReturn Match(XMLSShell shell, XMLSNode node)
 		{
 			string value;
-			if(node.TryGetAttribute(shell, 0b00, out value) == false)
+			if(node.TryGetAttribute(shell, 0, out value) == false)
 				return XMLSReturn.ErrorIgnore;
 			string pattern;
-			if(node.TryGetAttribute(shell, 0b01, out pattern) == false)
+			if(node.TryGetAttribute(shell, 1, out pattern) == false)
 				return XMLSReturn.ErrorIgnore;
-			if(node.ContainsAttribute(0b10))
+			if(node.ContainsAttribute(2))
 			{
 				string options;
-				if(node.TryGetAttribute(shell, 0b10, out options) == false)
+				if(node.TryGetAttribute(shell, 2, out options) == false)
 					return XMLSReturn.ErrorIgnore;
 				node.SetReturnValue(shell, Regex.Match(value, pattern, GetRegexOptions(options)));
 			}
@@ -64,15 +64,15 @@ namespace XMLSTag
 		public static XMLSReturn Matches(XMLSShell shell, XMLSNode node)
 		{
 			string value;
-			if(node.TryGetAttribute(shell, 0b00, out value) == false)
+			if(node.TryGetAttribute(shell, 0, out value) == false)
 				return XMLSReturn.ErrorIgnore;
 			string pattern;
-			if(node.TryGetAttribute(shell, 0b01, out pattern) == false)
+			if(node.TryGetAttribute(shell, 1, out pattern) == false)
 				return XMLSReturn.ErrorIgnore;
-			if(node.ContainsAttribute(0b10))
+			if(node.ContainsAttribute(2))
 			{
 				string options;
-				if(node.TryGetAttribute(shell, 0b10, out options) == false)
+				if(node.TryGetAttribute(shell, 2, out options) == false)
 					return XMLSReturn.ErrorIgnore;
 				node.SetReturnValue(shell, Regex.Matches(value, pattern, GetRegexOptions(options)));
 			}
@@ -88,17 +88,17 @@ namespace XMLSTag
 		public static XMLSReturn Replace(XMLSShell shell, XMLSNode node)
 		{
 			string value;
-			if(node.TryGetAttribute(shell, 0b000, out value) == false)
+			if(node.TryGetAttribute(shell, 0, out value) == false)
 				return XMLSReturn.ErrorIgnore;
 			string pattern, replacement;
-			if(node.TryGetAttribute(shell, 0b001, out pattern) == false)
+			if(node.TryGetAttribute(shell, 1, out pattern) == false)
 				return XMLSReturn.ErrorIgnore;
-			if(node.TryGetAttribute(shell, 0b010, out replacement) == false)
+			if(node.TryGetAttribute(shell, 2, out replacement) == false)
 				return XMLSReturn.ErrorIgnore;
-			if(node.ContainsAttribute(0b011))
+			if(node.ContainsAttribute(3))
 			{
 				string options;
-				if(node.TryGetAttribute(shell, 0b011, out options) == false)
+				if(node.TryGetAttribute(shell, 3, out options) == false)
 					return XMLSReturn.ErrorIgnore;
 				node.SetReturnValue(shell, Regex.Replace(value, pattern, replacement, GetRegexOptions(options)));
 			}
