@@ -139,10 +139,10 @@ namespace XMLSTag
 		/// 기능이 들어있습니다.</hint>
 		public static XMLSReturn List(XMLSShell shell, XMLSNode node)
 		{
-			object rowsRef;
-			if (!node.TryGetRef(shell, out rowsRef))
+			object rowObject;
+			if (!node.TryGetRef(shell, out rowObject))
 				return XMLSReturn.Error;
-            if (!(rowsRef is DataRow))
+            if (!(rowObject is DataRow))
                 return shell.ThrowRef(node, XMLSError.RefTypeError);
 			object formatRef;
 			if (!node.TryGetAttribute(shell, 0, out formatRef))
@@ -153,24 +153,24 @@ namespace XMLSTag
 			string column;
 			if (!node.TryGetAttribute(shell, 1, out column))
 				return XMLSReturn.Error;
-			string make = null;
+			string varValue = null;
 			if (node.ContainsAttribute(2))
-				if (!node.TryGetAttribute(shell, 2, out make))
+				if (!node.TryGetAttribute(shell, 2, out varValue))
 					return XMLSReturn.Error;
-			string counter = null;
+			string varId = null;
 			if (node.ContainsAttribute(3))
-				if (!node.TryGetAttribute(shell, 3, out counter))
+				if (!node.TryGetAttribute(shell, 3, out varId))
 					return XMLSReturn.Error;
-			DataRow refRow = (DataRow)rowsRef;
+			DataRow refRow = (DataRow)rowObject;
 			XMLSReturn ret;
 			StringBuilder text = new StringBuilder();
 			if (column == "*")
 			{
-				int rowCount = refRow.Table.Columns.Count;
-				for (int rowIndex = 0; rowIndex < rowCount; rowIndex++)
+				int colCount = refRow.Table.Columns.Count;
+				for (int colIndex = 0; colIndex < colCount; colIndex++)
 				{
-					if(counter != null) shell.SetVarObject(counter, 280, rowIndex);
-					if(make != null) shell.SetVarObject(make, 270, refRow[rowIndex]);
+					if(varId != null) shell.SetVarObject(varId, 280, colIndex);
+					if(varValue != null) shell.SetVarObject(varValue, 270, refRow[colIndex]);
 					ret = shell.Script.Parse(shell, node);
 					switch (ret)
 					{
@@ -192,10 +192,10 @@ namespace XMLSTag
 				string[] columns = column.Split('|');
 				for (int colIndex = 0; colIndex < columns.Length; colIndex++)
 				{
-					if(counter != null) shell.SetVarObject(counter, 270, columns[colIndex]);
+					if(varId != null) shell.SetVarObject(varId, 270, columns[colIndex]);
 					try
 					{
-					   if(make != null) shell.SetVarObject(make, 270, refRow[columns[colIndex]]);
+					   if(varValue != null) shell.SetVarObject(varValue, 270, refRow[columns[colIndex]]);
 					}
 					catch
 					{
