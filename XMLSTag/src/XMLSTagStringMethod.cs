@@ -143,23 +143,23 @@ namespace XMLSTag {
 			object var;
 			if( !node.TryGetRef(shell, out var) ) return XMLSReturn.Error;
 			string v = Convert.ToString(var);
-			int length;
-			if( !node.TryGetAttribute(shell, 0, out length) ) return XMLSReturn.Error;
+			int index;
+			if( !node.TryGetAttribute(shell, 0, out index) ) return XMLSReturn.Error;
 			if( node.ContainsAttribute(1) ) {
 				int count;
 				if( !node.TryGetAttribute(shell, 1, out count) ) return XMLSReturn.Error;
-				if( length+count < v.Length ) {
-					node.SetReturnValue(shell, Convert.ToString(var).Substring(length, count));
+				if( index+count < v.Length ) {
+					node.SetReturnValue(shell, Convert.ToString(var).Substring(index, count));
 				}
-				else if( length < v.Length ) {
-					node.SetReturnValue(shell, v.Substring(length, v.Length-length));
+				else if( index < v.Length ) {
+					node.SetReturnValue(shell, v.Substring(index, v.Length-index));
 				}
 				else {
 					node.SetReturnValue(shell, null);
 				}
 			}
-			else if( length < v.Length ) {
-				node.SetReturnValue(shell, v.Substring(length));
+			else if( index < v.Length ) {
+				node.SetReturnValue(shell, v.Substring(index));
 			}
 			else {
 				node.SetReturnValue(shell, null);
