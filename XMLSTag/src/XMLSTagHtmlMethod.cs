@@ -303,17 +303,17 @@ namespace XMLSTag
         }
         public static XMLSReturn GetStrip(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
-            attName = null;
-            int asString = 1;
+            string html, strip;
+            strip = null;
+            int recursive = 1;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out strip)) { return XMLSReturn.Error; }
             if (node.ContainsAttribute(2))
             {
-                if (!node.TryGetAttribute(shell, 2, out asString)) { return XMLSReturn.Error; }
+                if (!node.TryGetAttribute(shell, 2, out recursive)) { return XMLSReturn.Error; }
             }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetStrip(html, attName, Convert.ToBoolean(asString))); 
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetStrip(html, strip, Convert.ToBoolean(recursive))); 
 
             return XMLSReturn.Normal;
         }
