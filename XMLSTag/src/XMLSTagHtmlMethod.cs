@@ -334,21 +334,21 @@ namespace XMLSTag
         }
         public static XMLSReturn GetTag(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
+            string html, path;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out path)) { return XMLSReturn.Error; }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetTag(html, attName));
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTag(html, path));
 
             return XMLSReturn.Normal;
         }
         public static XMLSReturn GetTagList(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
+            string html, path;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out path)) { return XMLSReturn.Error; }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, attName));
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, path));
 
             return XMLSReturn.Normal;
         }
