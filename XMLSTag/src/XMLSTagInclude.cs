@@ -39,41 +39,41 @@ namespace XMLSTag
 						return XMLSReturn.ERROR;                                         
 				}
 				
-				XMLSEnviron tempShell=new XMLSEnviron(shell.Environ.ROOT,webPath,shell.Environ.QueryString,shell.Environ.Mode);
+				XMLSEnviron environ=new XMLSEnviron(shell.Environ.ROOT,webPath,shell.Environ.QueryString,shell.Environ.Mode);
 				
-				if(tempShell.Load(shell.Script))
+				if(environ.Load(shell.Script))
 				{
 					XMLSFunction func;
-					if(!tempShell.Method.TryGetValue(method,out func))
+					if(!environ.Method.TryGetValue(method,out func))
 						return XMLSReturn.SUCCESS;
 					
 					
-					XMLSShell tempXMLS;
+					XMLSShell includeShell;
 					if(func.Sub)
 					{
-						tempXMLS=shell;
-						tempShell.FILE=shell.Environ.FILE;
+						includeShell=shell;
+						environ.FILE=shell.Environ.FILE;
 					}
 					else
 					{
-						tempXMLS=new XMLSShell(shell.Script,tempShell);
+						includeShell=new XMLSShell(shell.Script,environ);
 					}
 					
-					tempShell.Content=shell.Environ.Content;
+					environ.Content=shell.Environ.Content;
 					if(func.Parameters!=null)
 					{
 						XMLSVar value=default(XMLSVar);
 						for(int i=0;i<func.Parameters.Length;i++)
 						{
 							if(node.TryGetAttribute(shell,i+2,out value))
-								tempXMLS.SetVar(func.Parameters[i],value);
+								includeShell.SetVar(func.Parameters[i],value);
 							else
 								return XMLSReturn.ERROR;
 						}
 					}
-					tempXMLS.Parse(func.Node);
+					includeShell.Parse(func.Node);
 					
-					node.SetReturnValue(shell,tempShell.Buffer.ToString());
+					node.SetReturnValue(shell,environ.Buffer.ToString());
 				}
 			}
 			else
