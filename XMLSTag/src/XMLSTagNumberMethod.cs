@@ -21,10 +21,10 @@ namespace XMLSTag
 		/// <returns>전달된 매개변수의 실수형 값</returns>
 		public static XMLSReturn Default(XMLSShell shell, XMLSNode node)
 		{
-			double text = 0;
-			if (!node.TryGetAttribute(shell, 0, out text))
+			double value = 0;
+			if (!node.TryGetAttribute(shell, 0, out value))
 				return XMLSReturn.Error;
-			node.SetReturnValue(shell, text);
+			node.SetReturnValue(shell, value);
 			return XMLSReturn.Success;
 		}
 
@@ -92,16 +92,16 @@ namespace XMLSTag
 			object number;
 			if (!node.TryGetRef(shell, out number))
 				return XMLSReturn.Error;
-			double text = 0;
+			double value = 0;
 			try
 			{
-				text = Convert.ToDouble(number);
+				value = Convert.ToDouble(number);
 			}
 			catch
 			{
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
-			node.SetReturnValue(shell, Math.Abs(text));
+			node.SetReturnValue(shell, Math.Abs(value));
 			return XMLSReturn.Success;
 		}
 
@@ -223,16 +223,16 @@ namespace XMLSTag
 				return XMLSReturn.Error;
 			if (!node.TryGetRef(shell, out number))
 				return XMLSReturn.Error;
-			double text = 0;
+			double value = 0;
 			try
 			{
-				text = Convert.ToDouble(number);
+				value = Convert.ToDouble(number);
 			}
 			catch
 			{
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
-			node.SetReturnValue(shell, Math.Round(text, digit));
+			node.SetReturnValue(shell, Math.Round(value, digit));
 			return XMLSReturn.Success;
 		}
 
@@ -245,16 +245,16 @@ namespace XMLSTag
 			object number;
 			if (!node.TryGetRef(shell, out number))
 				return XMLSReturn.Error;
-			double text = 0;
+			double value = 0;
 			try
 			{
-				text = Convert.ToDouble(number);
+				value = Convert.ToDouble(number);
 			}
 			catch
 			{
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
-			node.SetReturnValue(shell, Math.Floor(text));
+			node.SetReturnValue(shell, Math.Floor(value));
 			return XMLSReturn.Success;
 		}
 
@@ -267,16 +267,16 @@ namespace XMLSTag
 			object number;
 			if (!node.TryGetRef(shell, out number))
 				return XMLSReturn.Error;
-			double text = 0;
+			double value = 0;
 			try
 			{
-				text = Convert.ToDouble(number);
+				value = Convert.ToDouble(number);
 			}
 			catch
 			{
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
-			node.SetReturnValue(shell, Math.Ceiling(text));
+			node.SetReturnValue(shell, Math.Ceiling(value));
 			return XMLSReturn.Success;
 		}
 
@@ -293,16 +293,16 @@ namespace XMLSTag
 			string result = "{0:" + format + "}";
 			if( !node.TryGetRef(shell, out number))
 				return XMLSReturn.Error;
-			double text = 0;
+			double value = 0;
 			try
 			{
-				text = Convert.ToDouble(number);
+				value = Convert.ToDouble(number);
 			}
 			catch
 			{
 				return shell.ThrowRef(node, XMLSError.RefTypeError);
 			}
-			node.SetReturnValue(shell, string.Format(result, text));
+			node.SetReturnValue(shell, string.Format(result, value));
 			return XMLSReturn.Success;
 		}
 
