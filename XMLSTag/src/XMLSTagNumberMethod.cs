@@ -201,13 +201,13 @@ namespace XMLSTag
 		/// <returns>숫자형에 대한 함수들의 정의된 값을 반환합니다.</returns>
 		public static XMLSReturn Max(XMLSShell shell, XMLSNode node)
 		{
-			double big;
-			if (!node.TryGetAttribute(shell, 0, out big))
+			double a;
+			if (!node.TryGetAttribute(shell, 0, out a))
 				return XMLSReturn.Error;
-			double small;
-			if( !node.TryGetAttribute(shell, 1, out small))
+			double b;
+			if( !node.TryGetAttribute(shell, 1, out b))
 				return XMLSReturn.Error;
-			node.SetReturnValue(shell, Math.Max(big, small));
+			node.SetReturnValue(shell, Math.Max(a, b));
 			return XMLSReturn.Success;
 		}
 
