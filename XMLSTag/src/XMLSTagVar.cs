@@ -613,9 +613,9 @@ namespace XMLSTag
             else
                 text = node.Value;
 
-            DateTime vj;
-            if (DateTime.TryParse(text, out vj))
-                node.SetReturnValue(shell, vj);
+            DateTime dt;
+            if (DateTime.TryParse(text, out dt))
+                node.SetReturnValue(shell, dt);
             else
                 shell.ThrowError(node, XMLSError.Type, text);
             return XMLSReturn.Normal;
