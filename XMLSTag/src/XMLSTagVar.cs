@@ -311,11 +311,11 @@ namespace XMLSTag
             if (!(obj is ArrayList)) return shell.ThrowRef(node, XMLSError.Type);
 
             ArrayList curr = (ArrayList)obj;
-            object obja;
-            if (!node.TryGetAttribute(shell, 0, out obja)) return XMLSReturn.ParameterNotEnough;
-            if (!(obja is ArrayList)) return shell.ThrowError(node, XMLSError.Type, 0);
+            object other;
+            if (!node.TryGetAttribute(shell, 0, out other)) return XMLSReturn.ParameterNotEnough;
+            if (!(other is ArrayList)) return shell.ThrowError(node, XMLSError.Type, 0);
 
-            ArrayList list = (ArrayList)obja;
+            ArrayList list = (ArrayList)other;
             for (int a = 0; a < list.Count; a++)
                 curr.Add(list[a]);
 
@@ -344,11 +344,11 @@ namespace XMLSTag
             if (!node.TryGetRef(shell, out obj)) return XMLSReturn.ParameterNotEnough;
             if (!(obj is ArrayList)) return shell.ThrowRef(node, XMLSError.Type);
 
-            object obja;
-            if (!node.TryGetAttribute(shell, 0, out obja)) return XMLSReturn.ParameterNotEnough;
+            object item;
+            if (!node.TryGetAttribute(shell, 0, out item)) return XMLSReturn.ParameterNotEnough;
 
             ArrayList list = (ArrayList)obj;
-            list.Add(obja);
+            list.Add(item);
             return XMLSReturn.Normal;
         }
         public static XMLSReturn IndexOf(XMLSShell shell, XMLSNode node)
