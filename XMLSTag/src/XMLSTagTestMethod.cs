@@ -221,8 +221,8 @@ namespace XMLSTag {
 			if( !node.TryGetAttribute(shell , 0 , out Obj) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
-			string Message;
-			if( !node.TryGetAttribute(shell , 1 , out Message) ){
+			string Pattern;
+			if( !node.TryGetAttribute(shell , 1 , out Pattern) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
 
@@ -230,14 +230,14 @@ namespace XMLSTag {
 			if(Obj is ArrayList){
 				ArrayList Table = Obj as ArrayList;
 				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Message )){
+					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Pattern )){
 						Success = 0;
 						break;
 					}
 				}
 
 			}else{
-				if(!Regex.IsMatch(Convert.ToString(Obj) , Message )){
+				if(!Regex.IsMatch(Convert.ToString(Obj) , Pattern )){
 					Success = 0;
 				}
 			}
@@ -253,8 +253,8 @@ namespace XMLSTag {
 			if( !node.TryGetAttribute(shell , 0 , out Obj) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
-			string Message;
-			if( !node.TryGetAttribute(shell , 1 , out Message) ){
+			string Pattern;
+			if( !node.TryGetAttribute(shell , 1 , out Pattern) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
 
@@ -262,14 +262,14 @@ namespace XMLSTag {
 			if(Obj is ArrayList){
 				ArrayList Table = Obj as ArrayList;
 				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Message )){
+					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Pattern )){
 						Success = 1;
 						break;
 					}
 				}
 
 			}else{
-				if(!Regex.IsMatch(Convert.ToString(Obj) , Message )){
+				if(!Regex.IsMatch(Convert.ToString(Obj) , Pattern )){
 					Success = 1;
 				}
 			}
