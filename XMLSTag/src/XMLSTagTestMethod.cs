@@ -67,11 +67,11 @@ namespace XMLSTag {
 
 			}else{
 				sRef = Convert.ToString(Object);
-				string Message;
-				if( !node.TryGetAttribute(shell , 1 , out Message) ){
+				string sKey;
+				if( !node.TryGetAttribute(shell , 1 , out sKey) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;				
 				}
-				Test.Test(Message , ref sRef);
+				Test.Test(sKey , ref sRef);
 		
 			}
 
