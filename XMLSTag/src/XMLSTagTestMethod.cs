@@ -350,21 +350,21 @@ namespace XMLSTag {
 			}
 
 			//讀入判定值
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
@@ -372,7 +372,7 @@ namespace XMLSTag {
 			object ReturnValue;
 
 			//判斷該值
-			if(OldValue > NewValue) {
+			if(ValueNumber > CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -392,28 +392,28 @@ namespace XMLSTag {
 
 		public static XMLSReturn Equal(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
-			object Old;
-			if( !node.TryGetAttribute(shell , 0 , out Old) ){
+			object Value;
+			if( !node.TryGetAttribute(shell , 0 , out Value) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			//讀入判定值
-			object New;
-			if( !node.TryGetAttribute(shell , 1 , out New) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			bool Yes = false;
 			//判斷該值
-			if( Old == null || New == null ){
-				if(Old == New){
+			if( Value == null || Compare == null ){
+				if(Value == Compare){
 					Yes = true;
 				}
-			}else if( Old is Double && New is Double ){
-				if( Convert.ToDouble(Old) == Convert.ToDouble(New) ){
+			}else if( Value is Double && Compare is Double ){
+				if( Convert.ToDouble(Value) == Convert.ToDouble(Compare) ){
 					Yes = true;
 				}
-			}else if( Convert.ToString(Old) == Convert.ToString(New) ){
+			}else if( Convert.ToString(Value) == Convert.ToString(Compare) ){
 				Yes = true;
 			}
 			
@@ -442,28 +442,28 @@ namespace XMLSTag {
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
 
 			object ReturnValue;
 
-			if(OldValue < NewValue) {
+			if(ValueNumber < CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -485,28 +485,28 @@ namespace XMLSTag {
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
 
 			object ReturnValue;
 
-			if(OldValue <= NewValue) {
+			if(ValueNumber <= CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -530,21 +530,21 @@ namespace XMLSTag {
 			}
 
 			//讀入判定值
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
@@ -552,7 +552,7 @@ namespace XMLSTag {
 			object ReturnValue;
 
 			//判斷該值
-			if(OldValue >= NewValue) {
+			if(ValueNumber >= CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -572,28 +572,28 @@ namespace XMLSTag {
 
 		public static XMLSReturn NotEqual(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
-			object Old;
-			if( !node.TryGetAttribute(shell , 0 , out Old) ){
+			object Value;
+			if( !node.TryGetAttribute(shell , 0 , out Value) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			//讀入判定值
-			object New;
-			if( !node.TryGetAttribute(shell , 1 , out New) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			bool Yes = false;
 			//判斷該值
-			if( Old == null || New == null ){
-				if(Old != New){
+			if( Value == null || Compare == null ){
+				if(Value != Compare){
 					Yes = true;
 				}
-			}else if( Old is Double && New is Double ){
-				if( Convert.ToDouble(Old) != Convert.ToDouble(New) ){
+			}else if( Value is Double && Compare is Double ){
+				if( Convert.ToDouble(Value) != Convert.ToDouble(Compare) ){
 					Yes = true;
 				}
-			}else if( Convert.ToString(Old) != Convert.ToString(New) ){
+			}else if( Convert.ToString(Value) != Convert.ToString(Compare) ){
 				Yes = true;
 			}
 			
