@@ -9,31 +9,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn = XMLSReturn.XMLS_OK;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				if( Old == null || New == null ){
-					if(Old == New){
+				if( Value == null || Compare == null ){
+					if(Value == Compare){
 						ServerReturn = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
-				}else if( Old is Double && New is Double ){
+				}else if( Value is Double && Compare is Double ){
 
-					if( Convert.ToDouble(Old) == Convert.ToDouble(New) ){
+					if( Convert.ToDouble(Value) == Convert.ToDouble(Compare) ){
 						ServerReturn = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
-				}else if( Convert.ToString(Old) == Convert.ToString(New) ){
+				}else if( Convert.ToString(Value) == Convert.ToString(Compare) ){
 
 					ServerReturn = shell.Script.Parse(shell , node);
 
@@ -57,31 +57,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				if( Old == null || New == null ){
-					if(Old != New){
+				if( Value == null || Compare == null ){
+					if(Value != Compare){
 						ServerReturn = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
-				}else if( Old is Double && New is Double ){
+				}else if( Value is Double && Compare is Double ){
 
-					if( Convert.ToDouble(Old) != Convert.ToDouble(New) ){
+					if( Convert.ToDouble(Value) != Convert.ToDouble(Compare) ){
 						ServerReturn = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
-				}else if( Convert.ToString(Old) != Convert.ToString(New) ){
+				}else if( Convert.ToString(Value) != Convert.ToString(Compare) ){
 
 					ServerReturn = shell.Script.Parse(shell , node);
 
@@ -105,31 +105,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue < NewValue) {
+				if(ValueNumber < CompareNumber) {
 					ServerReturn = shell.Script.Parse(shell , node);
 				}else{
 					break;
@@ -151,31 +151,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue <= NewValue) {
+				if(ValueNumber <= CompareNumber) {
 					ServerReturn = shell.Script.Parse(shell , node);
 				}else{
 					break;
@@ -198,31 +198,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue > NewValue) {
+				if(ValueNumber > CompareNumber) {
 					ServerReturn = shell.Script.Parse(shell , node);
 				}else{
 					break;
@@ -244,31 +244,31 @@ namespace XMLSTag {
 			XMLSReturn ServerReturn;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue >= NewValue) {
+				if(ValueNumber >= CompareNumber) {
 					ServerReturn = shell.Script.Parse(shell , node);
 				}else{
 					break;
