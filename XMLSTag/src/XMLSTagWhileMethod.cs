@@ -6,7 +6,7 @@ using XMLSCore;
 namespace XMLSTag {
 	class XMLSTagWhileMethod{
 		public static XMLSReturn Equal(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn = XMLSReturn.XMLS_OK;
+			XMLSReturn Result = XMLSReturn.XMLS_OK;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -21,30 +21,30 @@ namespace XMLSTag {
 
 				if( Value == null || Compare == null ){
 					if(Value == Compare){
-						ServerReturn = shell.Script.Parse(shell , node);
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 				}else if( Value is Double && Compare is Double ){
 
 					if( Convert.ToDouble(Value) == Convert.ToDouble(Compare) ){
-						ServerReturn = shell.Script.Parse(shell , node);
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
 				}else if( Convert.ToString(Value) == Convert.ToString(Compare) ){
 
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 
 				}else{
 					break;
 				}
 				
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -54,7 +54,7 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn NotEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -69,30 +69,30 @@ namespace XMLSTag {
 
 				if( Value == null || Compare == null ){
 					if(Value != Compare){
-						ServerReturn = shell.Script.Parse(shell , node);
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 				}else if( Value is Double && Compare is Double ){
 
 					if( Convert.ToDouble(Value) != Convert.ToDouble(Compare) ){
-						ServerReturn = shell.Script.Parse(shell , node);
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
 				}else if( Convert.ToString(Value) != Convert.ToString(Compare) ){
 
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 
 				}else{
 					break;
 				}
 				
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -102,7 +102,7 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn Less(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -130,15 +130,15 @@ namespace XMLSTag {
 				}
 
 				if(ValueNumber < CompareNumber) {
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -148,7 +148,7 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn LessEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -176,15 +176,15 @@ namespace XMLSTag {
 				}
 
 				if(ValueNumber <= CompareNumber) {
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -195,7 +195,7 @@ namespace XMLSTag {
 //------------------------------
 
 		public static XMLSReturn Greater(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -223,15 +223,15 @@ namespace XMLSTag {
 				}
 
 				if(ValueNumber > CompareNumber) {
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -241,7 +241,7 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn GreaterEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
 				object Value;
@@ -269,15 +269,15 @@ namespace XMLSTag {
 				}
 
 				if(ValueNumber >= CompareNumber) {
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
