@@ -170,17 +170,17 @@ namespace XMLSTag
         {
             string type = ((XmlElement)xmlNode).GetAttribute("type");
 
-            int isvalue = 0;
+            int inputKind = 0;
 
             switch (type)
             {
                 case "radio":
                 case "checkbox":
-                    isvalue = 1;
+                    inputKind = 1;
                     break;
 
                 case "textarea":
-                    isvalue = 2;
+                    inputKind = 2;
                     break;
             }
 
@@ -188,7 +188,7 @@ namespace XMLSTag
             string tvalue = string.Empty;
 
 
-            if (isvalue < 2) { buffer.Append("<input "); } else { buffer.Append("<textarea "); }
+            if (inputKind < 2) { buffer.Append("<input "); } else { buffer.Append("<textarea "); }
 
             value = ((XmlElement)xmlNode).GetAttribute("value");
 
@@ -212,7 +212,7 @@ namespace XMLSTag
                 buffer.Append(" " + att.Name + "=\"" + HttpUtility.HtmlEncode(tvalue) + "\" ");
             }
 
-            switch (isvalue)
+            switch (inputKind)
             {
                 case 0:
                     buffer.Append(" value=\"" + HttpUtility.HtmlEncode(value) + "\" />");
