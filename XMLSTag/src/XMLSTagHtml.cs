@@ -11,9 +11,9 @@ namespace XMLSTag
         {
             switch (node.MethodCode)
             {
-                case 1: return XMLSTagHtmlMethod.OutHtml(shell, node);
+                case 1: return XMLSTagHtmlMethod.OuterHtml(shell, node);
                 case 2: return XMLSTagHtmlMethod.InnerHtml(shell, node);
-                case 3: return XMLSTagHtmlMethod.OutHtmlList(shell, node);
+                case 3: return XMLSTagHtmlMethod.OuterHtmlList(shell, node);
                 case 4: return XMLSTagHtmlMethod.InnerHtmlList(shell, node);
                 case 5: return XMLSTagHtmlMethod.GetAttribute(shell, node);
                 case 6: return XMLSTagHtmlMethod.GetKeep(shell, node);
@@ -22,7 +22,7 @@ namespace XMLSTag
                 case 9: return XMLSTagHtmlMethod.GetTagList(shell, node);
                 case 10: return XMLSTagHtmlMethod.GetStrip(shell, node);
                 case 11: return XMLSTagHtmlMethod.InnerHtmlEx(shell, node);
-                case 12: return XMLSTagHtmlMethod.OutHtmlEx(shell, node);
+                case 12: return XMLSTagHtmlMethod.OuterHtmlEx(shell, node);
                 case 13: return XMLSTagHtmlMethod.GetTagAttribute(shell, node);
                 case 14: return XMLSTagHtmlMethod.GetTagName(shell, node);
                 case 15: return XMLSTagHtmlMethod.GetBlock(shell, node);

@@ -8,7 +8,7 @@ namespace XMLSTag
 {
     class XMLSTagHtmlMethod
     {
-        public static XMLSReturn OutHtml(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtml(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
@@ -18,7 +18,7 @@ namespace XMLSTag
 
             return XMLSReturn.Normal;
         }
-        public static XMLSReturn OutHtmlEx(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtmlEx(XMLSShell shell, XMLSNode node)
         {
             string html, tag, id;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
@@ -94,7 +94,7 @@ namespace XMLSTag
 
             return XMLSReturn.Normal;
         }
-        public static XMLSReturn OutHtmlList(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtmlList(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
