@@ -40,8 +40,7 @@ namespace XMLSTag
             if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Error; }
 
-            ArrayList list = XMLSHtmlExtract.GetTagAttribute(html, tag, attName);
-            node.SetReturnValue(shell, list);
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagAttribute(html, tag, attName));
 
             return XMLSReturn.Normal;
         }
@@ -64,8 +63,7 @@ namespace XMLSTag
                 return shell.ThrowError(node, XMLSError.RefError, 3);   // 参数型别错误！
             }
 
-            string str = XMLSHtmlExtract.SetTagAttribute(html, tag, attName, list);
-            node.SetReturnValue(shell, str);
+            node.SetReturnValue(shell, XMLSHtmlExtract.SetTagAttribute(html, tag, attName, list));
 
             return XMLSReturn.Normal;
         }

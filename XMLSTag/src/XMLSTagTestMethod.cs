@@ -95,8 +95,7 @@ namespace XMLSTag {
 			}
 			XMLSTest Test = Ref as XMLSTest;
 
-			string ErrorMessage = Test.GetErrorMessage();
-			node.SetReturnValue(shell , ErrorMessage);
+			node.SetReturnValue(shell , Test.GetErrorMessage());
 			return XMLSReturn.XMLS_OK;
 
 		}
