@@ -57,9 +57,9 @@ namespace XMLSTag {
 				if( !node.TryGetAttribute(shell , 1 , out sKey) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;				
 				}
-				ArrayList As = Object as ArrayList;
-				for(int I = 0 ; I < As.Count ; I++){
-					sRef = Convert.ToString(As[I]);
+				ArrayList List = Object as ArrayList;
+				for(int I = 0 ; I < List.Count ; I++){
+					sRef = Convert.ToString(List[I]);
 					if(!Test.Test(sKey , ref sRef)){
 						break;
 					}
@@ -110,9 +110,9 @@ namespace XMLSTag {
 
 			int Success = 1;
 			if(Number is ArrayList){
-				ArrayList Table = Number as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsNumeric(Convert.ToString(Table[I]))){
+				ArrayList List = Number as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsNumeric(Convert.ToString(List[I]))){
 						Success = 0;
 						break;
 					}
@@ -138,9 +138,9 @@ namespace XMLSTag {
 
 			int Success = 0;
 			if(Number is ArrayList){
-				ArrayList Table = Number as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsNumeric(Convert.ToString(Table[I]))){
+				ArrayList List = Number as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsNumeric(Convert.ToString(List[I]))){
 						Success = 1;
 						break;
 					}
@@ -166,9 +166,9 @@ namespace XMLSTag {
 
 			int Success = 1;
 			if(Datetime is ArrayList){
-				ArrayList Table = Datetime as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsDateTime(Convert.ToString(Table[I]))){
+				ArrayList List = Datetime as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsDateTime(Convert.ToString(List[I]))){
 						Success = 0;
 						break;
 					}
@@ -194,9 +194,9 @@ namespace XMLSTag {
 
 			int Success = 0;
 			if(Datetime is ArrayList){
-				ArrayList Table = Datetime as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsDateTime(Convert.ToString(Table[I]))){
+				ArrayList List = Datetime as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsDateTime(Convert.ToString(List[I]))){
 						Success = 1;
 						break;
 					}
@@ -227,9 +227,9 @@ namespace XMLSTag {
 
 			int Success = 1;
 			if(Obj is ArrayList){
-				ArrayList Table = Obj as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Pattern )){
+				ArrayList List = Obj as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!Regex.IsMatch(Convert.ToString(List[I]) , Pattern )){
 						Success = 0;
 						break;
 					}
@@ -259,9 +259,9 @@ namespace XMLSTag {
 
 			int Success = 0;
 			if(Obj is ArrayList){
-				ArrayList Table = Obj as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Pattern )){
+				ArrayList List = Obj as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!Regex.IsMatch(Convert.ToString(List[I]) , Pattern )){
 						Success = 1;
 						break;
 					}
