@@ -8,7 +8,7 @@ namespace XMLSTag
 {
     class XMLSTagHtmlMethod
     {
-        public static XMLSReturn OutHtml(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtml(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
@@ -18,7 +18,7 @@ namespace XMLSTag
 
             return XMLSReturn.Normal;
         }
-        public static XMLSReturn OutHtmlEx(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtmlEx(XMLSShell shell, XMLSNode node)
         {
             string html, tag, id;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
@@ -40,8 +40,7 @@ namespace XMLSTag
             if (!node.TryGetAttribute(shell, 1, out tag)) { return XMLSReturn.Error; }
             if (!node.TryGetAttribute(shell, 2, out attName)) { return XMLSReturn.Error; }
 
-            ArrayList list = XMLSHtmlExtract.GetTagAttribute(html, tag, attName);
-            node.SetReturnValue(shell, list);
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagAttribute(html, tag, attName));
 
             return XMLSReturn.Normal;
         }
@@ -64,8 +63,7 @@ namespace XMLSTag
                 return shell.ThrowError(node, XMLSError.RefError, 3);   // 参数型别错误！
             }
 
-            string str = XMLSHtmlExtract.SetTagAttribute(html, tag, attName, list);
-            node.SetReturnValue(shell, str);
+            node.SetReturnValue(shell, XMLSHtmlExtract.SetTagAttribute(html, tag, attName, list));
 
             return XMLSReturn.Normal;
         }
@@ -94,7 +92,7 @@ namespace XMLSTag
 
             return XMLSReturn.Normal;
         }
-        public static XMLSReturn OutHtmlList(XMLSShell shell, XMLSNode node)
+        public static XMLSReturn OuterHtmlList(XMLSShell shell, XMLSNode node)
         {
             string html, tag;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
@@ -303,17 +301,17 @@ namespace XMLSTag
         }
         public static XMLSReturn GetStrip(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
-            attName = null;
-            int asString = 1;
+            string html, strip;
+            strip = null;
+            int recursive = 1;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out strip)) { return XMLSReturn.Error; }
             if (node.ContainsAttribute(2))
             {
-                if (!node.TryGetAttribute(shell, 2, out asString)) { return XMLSReturn.Error; }
+                if (!node.TryGetAttribute(shell, 2, out recursive)) { return XMLSReturn.Error; }
             }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetStrip(html, attName, Convert.ToBoolean(asString))); 
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetStrip(html, strip, Convert.ToBoolean(recursive))); 
 
             return XMLSReturn.Normal;
         }
@@ -334,21 +332,21 @@ namespace XMLSTag
         }
         public static XMLSReturn GetTag(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
+            string html, path;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out path)) { return XMLSReturn.Error; }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetTag(html, attName));
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTag(html, path));
 
             return XMLSReturn.Normal;
         }
         public static XMLSReturn GetTagList(XMLSShell shell, XMLSNode node)
         {
-            string html, attName;
+            string html, path;
             if (!node.TryGetAttribute(shell, 0, out html)) { return XMLSReturn.Error; }
-            if (!node.TryGetAttribute(shell, 1, out attName)) { return XMLSReturn.Error; }
+            if (!node.TryGetAttribute(shell, 1, out path)) { return XMLSReturn.Error; }
 
-            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, attName));
+            node.SetReturnValue(shell, XMLSHtmlExtract.GetTagList(html, path));
 
             return XMLSReturn.Normal;
         }

@@ -57,9 +57,9 @@ namespace XMLSTag {
 				if( !node.TryGetAttribute(shell , 1 , out sKey) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;				
 				}
-				ArrayList As = Object as ArrayList;
-				for(int I = 0 ; I < As.Count ; I++){
-					sRef = Convert.ToString(As[I]);
+				ArrayList List = Object as ArrayList;
+				for(int I = 0 ; I < List.Count ; I++){
+					sRef = Convert.ToString(List[I]);
 					if(!Test.Test(sKey , ref sRef)){
 						break;
 					}
@@ -67,11 +67,11 @@ namespace XMLSTag {
 
 			}else{
 				sRef = Convert.ToString(Object);
-				string Message;
-				if( !node.TryGetAttribute(shell , 1 , out Message) ){
+				string sKey;
+				if( !node.TryGetAttribute(shell , 1 , out sKey) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;				
 				}
-				Test.Test(Message , ref sRef);
+				Test.Test(sKey , ref sRef);
 		
 			}
 
@@ -95,8 +95,7 @@ namespace XMLSTag {
 			}
 			XMLSTest Test = Ref as XMLSTest;
 
-			string ErrorMessage = Test.GetErrorMessage();
-			node.SetReturnValue(shell , ErrorMessage);
+			node.SetReturnValue(shell , Test.GetErrorMessage());
 			return XMLSReturn.XMLS_OK;
 
 		}
@@ -111,9 +110,9 @@ namespace XMLSTag {
 
 			int Success = 1;
 			if(Number is ArrayList){
-				ArrayList Table = Number as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsNumeric(Convert.ToString(Table[I]))){
+				ArrayList List = Number as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsNumeric(Convert.ToString(List[I]))){
 						Success = 0;
 						break;
 					}
@@ -139,9 +138,9 @@ namespace XMLSTag {
 
 			int Success = 0;
 			if(Number is ArrayList){
-				ArrayList Table = Number as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsNumeric(Convert.ToString(Table[I]))){
+				ArrayList List = Number as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsNumeric(Convert.ToString(List[I]))){
 						Success = 1;
 						break;
 					}
@@ -167,9 +166,9 @@ namespace XMLSTag {
 
 			int Success = 1;
 			if(Datetime is ArrayList){
-				ArrayList Table = Datetime as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsDateTime(Convert.ToString(Table[I]))){
+				ArrayList List = Datetime as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsDateTime(Convert.ToString(List[I]))){
 						Success = 0;
 						break;
 					}
@@ -195,9 +194,9 @@ namespace XMLSTag {
 
 			int Success = 0;
 			if(Datetime is ArrayList){
-				ArrayList Table = Datetime as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!XMLSVerify.IsDateTime(Convert.ToString(Table[I]))){
+				ArrayList List = Datetime as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!XMLSVerify.IsDateTime(Convert.ToString(List[I]))){
 						Success = 1;
 						break;
 					}
@@ -221,23 +220,23 @@ namespace XMLSTag {
 			if( !node.TryGetAttribute(shell , 0 , out Obj) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
-			string Message;
-			if( !node.TryGetAttribute(shell , 1 , out Message) ){
+			string Pattern;
+			if( !node.TryGetAttribute(shell , 1 , out Pattern) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
 
 			int Success = 1;
 			if(Obj is ArrayList){
-				ArrayList Table = Obj as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Message )){
+				ArrayList List = Obj as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!Regex.IsMatch(Convert.ToString(List[I]) , Pattern )){
 						Success = 0;
 						break;
 					}
 				}
 
 			}else{
-				if(!Regex.IsMatch(Convert.ToString(Obj) , Message )){
+				if(!Regex.IsMatch(Convert.ToString(Obj) , Pattern )){
 					Success = 0;
 				}
 			}
@@ -253,23 +252,23 @@ namespace XMLSTag {
 			if( !node.TryGetAttribute(shell , 0 , out Obj) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
-			string Message;
-			if( !node.TryGetAttribute(shell , 1 , out Message) ){
+			string Pattern;
+			if( !node.TryGetAttribute(shell , 1 , out Pattern) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;				
 			}
 
 			int Success = 0;
 			if(Obj is ArrayList){
-				ArrayList Table = Obj as ArrayList;
-				for(int I=0 ; I<Table.Count ; I++ ){
-					if(!Regex.IsMatch(Convert.ToString(Table[I]) , Message )){
+				ArrayList List = Obj as ArrayList;
+				for(int I=0 ; I<List.Count ; I++ ){
+					if(!Regex.IsMatch(Convert.ToString(List[I]) , Pattern )){
 						Success = 1;
 						break;
 					}
 				}
 
 			}else{
-				if(!Regex.IsMatch(Convert.ToString(Obj) , Message )){
+				if(!Regex.IsMatch(Convert.ToString(Obj) , Pattern )){
 					Success = 1;
 				}
 			}
@@ -342,7 +341,7 @@ namespace XMLSTag {
 
 //--------------------------
 
-		public static XMLSReturn Gerater(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn Greater(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
 			object Value;
 			if( !node.TryGetAttribute(shell , 0 , out Value) ){
@@ -350,21 +349,21 @@ namespace XMLSTag {
 			}
 
 			//讀入判定值
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
@@ -372,7 +371,7 @@ namespace XMLSTag {
 			object ReturnValue;
 
 			//判斷該值
-			if(OldValue > NewValue) {
+			if(ValueNumber > CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -392,28 +391,28 @@ namespace XMLSTag {
 
 		public static XMLSReturn Equal(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
-			object Old;
-			if( !node.TryGetAttribute(shell , 0 , out Old) ){
+			object Value;
+			if( !node.TryGetAttribute(shell , 0 , out Value) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			//讀入判定值
-			object New;
-			if( !node.TryGetAttribute(shell , 1 , out New) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			bool Yes = false;
 			//判斷該值
-			if( Old == null || New == null ){
-				if(Old == New){
+			if( Value == null || Compare == null ){
+				if(Value == Compare){
 					Yes = true;
 				}
-			}else if( Old is Double && New is Double ){
-				if( Convert.ToDouble(Old) == Convert.ToDouble(New) ){
+			}else if( Value is Double && Compare is Double ){
+				if( Convert.ToDouble(Value) == Convert.ToDouble(Compare) ){
 					Yes = true;
 				}
-			}else if( Convert.ToString(Old) == Convert.ToString(New) ){
+			}else if( Convert.ToString(Value) == Convert.ToString(Compare) ){
 				Yes = true;
 			}
 			
@@ -442,28 +441,28 @@ namespace XMLSTag {
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
 
 			object ReturnValue;
 
-			if(OldValue < NewValue) {
+			if(ValueNumber < CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -485,28 +484,28 @@ namespace XMLSTag {
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
 
 			object ReturnValue;
 
-			if(OldValue <= NewValue) {
+			if(ValueNumber <= CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -522,7 +521,7 @@ namespace XMLSTag {
 		}
 
 
-		public static XMLSReturn GeraterEqual(XMLSShell shell , XMLSNode node){
+		public static XMLSReturn GreaterEqual(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
 			object Value;
 			if( !node.TryGetAttribute(shell , 0 , out Value) ){
@@ -530,21 +529,21 @@ namespace XMLSTag {
 			}
 
 			//讀入判定值
-			object Destination;
-			if( !node.TryGetAttribute(shell , 1 , out Destination) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
-			double OldValue;
+			double ValueNumber;
 			try{
-				OldValue = Convert.ToDouble(Value);
+				ValueNumber = Convert.ToDouble(Value);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 			}
 
-			double NewValue;
+			double CompareNumber;
 			try{
-				NewValue = Convert.ToDouble(Destination);
+				CompareNumber = Convert.ToDouble(Compare);
 			}catch{
 				return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 			}
@@ -552,7 +551,7 @@ namespace XMLSTag {
 			object ReturnValue;
 
 			//判斷該值
-			if(OldValue >= NewValue) {
+			if(ValueNumber >= CompareNumber) {
 				if( !node.TryGetAttribute(shell , 2 , out ReturnValue) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
@@ -572,28 +571,28 @@ namespace XMLSTag {
 
 		public static XMLSReturn NotEqual(XMLSShell shell , XMLSNode node){
 			//讀入被判定的值
-			object Old;
-			if( !node.TryGetAttribute(shell , 0 , out Old) ){
+			object Value;
+			if( !node.TryGetAttribute(shell , 0 , out Value) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			//讀入判定值
-			object New;
-			if( !node.TryGetAttribute(shell , 1 , out New) ){
+			object Compare;
+			if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 				return XMLSReturn.XMLS_ERROR_CONTINUE;
 			}
 
 			bool Yes = false;
 			//判斷該值
-			if( Old == null || New == null ){
-				if(Old != New){
+			if( Value == null || Compare == null ){
+				if(Value != Compare){
 					Yes = true;
 				}
-			}else if( Old is Double && New is Double ){
-				if( Convert.ToDouble(Old) != Convert.ToDouble(New) ){
+			}else if( Value is Double && Compare is Double ){
+				if( Convert.ToDouble(Value) != Convert.ToDouble(Compare) ){
 					Yes = true;
 				}
-			}else if( Convert.ToString(Old) != Convert.ToString(New) ){
+			}else if( Convert.ToString(Value) != Convert.ToString(Compare) ){
 				Yes = true;
 			}
 			

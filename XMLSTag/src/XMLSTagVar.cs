@@ -106,7 +106,7 @@ namespace XMLSTag
             {
                 XMLSTest test = new XMLSTest(shell, node);
 
-                if (!((XMLSVerify)test).TryParse(node.Value))
+                if (!test.TryParse(node.Value))
                     return test.ThrowError();
 
                 node.SetReturnValue(shell, test);
@@ -119,7 +119,7 @@ namespace XMLSTag
             }
             else
                 node.SetReturnValue(shell, node.Value);
-            return 0;
+            return XMLSReturn.Normal;
         }
         public static int[] GetMethodCode(string name)
         {
@@ -158,7 +158,7 @@ namespace XMLSTag
                 case (int)XMLSTextFormatMethod.SetIndexId:
                     return XMLSTagFormatMethod.SetIndexById(shell, node);
             }
-            return 0;
+            return XMLSReturn.Normal;
         }
         public static int[] GetMethodCode(string name)
         {
@@ -311,11 +311,11 @@ namespace XMLSTag
             if (!(obj is ArrayList)) return shell.ThrowRef(node, XMLSError.Type);
 
             ArrayList curr = (ArrayList)obj;
-            object obja;
-            if (!node.TryGetAttribute(shell, 0, out obja)) return XMLSReturn.ParameterNotEnough;
-            if (!(obja is ArrayList)) return shell.ThrowError(node, XMLSError.Type, 0);
+            object other;
+            if (!node.TryGetAttribute(shell, 0, out other)) return XMLSReturn.ParameterNotEnough;
+            if (!(other is ArrayList)) return shell.ThrowError(node, XMLSError.Type, 0);
 
-            ArrayList list = (ArrayList)obja;
+            ArrayList list = (ArrayList)other;
             for (int a = 0; a < list.Count; a++)
                 curr.Add(list[a]);
 
@@ -344,11 +344,11 @@ namespace XMLSTag
             if (!node.TryGetRef(shell, out obj)) return XMLSReturn.ParameterNotEnough;
             if (!(obj is ArrayList)) return shell.ThrowRef(node, XMLSError.Type);
 
-            object obja;
-            if (!node.TryGetAttribute(shell, 0, out obja)) return XMLSReturn.ParameterNotEnough;
+            object item;
+            if (!node.TryGetAttribute(shell, 0, out item)) return XMLSReturn.ParameterNotEnough;
 
             ArrayList list = (ArrayList)obj;
-            list.Add(obja);
+            list.Add(item);
             return XMLSReturn.Normal;
         }
         public static XMLSReturn IndexOf(XMLSShell shell, XMLSNode node)
@@ -613,9 +613,9 @@ namespace XMLSTag
             else
                 text = node.Value;
 
-            DateTime vj;
-            if (DateTime.TryParse(text, out vj))
-                node.SetReturnValue(shell, vj);
+            DateTime dt;
+            if (DateTime.TryParse(text, out dt))
+                node.SetReturnValue(shell, dt);
             else
                 shell.ThrowError(node, XMLSError.Type, text);
             return XMLSReturn.Normal;
@@ -645,7 +645,7 @@ namespace XMLSTag
                 text = node.Value;
 
             XMLSTest test = new XMLSTest(shell, node);
-            if (!((XMLSVerify)test).TryParse(text))
+            if (!test.TryParse(text))
                 return XMLSReturn.ParameterNotEnough;
 
             node.SetReturnValue(shell, test);

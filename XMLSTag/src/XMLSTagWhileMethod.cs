@@ -6,45 +6,45 @@ using XMLSCore;
 namespace XMLSTag {
 	class XMLSTagWhileMethod{
 		public static XMLSReturn Equal(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn = XMLSReturn.XMLS_OK;
+			XMLSReturn Result = XMLSReturn.XMLS_OK;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				if( Old == null || New == null ){
-					if(Old == New){
-						ServerReturn = shell.Script.Parse(shell , node);
+				if( Value == null || Compare == null ){
+					if(Value == Compare){
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
-				}else if( Old is Double && New is Double ){
+				}else if( Value is Double && Compare is Double ){
 
-					if( Convert.ToDouble(Old) == Convert.ToDouble(New) ){
-						ServerReturn = shell.Script.Parse(shell , node);
+					if( Convert.ToDouble(Value) == Convert.ToDouble(Compare) ){
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
-				}else if( Convert.ToString(Old) == Convert.ToString(New) ){
+				}else if( Convert.ToString(Value) == Convert.ToString(Compare) ){
 
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 
 				}else{
 					break;
 				}
 				
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -54,45 +54,45 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn NotEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				if( Old == null || New == null ){
-					if(Old != New){
-						ServerReturn = shell.Script.Parse(shell , node);
+				if( Value == null || Compare == null ){
+					if(Value != Compare){
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
-				}else if( Old is Double && New is Double ){
+				}else if( Value is Double && Compare is Double ){
 
-					if( Convert.ToDouble(Old) != Convert.ToDouble(New) ){
-						ServerReturn = shell.Script.Parse(shell , node);
+					if( Convert.ToDouble(Value) != Convert.ToDouble(Compare) ){
+						Result = shell.Script.Parse(shell , node);
 					}else{
 						break;
 					}
 
-				}else if( Convert.ToString(Old) != Convert.ToString(New) ){
+				}else if( Convert.ToString(Value) != Convert.ToString(Compare) ){
 
-					ServerReturn = shell.Script.Parse(shell , node);
+					Result = shell.Script.Parse(shell , node);
 
 				}else{
 					break;
 				}
 				
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -102,43 +102,43 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn Less(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue < NewValue) {
-					ServerReturn = shell.Script.Parse(shell , node);
+				if(ValueNumber < CompareNumber) {
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -148,43 +148,43 @@ namespace XMLSTag {
 
 
 		public static XMLSReturn LessEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue <= NewValue) {
-					ServerReturn = shell.Script.Parse(shell , node);
+				if(ValueNumber <= CompareNumber) {
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -194,44 +194,44 @@ namespace XMLSTag {
 
 //------------------------------
 
-		public static XMLSReturn Gerater(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+		public static XMLSReturn Greater(XMLSShell shell , XMLSNode node){
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue > NewValue) {
-					ServerReturn = shell.Script.Parse(shell , node);
+				if(ValueNumber > CompareNumber) {
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
@@ -240,44 +240,44 @@ namespace XMLSTag {
 		}
 
 
-		public static XMLSReturn GeraterEqual(XMLSShell shell , XMLSNode node){
-			XMLSReturn ServerReturn;
+		public static XMLSReturn GreaterEqual(XMLSShell shell , XMLSNode node){
+			XMLSReturn Result;
 			while(true){
 				//把變數讀進來
-				object Old;
-				if( !node.TryGetAttribute(shell , 0 , out Old) ){
+				object Value;
+				if( !node.TryGetAttribute(shell , 0 , out Value) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 				//把數式讀進來
-				object New;
-				if( !node.TryGetAttribute(shell , 1 , out New) ){
+				object Compare;
+				if( !node.TryGetAttribute(shell , 1 , out Compare) ){
 					return XMLSReturn.XMLS_ERROR_CONTINUE;
 				}
 
-				double OldValue;
+				double ValueNumber;
 				try{
-					OldValue = Convert.ToDouble(Old);
+					ValueNumber = Convert.ToDouble(Value);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 0);
 				}
 
-				double NewValue;
+				double CompareNumber;
 				try{
-					NewValue = Convert.ToDouble(New);
+					CompareNumber = Convert.ToDouble(Compare);
 				}catch{
 					return shell.ThrowError(node , XMLSError.XMLS_ERROR_OTHER , 1);
 				}
 
-				if(OldValue >= NewValue) {
-					ServerReturn = shell.Script.Parse(shell , node);
+				if(ValueNumber >= CompareNumber) {
+					Result = shell.Script.Parse(shell , node);
 				}else{
 					break;
 				}
 
-				if(ServerReturn == XMLSReturn.XMLS_ON_BREAK){
+				if(Result == XMLSReturn.XMLS_ON_BREAK){
 					break;
-				}else if(ServerReturn != XMLSReturn.XMLS_OK){
-					return ServerReturn;
+				}else if(Result != XMLSReturn.XMLS_OK){
+					return Result;
 				}
 
 			}
