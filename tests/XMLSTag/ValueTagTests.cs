@@ -419,10 +419,10 @@ namespace Welneza.Tests.Tags
                 XMLSGlobal.Application = new XMLSXmlMap(Runner.Dir + "application.xml").Map;
             XMLSShell sh = Run(@"
     th = $application.get(threads);
-    <application.set id=""t006"" value=""v1""/>
-    mi = $application.get(t006);");
+    <application.set id=""tagtest"" value=""v1""/>
+    mi = $application.get(tagtest);");
             Assert.Equal(Convert.ToString(XMLSGlobal.Application["threads"]) + "|v1", Vars(sh, "th,mi"));
-            Assert.Equal("v1", XMLSGlobal.Application["t006"]);
+            Assert.Equal("v1", XMLSGlobal.Application["tagtest"]);
         }
 
         [Fact]
